@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace PELRARA
+{
+    public partial class ProgressBar : Window
+    {
+        public ProgressBar()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

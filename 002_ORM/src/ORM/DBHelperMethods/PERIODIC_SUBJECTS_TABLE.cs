@@ -1,0 +1,24 @@
+namespace PELRARA
+{
+    class SUBJECTS_TABLE
+    {
+        public int ID { get; set; }
+
+        public string Name { get; set; }
+
+        public int CompetitionID { get; set; }
+
+        public string AttemptedMarks { get; set; }
+
+        public string MarksGained { get; set; }
+
+        public static class COLUMN_NAMES
+        {
+            public static readonly string ID = "ID";
+            public static readonly string Name = "Name";
+            public static readonly string CompetitionID = "CompetitionID";
+            public static readonly string AttemptedMarks = "AttemptedMarks";
+            public static readonly string MarksGained = "MarksGained";
+        }
+    }
+}

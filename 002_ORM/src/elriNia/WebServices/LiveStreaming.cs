@@ -1,0 +1,8 @@
+namespace SHIELD.Helpers
+{
+    public class ScreenCaptureAppsResponse
+    {
+        public int Id;
+        public string AppName;
+    }
+}
