@@ -16,14 +16,10 @@ using zenmelor.decrypter;
 using SHIELD.TestPaper;
 using Microsoft.Win32;
 using System.ComponentModel;
-using FluentScheduler;
 using System.Windows.Controls;
 using SHIELD.QuestionBankHelpers;
-using com.pras.dt;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic.Devices;
-using PdfiumViewer;
-using CefSharp;
 
 namespace PELRARA
 {

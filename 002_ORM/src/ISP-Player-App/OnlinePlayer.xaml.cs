@@ -15,9 +15,6 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Reflection;
 using System.Configuration;
-using FluentScheduler;
-using SHIELD.Helpers.FluentScheduler;
-using SHIELD.Helpers.Content;
 
 namespace PELRARA
 {

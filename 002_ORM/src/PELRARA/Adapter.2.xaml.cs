@@ -18,7 +18,6 @@ using Button = System.Windows.Controls.Button;
 using Label = System.Windows.Controls.Label;
 using SHIELD.Helpers;
 using SHIELD;
-using SHIELD.Controls;
 
 namespace PELRARA
 {

@@ -1,9 +1,7 @@
 namespace PELRARA
 {
     using Finisar.SQLite;
-    using PELRARA.DATA_MODELS.profile;
-    using PELRARA.SHIELD;
-    using PELRARA.Util;
+    using SHIELD;
     using System;
     using System.Collections.Generic;
     using System.IO;

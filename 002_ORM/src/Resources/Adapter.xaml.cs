@@ -8,8 +8,6 @@ using System.Windows.Data;
 
 using System.ComponentModel;
 using System.Windows.Media;
-using Decrypter;
-using PdfiumViewer;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Data;
@@ -18,7 +16,6 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Management;
 using System.Net.Mail;
-using Downloader;
 using Microsoft.VisualBasic;
 
 namespace PELRARA

@@ -1,4 +1,3 @@
-using FluentScheduler;
 using PELRARA.CircularProgressBar;
 using System;
 using System.Collections.Generic;

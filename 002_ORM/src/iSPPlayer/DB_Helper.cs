@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Finisar.SQLite;
-using XEIILibrary;
 using SHIELD.Helpers;
 
 namespace PELRARA

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SHIELD;
-using SHIELD._captions;
-using SHIELD.Media_Scheduler;
 using SHIELD.QuestionBankHelpers;
 using Finisar.SQLite;
 

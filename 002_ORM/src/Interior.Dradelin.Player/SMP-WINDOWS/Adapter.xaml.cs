@@ -1,4 +1,3 @@
-using SegmentDownloader;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.IO;
-using RALRONEX.Data;
 using SHIELD;
 using SHIELD.Helpers;
 using zenmelor.decrypter;

@@ -1,7 +1,6 @@
 using Finisar.SQLite;
 using SHIELD;
 using SHIELD.Helpers;
-using SHIELD.ServerModels;
 using System;
 using System.Data;
 using System.Globalization;

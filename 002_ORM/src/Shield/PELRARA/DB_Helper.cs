@@ -1,6 +1,5 @@
 using Finisar.SQLite;
 using SHIELD.Helpers;
-using PELRARA.FlashCS;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using PELRARA.Subscription;
 using System;
 using System.Collections.Generic;
 using System.Linq;

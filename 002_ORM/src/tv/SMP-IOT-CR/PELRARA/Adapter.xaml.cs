@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
