@@ -548,5 +548,40 @@ namespace zenmelor.decrypter
 			}
 			return null;
 		}
+		
+		// Package setting files (openlimit, upgrade, overwrite) are AES with the common key, like the licence file.
+		private static string readCommonFile(string filePath)
+		{
+			java.io.File file = new java.io.File(filePath);
+			if (file.exists() && file.isFile() && file.length() > 0L)
+			{
+				string text = Utils.commonDecryptionOfFile(file);
+				if (text != null)
+				{
+					return java.lang.String.instancehelper_trim(text);
+				}
+			}
+			return "";
+		}
+		
+		// The package's open limit; "-1" (use the application's OpenLimit) when the file gives none.
+		public virtual string getOpenLimit(string path)
+		{
+			string text = readCommonFile(path);
+			return text.Length > 0 ? text : "-1";
+		}
+		
+		// "true" when the package is an upgrade of an imported package; "false" when the file gives none.
+		public virtual string getUpgrade(string path)
+		{
+			string text = readCommonFile(path);
+			return text.Length > 0 ? text : "false";
+		}
+		
+		// Which parts an upgrade overwrites: "key=value,key=value" with keys .Tests, media, .Hierarchy, .QuestionBank; "" when none.
+		public virtual string getOverWrite(string path)
+		{
+			return readCommonFile(path);
+		}
 	}
 }
