@@ -6,11 +6,6 @@ namespace PELRARA
 {
     partial class DB_Helper
     {
-        private static string EscapeSqlValue(string value)
-        {
-            return value == null ? "" : value.Replace("'", "''");
-        }
-
         public HIERARCHY_TABLE getHierarchyForQuestion(string QuestionID)
         {
             Finisar.SQLite.SQLiteConnection myConnection = null;

@@ -254,8 +254,8 @@ namespace PELRARA
                     string macAddress = Utils.GetMACAddress(null);
                     string query = string.Concat(new object[] { 
                         "INSERT INTO ", IMPORTED_PACKAGES_TABLE_NAME, "(", Package.COLUMN_NAMES.NAME, ", ", Package.COLUMN_NAMES.PATH, ", ", Package.COLUMN_NAMES.ADDED_ON, ", ", Package.COLUMN_NAMES.CID, ", ", Package.COLUMN_NAMES.START_DATE, ", ", Package.COLUMN_NAMES.EXPIRY_DATE, ", ", Package.COLUMN_NAMES.IS_QUESTION_BANK_ADDED, ", ", 
-                        Package.COLUMN_NAMES.OpenLimit, ") VALUES (\"", EscapeSqlValue(pkg.getName(), "\""), "\", \"", EscapeSqlValue(pkg.getPath(), "\""), "\", \"", EscapeSqlValue(pkg.getAddedDate(), "\""), "\", \"", EscapeSqlValue(pkg.getCID(), "\""), "\", \"", Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(pkg.getStartDate(), macAddress)), "\", \"", Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(pkg.getExpiryDate(), macAddress)), "\", ", 
-                        pkg.isQuestionBankAdded ? "1" : "0", ",", pkg.OpenLimit.ToString(), ");"
+                        Package.COLUMN_NAMES.OpenLimit, ", ", Package.COLUMN_NAMES.OriginalOpenLimit, ") VALUES (\"", EscapeSqlValue(pkg.getName(), "\""), "\", \"", EscapeSqlValue(pkg.getPath(), "\""), "\", \"", EscapeSqlValue(pkg.getAddedDate(), "\""), "\", \"", EscapeSqlValue(pkg.getCID(), "\""), "\", \"", Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(pkg.getStartDate(), macAddress)), "\", \"", Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(pkg.getExpiryDate(), macAddress)), "\", ", 
+                        pkg.isQuestionBankAdded ? "1" : "0", ",", pkg.OpenLimit.ToString(), ",", pkg.OpenLimit.ToString(), ");"
                      });
                     cmd = connection.CreateCommand();
                     cmd.CommandText = query;

@@ -998,6 +998,8 @@ namespace PELRARA
                     command = null;
                 }
             }
+            else // the column came with an earlier step's rebuild (1.86): copy the limit as the rebuild above does
+                ExecuteSQLiteQuery(" UPDATE " + IMPORTED_PACKAGES_TABLE_NAME + " SET " + Package.COLUMN_NAMES.OriginalOpenLimit + "=" + Package.COLUMN_NAMES.OpenLimit + " WHERE " + Package.COLUMN_NAMES.OriginalOpenLimit + "<0");
         }
 
 

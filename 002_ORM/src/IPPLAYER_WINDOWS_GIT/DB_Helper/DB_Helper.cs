@@ -9,11 +9,6 @@ namespace PELRARA
 {
     partial class DB_Helper
     {
-        private static string EscapeSqlValue(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         #region QUESTION BANK
 
         /// <summary>
@@ -615,7 +610,7 @@ namespace PELRARA
                 conn = new SQLiteConnection(this.ConnectionString2);
                 conn.Open();
                 TESTS_SCORES_TABLE pp = null;
-                string s = string.Format("SELECT * FROM " + sTESTS_SCORES_TABLE + " WHERE TestID='{0}' AND ID='{1}' ORDER BY ID DESC;", EscapeSqlValue(TestID), AttemptedCount + 1);
+                string s = string.Format("SELECT * FROM " + sTESTS_SCORES_TABLE + " WHERE TestID='{0}' ORDER BY ID LIMIT 1 OFFSET {1};", EscapeSqlValue(TestID), AttemptedCount);
                 cmd = conn.CreateCommand();
                 cmd.CommandText = s;
                 cmd.CommandTimeout = 0;

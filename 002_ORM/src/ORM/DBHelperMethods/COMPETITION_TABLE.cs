@@ -2,6 +2,8 @@ namespace PELRARA
 {
     class COMPETITION_TABLE
     {
+        public const string TABLE_NAME = DB_Helper.sCOMPETITION_TABLE;
+
         public int ID { get; set; }
         public string Name { get; set; }
         public int CompanyID { get; set; }

@@ -2,6 +2,8 @@ namespace PELRARA
 {
     class SUBJECTS_TABLE
     {
+        public const string TABLE_NAME = DB_Helper.sSUBJECTS_TABLE;
+
         public int ID { get; set; }
 
         public string Name { get; set; }

@@ -2,6 +2,8 @@ namespace PELRARA
 {
     class TOPICS_TABLE
     {
+        public const string TABLE_NAME = DB_Helper.sTOPICS_TABLE;
+
         public int ID { get; set; }
         public string Name { get; set; }
         public int CompetitionID { get; set; }

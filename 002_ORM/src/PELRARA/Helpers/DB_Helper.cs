@@ -727,6 +727,8 @@ namespace PELRARA
                                                                  MediaRecord.COMPLETED_DURATION + "," +
                                                                  MediaRecord.REVIEW_COUNT + "," +
                                                                  MediaRecord.NAME + "," +
+                                                                 MediaRecord.TOKEN + "," +
+                                                                 MediaRecord.ENABLED + "," +
                                                                  MediaRecord.Package_ID + ") SELECT " +
                                                                  MediaRecord.FILENAME + "," +
                                                                  MediaRecord.KEY + "," +
@@ -734,7 +736,9 @@ namespace PELRARA
                                                                  MediaRecord.TOTAL_DURATION + "," +
                                                                  MediaRecord.COMPLETED_DURATION + "," +
                                                                  MediaRecord.REVIEW_COUNT + "," +
-                                                                 MediaRecord.NAME + ",0" + " FROM " +
+                                                                 MediaRecord.NAME + "," +
+                                                                 MediaRecord.TOKEN + "," +
+                                                                 MediaRecord.ENABLED + ",0" + " FROM " +
                     MEDIA_TABLE_NAME + "_TEMP;  DROP TABLE " + MEDIA_TABLE_NAME + "_TEMP;";
 
         string TBL_ONLINE_PACKAGES_AddColumn_IsStreamAndIsDownload = "Create Table " + sTBL_ONLINE_PACKAGES + "_TEMP AS SELECT * FROM " + sTBL_ONLINE_PACKAGES + "; DROP TABLE " + sTBL_ONLINE_PACKAGES +

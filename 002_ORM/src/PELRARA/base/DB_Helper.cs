@@ -210,7 +210,7 @@ namespace PELRARA
                     {
                         string sql = string.Format("select Name, AttemptedMarks, MarksGained from " + TOPICS_TABLE.TABLE_NAME
                         + " where AttemptedMarks !=0 ");
-
+                        conn.Open();
                         cmd = conn.CreateCommand();
                         cmd.CommandText = sql;
                         cmd.CommandTimeout = 0;

@@ -347,8 +347,8 @@ namespace PELRARA
 
                             string e = zenmelor.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(rd[Package.COLUMN_NAMES.EXPIRY_DATE].ToString()), macAddress);
 
-                            startDate = (s == "") ? 0 : Convert.ToDouble(e);
-                            expiryDate = (e == "") ? 0 : Convert.ToDouble(s);
+                            startDate = (e == "") ? 0 : Convert.ToDouble(e);
+                            expiryDate = (s == "") ? 0 : Convert.ToDouble(s);
                             break;
                         }
                     }
