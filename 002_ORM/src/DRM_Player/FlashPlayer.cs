@@ -145,7 +145,7 @@ namespace PELRARA
                 List<System.Drawing.PointF> sizes = ScreenDetector.GetDesktopMonitorsPhysicalSize();
                 foreach (System.Drawing.PointF size in sizes)
                 {
-                    float mmInInch = ScreenDetector.GetMonitorSizeInMMToInches(size);
+                    double mmInInch = ScreenDetector.GetMonitorSizeInMMToInches(size);
                     if (mmInInch > iMaxScreenSize)
                     {
                         IsLargeMonitorFound = true;

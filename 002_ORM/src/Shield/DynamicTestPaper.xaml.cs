@@ -14,7 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using static SHIELD.TestPaper;
+using SHIELD.TestPaper;
 
 #pragma warning disable CS0168,CS8629
 
@@ -798,7 +798,7 @@ namespace SHIELD
 
                 foreach (var item in ScreenDetector.GetDesktopMonitorsPhysicalSize())
                 {
-                    int MonitorSize = ScreenDetector.GetMonitorSizeInMMToInches(item);
+                    double MonitorSize = ScreenDetector.GetMonitorSizeInMMToInches(item);
                     if (MonitorSize > TotalAllowedMonitorSize)
                     {
                         lgMonitorDetected = true;

@@ -3,6 +3,7 @@ using System.Management;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
+using PELRARA;
 
 namespace SHIELD.Helpers
 {
