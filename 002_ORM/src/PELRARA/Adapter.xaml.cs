@@ -117,7 +117,7 @@ namespace PELRARA
         {
             try
             {
-                InitializeComponent();
+                BuildLayout();
                 this.Show();
 
                 showOnlinePlayerLinkAferPkgActivation = Convert.ToBoolean(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "ShowOnlinePlayerLinkAferPkgActivation"));

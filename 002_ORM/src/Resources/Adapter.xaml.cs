@@ -32,6 +32,7 @@ namespace PELRARA
 
         private void BuildLayout()
         {
+            Loaded += Window_Loaded;
             Closing += Window_Closing;
             PreviewKeyDown += Window_PreviewKeyDown;
 
@@ -79,10 +80,10 @@ namespace PELRARA
             btnBrowsePackageForImport = new Button { Content = "Import Package", Margin = new Thickness(5) };
             btnBrowsePackageForImport.Click += btnBrowsePackageForImport_Click;
             spButtons.Children.Add(btnBrowsePackageForImport);
-            btnCreateTest = new Button { Content = "Create Test", Margin = new Thickness(5) };
+            btnCreateTest = new Button { Content = "Create Test", Margin = new Thickness(5), Visibility = Visibility.Collapsed };
             btnCreateTest.Click += btnCreateTest_Click;
             spButtons.Children.Add(btnCreateTest);
-            BntTestOnline = new Button { Content = "Test Online", Margin = new Thickness(5) };
+            BntTestOnline = new Button { Content = "Test Online", Margin = new Thickness(5), Visibility = Visibility.Collapsed };
             BntTestOnline.Click += BntTestOnline_Click;
             spButtons.Children.Add(BntTestOnline);
             DockPanel.SetDock(spButtons, Dock.Top);
@@ -122,6 +123,7 @@ namespace PELRARA
             Border scoreTile = new Border { Margin = new Thickness(5) };
             scoreTile.MouseLeftButtonDown += Tile_MouseLeftButtonDown;
             grdScore = new Grid();
+            grdScore.Children.Add(new CircularProgressBar.CircularProgressBar());
             scoreTile.Child = grdScore;
             wpTiles.Children.Add(scoreTile);
 
@@ -138,6 +140,7 @@ namespace PELRARA
             Border readingTile = new Border { Margin = new Thickness(5) };
             readingTile.MouseLeftButtonDown += Tile_MouseLeftButtonDown;
             grdReading = new Grid();
+            grdReading.Children.Add(new CircularProgressBar.CircularProgressBar());
             readingTile.Child = grdReading;
             wpTiles.Children.Add(readingTile);
 
@@ -164,6 +167,7 @@ namespace PELRARA
 
             FrameworkElementFactory button = new FrameworkElementFactory(typeof(Button));
             button.SetBinding(ContentControl.ContentProperty, new Binding("name"));
+            button.SetBinding(FrameworkElement.TagProperty, new Binding("name"));
             button.SetBinding(FilePathClass.FilePathProperty, new Binding("path"));
             button.AddHandler(Button.ClickEvent, new RoutedEventHandler(Button_Click));
 
@@ -195,12 +199,14 @@ namespace PELRARA
                 FrameworkElementFactory upgrade = new FrameworkElementFactory(typeof(Button));
                 upgrade.SetValue(ContentControl.ContentProperty, "Upgrade");
                 upgrade.SetBinding(FilePathClass.FilePathProperty, new Binding("path"));
+                upgrade.SetBinding(FrameworkElement.TagProperty, new Binding("name"));
                 upgrade.AddHandler(Button.ClickEvent, new RoutedEventHandler(btnUpgradePackage_Click));
                 panel.AppendChild(upgrade);
 
                 FrameworkElementFactory renew = new FrameworkElementFactory(typeof(Button));
                 renew.SetValue(ContentControl.ContentProperty, "Renew License");
                 renew.SetBinding(FilePathClass.FilePathProperty, new Binding("path"));
+                renew.SetBinding(FrameworkElement.TagProperty, new Binding("name"));
                 renew.SetBinding(UIElement.VisibilityProperty, new Binding("IsPackageExpired") { Converter = new BooleanToVisibilityConverter() });
                 renew.AddHandler(Button.ClickEvent, new RoutedEventHandler(btnRenewLicense_Click));
                 panel.AppendChild(renew);

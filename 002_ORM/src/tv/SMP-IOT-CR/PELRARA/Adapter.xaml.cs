@@ -693,7 +693,7 @@ namespace PELRARA
             }
         }
 
-        private bool CreateFile(string filPath, bool isFile, bool isCreateFile)
+        private bool CreateFile(string filPath, bool isFile, bool isCreateFile = false)
         {
             try
             {
