@@ -95,6 +95,8 @@ namespace PELRARA
                     return;
 
                 Utils.justLogin(true);
+                // the dashboard's offline-days check reads the device's last server contact
+                SyncData.fnCheckStudentDeviceLicenseStatus(true);
                 UpdateProfile updateProfile = new UpdateProfile(loginID, password, true);
                 updateProfile.Show();
                 Close();
