@@ -239,7 +239,7 @@ namespace java.io
             try
             {
                 if (SysDirectory.Exists(name)) throw new FileNotFoundException(name + " (Is a directory)");
-                stream = new System.IO.FileStream(name, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
+                stream = new System.IO.FileStream(name, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
             }
             catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException || e is System.ArgumentException || e is System.NotSupportedException)
             {

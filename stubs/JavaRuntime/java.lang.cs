@@ -106,7 +106,7 @@ namespace java.lang
         public static int parseInt(string s)
         {
             if (s == null) throw new NumberFormatException("null");
-            if (!int.TryParse(s, global::System.Globalization.NumberStyles.AllowLeadingSign,
+            if (s.IndexOf('\0') >= 0 || !int.TryParse(s, global::System.Globalization.NumberStyles.AllowLeadingSign,
                     global::System.Globalization.CultureInfo.InvariantCulture, out int value))
                 throw new NumberFormatException("For input string: \"" + s + "\"");
             return value;
