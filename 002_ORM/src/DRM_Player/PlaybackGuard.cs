@@ -89,6 +89,7 @@ namespace PELRARA
             catch (Exception ex)
             {
                 Utils.LogFile(ex.Message, ex.ToString(), "");
+                multiMonitorsFound = true;          // no limits known: as FlashPlayer, whose limits stay 0
             }
         }
 

@@ -61,6 +61,11 @@ namespace PELRARA
         {
         }
 
+        // Called every second while the file is shown.
+        protected virtual void OnGuardTick()
+        {
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
@@ -104,6 +109,7 @@ namespace PELRARA
             bool mayPlay;
             try
             {
+                OnGuardTick();
                 mayPlay = PlaybackGuard.MayPlay(ShowContent);
             }
             catch (Exception ex)

@@ -62,6 +62,12 @@ namespace PELRARA
             }
         }
 
+        // the player goes back to 0 when the file ends: the position reached is noted every second
+        protected override void OnGuardTick()
+        {
+            NotePosition();
+        }
+
         private void NotePosition()
         {
             secondsReached = Math.Max(secondsReached, (int)mediaPlayer.Ctlcontrols.currentPosition);
@@ -72,6 +78,8 @@ namespace PELRARA
             NotePosition();
             total = mediaPlayer.currentMedia == null ? 0 : (int)mediaPlayer.currentMedia.duration;
             current = secondsReached;
+            if (total > 0 && current >= total - 1)
+                current = total;                    // positions are whole seconds: the end counts as finished
         }
 
         protected override void CloseFile()

@@ -120,9 +120,9 @@ namespace PELRARA
                 foreach (string mediaFolder in new string[] { mediaPathNew, mediaPath })
                 {
                     if (string.IsNullOrEmpty(mediaFolder)) continue;
-                    int index = selectedPath.IndexOf(mediaFolder, StringComparison.OrdinalIgnoreCase);
+                    int index = selectedPath.IndexOf("\\" + mediaFolder, StringComparison.OrdinalIgnoreCase);
                     if (index < 0) continue;
-                    packagePath = selectedPath.Substring(0, index + mediaFolder.Length);
+                    packagePath = selectedPath.Substring(0, index + 1 + mediaFolder.Length);
                     packageParentPath = selectedPath.Substring(0, index).TrimEnd('\\');
                     break;
                 }
@@ -258,7 +258,7 @@ namespace PELRARA
                 if (folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
                 string upgradePkgPath = folderBrowserDialog.SelectedPath.TrimEnd('\\');
 
-                if (string.Equals(Path.GetFullPath(upgradePkgPath), Path.GetFullPath(pkgPath).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFullPath(upgradePkgPath), Path.GetFullPath(Path.Combine(pkgPath, pkgName)).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
                 {
                     MessageBox.Show("Please select the folder of the upgrade package, not of the package itself.", "Upgrade Package");
                     return;
