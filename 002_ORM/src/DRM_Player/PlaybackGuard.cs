@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Threading;
 using SHIELD.Helpers;
 
 namespace PELRARA
@@ -28,6 +29,49 @@ namespace PELRARA
         // the player shows before a message; showContent(true) brings it back when playback may go
         // on. Returns false when the player must close.
         public static bool MayPlay(Action<bool> showContent)
+        {
+            try
+            {
+                return CheckPlayback(showContent);
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
+                return false;
+            }
+        }
+
+        // A WPF player's guard: every second MayPlay, hiding `content` around a message; closes the window when it may not play.
+        public static DispatcherTimer Guard(Window window, UIElement content)
+        {
+            DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                if (MayPlay(show => content.Visibility = show ? Visibility.Visible : Visibility.Hidden))
+                    timer.Start();
+                else
+                    window.Close();
+            };
+            timer.Start();
+            return timer;
+        }
+
+        // Keeps the window out of screen captures and installs the Print Screen hook (see HookPrintScreen).
+        public static IntPtr Protect(IntPtr windowHandle, out KeyboardHook.HookProc proc)
+        {
+            try
+            {
+                Utils.PreventScreenCapture(windowHandle, true);
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
+            }
+            return HookPrintScreen(out proc);
+        }
+
+        private static bool CheckPlayback(Action<bool> showContent)
         {
             if (DateTime.Now - lastMonitorCheck >= monitorCheckInterval)
                 CheckMonitors();
@@ -94,7 +138,7 @@ namespace PELRARA
         }
 
         // Installs the hook that swallows Print Screen; the caller keeps `proc` alive until Unhook.
-        public static IntPtr HookPrintScreen(out KeyboardHook.HookProc proc)
+        private static IntPtr HookPrintScreen(out KeyboardHook.HookProc proc)
         {
             IntPtr handle = IntPtr.Zero;
             KeyboardHook.HookProc hookProc = null;

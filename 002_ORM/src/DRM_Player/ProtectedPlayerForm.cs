@@ -75,15 +75,7 @@ namespace PELRARA
                 Close();
                 return;
             }
-            try
-            {
-                Utils.PreventScreenCapture(Handle, true);
-            }
-            catch (Exception ex)
-            {
-                Utils.LogFile(ex.Message, ex.ToString(), "");
-            }
-            kbh_Handle = PlaybackGuard.HookPrintScreen(out kbh_HookProc);
+            kbh_Handle = PlaybackGuard.Protect(Handle, out kbh_HookProc);
 
             try
             {

@@ -31,15 +31,7 @@ namespace PELRARA
 
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
-            try
-            {
-                Utils.PreventScreenCapture(new WindowInteropHelper(this).Handle, true);
-            }
-            catch (Exception ex)
-            {
-                Utils.LogFile(ex.Message, ex.ToString(), "");
-            }
-            kbh_Handle = PlaybackGuard.HookPrintScreen(out kbh_HookProc);
+            kbh_Handle = PlaybackGuard.Protect(new WindowInteropHelper(this).Handle, out kbh_HookProc);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -62,10 +54,7 @@ namespace PELRARA
                 }
                 webBrowser.Navigate(url);
 
-                guardTimer = new DispatcherTimer();
-                guardTimer.Interval = TimeSpan.FromSeconds(1);
-                guardTimer.Tick += guardTimer_Tick;
-                guardTimer.Start();
+                guardTimer = PlaybackGuard.Guard(this, webBrowser);
             }
             catch (Exception ex)
             {
@@ -73,25 +62,6 @@ namespace PELRARA
                 MessageBox.Show("Can't play live stream.\nSome error occurred.\nPlease try again or contact support team", "Internal error");
                 Close();
             }
-        }
-
-        private void guardTimer_Tick(object sender, EventArgs e)
-        {
-            guardTimer.Stop();
-            bool mayPlay;
-            try
-            {
-                mayPlay = PlaybackGuard.MayPlay(show => webBrowser.Visibility = show ? Visibility.Visible : Visibility.Hidden);
-            }
-            catch (Exception ex)
-            {
-                Utils.LogFile(ex.Message, ex.ToString(), "");
-                mayPlay = false;
-            }
-            if (mayPlay)
-                guardTimer.Start();
-            else
-                Close();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -37,15 +37,7 @@ namespace SHIELD.hls
 
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
-            try
-            {
-                Utils.PreventScreenCapture(new WindowInteropHelper(this).Handle, true);
-            }
-            catch (Exception ex)
-            {
-                Utils.LogFile(ex.Message, ex.ToString(), "");
-            }
-            kbh_Handle = PlaybackGuard.HookPrintScreen(out kbh_HookProc);
+            kbh_Handle = PlaybackGuard.Protect(new WindowInteropHelper(this).Handle, out kbh_HookProc);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -57,10 +49,7 @@ namespace SHIELD.hls
                     url += (playerUrl.Contains("?") ? "&" : "?") + queryString;
                 webBrowser.Navigate(url);
 
-                guardTimer = new DispatcherTimer();
-                guardTimer.Interval = TimeSpan.FromSeconds(1);
-                guardTimer.Tick += guardTimer_Tick;
-                guardTimer.Start();
+                guardTimer = PlaybackGuard.Guard(this, webBrowser);
             }
             catch (Exception ex)
             {
@@ -68,25 +57,6 @@ namespace SHIELD.hls
                 MessageBox.Show("Can't play file.\nSome error occurred.\nPlease try again or contact support team", "Internal error");
                 Close();
             }
-        }
-
-        private void guardTimer_Tick(object sender, EventArgs e)
-        {
-            guardTimer.Stop();
-            bool mayPlay;
-            try
-            {
-                mayPlay = PlaybackGuard.MayPlay(show => webBrowser.Visibility = show ? Visibility.Visible : Visibility.Hidden);
-            }
-            catch (Exception ex)
-            {
-                Utils.LogFile(ex.Message, ex.ToString(), "");
-                mayPlay = false;
-            }
-            if (mayPlay)
-                guardTimer.Start();
-            else
-                Close();
         }
 
         // The page's getPlaybackState() answers "seconds played|duration in seconds".
