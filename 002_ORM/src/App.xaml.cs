@@ -45,6 +45,10 @@ namespace SHIELD
                         }
                     }
 
+                    // the dashboard uploads unsynced scores and downloads the rank once when it first opens
+                    Resources["App_Flag_DataUploadRequired"] = true;
+                    Resources["App_Flag_DataDownloadRequired"] = true;
+
                     // Login shows itself; it leads to UpdateProfile(loginID, password, true), which opens Adapter or OnlinePlayer
                     new Login();
                 }

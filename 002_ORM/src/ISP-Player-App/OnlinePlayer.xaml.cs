@@ -604,7 +604,7 @@ namespace PELRARA
                         Application.Current.Dispatcher.BeginInvoke(new Action(() => {
                             SyncData.GetServerMacAddressUpdateStatus();
                             SyncData.GetIsStreamingAndDownlaodingAllowed(true);
-                            SyncData.GetIsStreamingAndDownlaodingAllowed(true);
+                            SyncData.GetLiveStreamDetailsForPlayer(true);
                             SyncData.GetPlayerParameters(true);
                             SyncData.GetScreenCaptureApps(true, true);
                         }), null);

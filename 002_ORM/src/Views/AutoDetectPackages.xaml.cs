@@ -144,11 +144,11 @@ namespace PELRARA
 
         private static void AddMediaFolders(List<string> mediaFolders, string folder, string parentName, string mediaPattern)
         {
-            if (string.IsNullOrEmpty(parentName) || string.IsNullOrEmpty(mediaPattern))
+            if (string.IsNullOrEmpty(mediaPattern))
                 return;
             try
             {
-                string parent = Path.Combine(folder, parentName);
+                string parent = Path.Combine(folder, parentName ?? "");   // an empty parent: the folder itself, as PopulatePackages reads it
                 if (Directory.Exists(parent))
                     mediaFolders.AddRange(Directory.GetDirectories(parent, mediaPattern));
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using SHIELD;
 using SHIELD.Helpers;
@@ -58,6 +59,8 @@ namespace PELRARA
         // "true", else the dashboard (Adapter shows itself); this window closes unshown.
         private void LaunchDashboard()
         {
+            // the dashboard's offline-days check reads the device's last server contact (synced at most every MaxSyncHours)
+            SyncData.fnCheckStudentDeviceLicenseStatus(false);
             if ((AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin") ?? "").ToLower() == "true")
             {
                 string url = Convert.ToString(AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
@@ -93,6 +96,15 @@ namespace PELRARA
 
                 if (!Utils.CheckNetworkConnectivity(true))
                     return;
+
+                // a login ID the server doesn't know: the server's message, and this window stays open
+                Dictionary<string, string> profile = Utils.callWebService("http://" + serverSettings.getIP() + ":" + serverSettings.getPort()
+                    + "/Service.asmx/" + Utils.WebServiceMethods.GET_PROFILE + "?StudentLoginId=" + loginID);
+                if (profile == null || !profile.ContainsKey("Status") || !profile["Status"].Equals("success"))
+                {
+                    MessageBox.Show(profile != null && profile.ContainsKey("Message") ? profile["Message"] : "Service unavailable\nPlease try again later.", "Login");
+                    return;
+                }
 
                 Utils.justLogin(true);
                 // the dashboard's offline-days check reads the device's last server contact

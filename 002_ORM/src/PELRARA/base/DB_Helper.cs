@@ -228,13 +228,13 @@ namespace PELRARA
                             if (percOfTopic < OverAllMarksPercentage) TopicsForRecommendation += Convert.ToString(reader["Name"]) + ",";
                         }
                         reader.Close();
-                        if (OverAllMarksPercentage > 0) return new clsRecommendations { RecommendationType = (int)RecommendationType.career, Text = "" };
                         if (TopicsForRecommendation.Trim() != "")
                             return new clsRecommendations
                             {
                                 RecommendationType = (int)RecommendationType.topic,
                                 Text = TopicsForRecommendation.Trim().Substring(0, TopicsForRecommendation.Trim().Length - 1)
                             };
+                        if (OverAllMarksPercentage > 0) return new clsRecommendations { RecommendationType = (int)RecommendationType.career, Text = "" };
                     }
                     catch (Exception err) { }
                 }

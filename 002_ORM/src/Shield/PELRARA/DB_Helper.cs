@@ -42,16 +42,16 @@ namespace PELRARA
 
                 long millis = 129600000L;
 
-                if (PackageExpiryDate != null)
-                {
-                    PackageExpiryDate = (long.Parse(PackageExpiryDate) + millis).ToString();
-                }
-
                 if (PackageStartDate != null && PackageExpiryDate != null
                        && !PackageStartDate.Trim().Equals("") && !PackageExpiryDate.Trim().Equals("")
                     && PackageStartDate.Trim().Equals(PackageExpiryDate.Trim()))
                 {
                     return new Result() { resultCode = 1 };
+                }
+
+                if (PackageExpiryDate != null && !PackageExpiryDate.Trim().Equals(""))
+                {
+                    PackageExpiryDate = (long.Parse(PackageExpiryDate) + millis).ToString();
                 }
 
                 try

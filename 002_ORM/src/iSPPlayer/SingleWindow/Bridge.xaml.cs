@@ -475,7 +475,7 @@ namespace SHIELD.SingleWindow
                                 String fil = currentPkgPath + "\\" + pkgInfo;
                                 if (File.Exists(fil))
                                 {
-                                    if (NetworkInterface.GetIsNetworkAvailable() == false)
+                                    if (Utils.CheckNetworkConnectivity(true))
                                     {
                                         if (Directory.Exists(currentPkgPath + "\\" + currentPkgName))
                                         {
