@@ -463,7 +463,7 @@ namespace PELRARA
         }
 
         /// <summary>
-        /// A click on the score or the reading tile updates that tile.
+        /// A click on the score or the reading tile opens the learning or the reading progress, then updates that tile.
         /// </summary>
         private void Tile_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -471,6 +471,7 @@ namespace PELRARA
             {
                 Border tile = sender as Border;
                 if (tile == null) return;
+                new Dashboard(tile.Child == grdReading) { Owner = this }.ShowDialog();
                 fnSetFlagsForDashboardUpdate(false, tile.Child == grdScore, false, tile.Child == grdReading);
                 fnShowStudentProgress();
             }

@@ -133,7 +133,9 @@ namespace PELRARA
         }
 
         // Copies the media folder: each package folder under a copy status record that is removed
-        // once the folder is copied, then the package's other files and dot-folders.
+        // once the folder is copied, then the package's other files and dot-folders. A package is
+        // copied into a dot-folder beside its place and moved there when complete, with the source
+        // folder's creation time (the start compares the two); one already in place is kept.
         private static void CopyPackages(BackgroundWorker worker, string source, string destination, long totalBytes)
         {
             long copiedBytes = 0;
@@ -143,13 +145,23 @@ namespace PELRARA
             foreach (DirectoryInfo folder in sourceDir.GetDirectories())
             {
                 bool isPackage = !folder.Name.StartsWith(".");
+                string target = Path.Combine(destination, folder.Name);
+                string copyTarget = isPackage ? Path.Combine(destination, ".copying_" + folder.Name) : target;
+                if (isPackage && Directory.Exists(target))
+                    continue;
                 if (isPackage && !DB_Helper.getInstance().isPackageNameExistsUnSuccessfulCopy(folder.Name))
                     DB_Helper.getInstance().AddCopyStatus(new CopyStatus(folder.Name, destination, 0));
+                if (isPackage && Directory.Exists(copyTarget))
+                    Directory.Delete(copyTarget, true);
 
-                CopyFolder(worker, folder, Path.Combine(destination, folder.Name), ref copiedBytes, totalBytes);
+                CopyFolder(worker, folder, copyTarget, ref copiedBytes, totalBytes);
 
                 if (isPackage)
+                {
+                    Directory.Move(copyTarget, target);
+                    Directory.SetCreationTime(target, folder.CreationTime);
                     DB_Helper.getInstance().DeleteCopyStatus(folder.Name);
+                }
             }
             foreach (FileInfo file in sourceDir.GetFiles())
                 CopyFile(worker, file, Path.Combine(destination, file.Name), ref copiedBytes, totalBytes);
