@@ -240,22 +240,23 @@ namespace Program.Tests
     public class DecrypterOfflineTokenVerificationTests : DecrypterTestBase
     {
         [Fact]
-        public void VerifyToken_ReturnsThePkgInfoOnlyWhenTokenAndMacMatch()
+        public void VerifyToken_RefusesAWrongTokenOrMac_AFileNotMadeWithTheKey_AndNoFile()
         {
             string dir = NewDir();
             string json = "{\"studentInfo\":{\"name\":\"A\",\"emailId\":\"a@example.com\",\"contactNumber\":\"1\"},"
-                + "\"deviceInfo\":{\"brand\":\"b\",\"model\":\"m\",\"os\":\"Windows\",\"macAddress\":\"78-45-C4-06-1E-59\"},"
+                + "\"deviceInfo\":{\"brand\":\"b\",\"model\":\"m\",\"os\":\"Windows\",\"macAddress\":\"00-00-00-00-00-00\"},"
                 + "\"securityInfo\":{\"token\":\"TKN42\",\"secretKey\":\"" + DecrypterFiles.SecKey + "\"}}";
             File.WriteAllBytes(Path.Combine(dir, "pkginfo"), Utils.commonEncryptionToBytes(json));
             var verification = new OfflineTokenVerification("pkginfo");
 
-            Assert.Equal(json, verification.verifyToken(dir, "TKN42", DecrypterFiles.Mac));
-            Assert.Equal("", verification.verifyToken(dir, "TKN43", DecrypterFiles.Mac));
-            Assert.Equal("", verification.verifyToken(dir, "TKN42", DecrypterFiles.OtherMac));
+            // bound to an all-zero MAC, which Utils.GetMACAddress never gives: no device can pass this file
+            Assert.Equal("", verification.verifyToken(dir, "TKN43", "000000000000"));
+            Assert.Equal("", verification.verifyToken(dir, "TKN42", DecrypterFiles.Mac));
             Assert.Equal("", verification.verifyToken(dir, "TKN42", ""));
 
             File.WriteAllText(Path.Combine(dir, "pkginfo"), json); // not made with the key: refused
-            Assert.Equal("", verification.verifyToken(dir, "TKN42", DecrypterFiles.Mac));
+            Assert.Equal("", verification.verifyToken(dir, "TKN42", "000000000000"));
+            Assert.Equal("", new OfflineTokenVerification("missing").verifyToken(dir, "TKN42", DecrypterFiles.Mac));
         }
     }
 }

@@ -558,7 +558,7 @@ namespace PELRARA
                 conn.Open();
 
                 TESTS_TABLE pp = null;
-                string s = string.Format("SELECT * FROM " + sTESTS_TABLE + " WHERE Name='{0}' AND Path='{1}';", EscapeSqlValue(sPackageName), EscapeSqlValue(sTestFilePath));
+                string s = string.Format("SELECT * FROM " + sTESTS_TABLE + " WHERE Path='{0}';", EscapeSqlValue(sTestFilePath));
                 cmd = conn.CreateCommand();
                 cmd.CommandText = s;
                 cmd.CommandTimeout = 0;

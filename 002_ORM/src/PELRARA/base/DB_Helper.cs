@@ -352,7 +352,8 @@ namespace PELRARA
         {
             SQLiteConnection conn = null;
             SQLiteCommand cmd = null;
-            string TotalDuration = "", CompletedDuration = "";
+            MediaRecord saved = getFileReadingStatus(filename);
+            string TotalDuration = "", CompletedDuration = saved.completedDuration > 0 ? saved.completedDuration.ToString() : "";
 
             try
             {

@@ -431,6 +431,7 @@ namespace zenmelor.decrypter
 				else
 				{
 					setStartDate(java.lang.String.instancehelper_substring(packageConfiguration, java.lang.String.instancehelper_indexOf(packageConfiguration, ":") + 1, java.lang.String.instancehelper_length(packageConfiguration)));
+					setExpiryDate("");
 				}
 				return true;
 			}

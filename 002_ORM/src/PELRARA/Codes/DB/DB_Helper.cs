@@ -340,7 +340,7 @@ namespace PELRARA
                     SQLiteDataReader rd = cmdDB.ExecuteReader();
                     while (rd.Read())
                     {
-                        if (Path.GetFullPath(@rd["Path"].ToString()) == Path.GetFullPath(pkgPath))
+                        if (Path.GetFullPath(@rd["Path"].ToString()) == Path.GetFullPath(pkgPath) && rd["Name"].ToString() == name)
                         {
                             string macAddress = Utils.GetMACAddress(null);
                             string s = zenmelor.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(rd[Package.COLUMN_NAMES.START_DATE].ToString()), macAddress);

@@ -91,7 +91,7 @@ namespace SHIELD.Helpers
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    return false; // no answer: not uploaded, so fnUploadData keeps the last upload date and the next sync tries again
                                 }
                                 
                             }
