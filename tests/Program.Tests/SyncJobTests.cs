@@ -182,6 +182,16 @@ namespace Program.Tests
             Assert.Equal(2, DB_Helper.getInstance().getUnSyncedTestsScores().Count);
             Assert.Equal(0, DB_Helper.getInstance().getLastDataUploadDate_mSec());   // nothing uploaded: the next sync tries again
             Assert.Equal(before, Hash());
+
+            // a password change that fails is logged without its query
+            string log = Path.Combine(Utils.LogFolder, "log_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+            long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
+            ServerSettings ss = DB_Helper.getInstance().getServerSettings();
+            Assert.Null(Utils.callWebService("http://" + ss.getIP() + ":" + ss.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword
+                + "?StudentLoginId=" + Login + "&oldpassword=" + Password + "&newpassword=n3wpass"));
+            string added = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(log).Skip((int)logged).ToArray());
+            Assert.Contains(Utils.WebServiceMethods.changeStudentPassword, added);
+            Assert.DoesNotContain("n3wpass", added);
         }
 
         [Fact]

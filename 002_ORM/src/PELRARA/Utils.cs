@@ -360,7 +360,7 @@ namespace PELRARA
             }
         }
 
-        /// <summary>HTTP GET of url; its XML answer as a GenericNode dictionary; null when the call or the XML fails.</summary>
+        /// <summary>HTTP GET of url; its XML answer as a GenericNode dictionary; null when the call or the XML fails (logged without the query, which may hold a password).</summary>
         public static Dictionary<string, string> callWebService(string url)
         {
             try
@@ -375,7 +375,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                LogFile(ex.Message, ex.ToString(), url);
+                LogFile(ex.Message, ex.ToString(), url == null ? "" : url.Split('?')[0]);
                 return null;
             }
         }
