@@ -220,5 +220,39 @@ namespace Program.Tests
             Assert.Equal((5, "Optics", "Live class", Now + Day, "10:00", "11:00", 1, "https://live.example/5", "https://player.example/5"),
                 (live.liveId, live.subject, live.description, live.date, live.timeFrom, live.timeTo, live.sourceProvider, live.liveUrl, live.playerUrl));
         }
+
+        [Fact]
+        public void HierarchyAndQuestionBankFiles_WithABadEntry_AreNotSavedInPart_AndKeepTheRowsTheyWouldReplace()
+        {
+            int id = Import(Now - Day, Now + 30 * Day);
+            Assert.False(Db.SaveSubject(Xml<Subjects>("Subjects", Rows("Subjects", "Subject", "Id,Name,Competition_id", "102,Chemistry,10", "103,Biology,")).Subject));
+            Assert.False(Db.SaveTopic(Xml<Topics>("Topics", Rows("Topics", "Topic", "Id,Name,Competition_id,Subject_id", "1020,Bonds,10,101", "1021,Cells,10,")).Topic));
+            Assert.False(Db.SaveSubtopic(Xml<Subtopics>("Subtopics", Rows("Subtopics", "Subtopic", "Id,Name,Topic_id", "5001,Mirrors,1000", "5002,Prisms,")).Subtopic));
+            Assert.False(Db.SaveHierarchy(Xml<Hierarchies>("Hierarchies", Rows("Hierarchies", "Hierarchy", "Id,Company_id,Competition_id,Subject_id,Topic_id,Sub_topic_id,Question_id",
+                "5,1,10,100,1000,,5", "6,,10,100,1000,,6")).Hierarchy));
+            Assert.Null(Db.getHierarchy("5"));
+
+            // a question without its marks, and one whose option has no image flag: the rows they replace stay
+            const string fields = "Id,question,Type,Difficulty_level,Year,Max_marks,Negative_marks,Answer,Answer_value,Duration,Is_question_image,Image_path,Is_answer_explanantion_has_image,Answer_explanation,Answer_explanation_image_path";
+            string options = "<Options>" + Rows("x", "Option", "Id,Value,Is_option_image,Image_path", "1,A,false,", "2,B,,").Replace("<x>", "").Replace("</x>", "") + "</Options>";
+            string bank = Rows("QuestionBank", "Question", fields, "1,Focal length?,1,2,2019,,0,A,A,60,false,,false,f = R/2,").Replace("</Question>", "<Options></Options></Question>");
+            Assert.False(Db.SaveQuestionAndOption(Xml<SHIELD.QuestionBankHelpers.QuestionBank>("QuestionBank", bank).Question, Path.Combine(Root, ".QuestionBank"), id));
+            Assert.Equal("Focal length?", Db.getQuestion("1").Question);
+            bank = Rows("QuestionBank", "Question", fields, "2,Momentum?,1,1,,4,0,A,A,0,false,,false,p = mv,").Replace("</Question>", options + "</Question>");
+            Assert.False(Db.SaveQuestionAndOption(Xml<SHIELD.QuestionBankHelpers.QuestionBank>("QuestionBank", bank).Question, Path.Combine(Root, ".QuestionBank"), id));
+            Assert.Equal(new[] { "A", "B" }, Db.getQuestionOptions("2").Select(o => o.Value));
+        }
+
+        [Fact]
+        public void HierarchyAndQuestionBankSaves_ReportFailure_WhenTheDatabaseFileIsMissing()
+        {
+            DB_Helper db = Db;
+            File.Delete(Path.Combine(DataHome, "ispw_SHIELD.db"));
+            Assert.False(db.SaveSubject(new List<Subject>()));
+            Assert.False(db.SaveTopic(new List<Topic>()));
+            Assert.False(db.SaveSubtopic(new List<Subtopic>()));
+            Assert.False(db.SaveHierarchy(new List<Hierarchy>()));
+            Assert.False(db.SaveQuestionAndOption(new List<SHIELD.QuestionBankHelpers.Question>(), Path.Combine(Root, ".QuestionBank"), 1));
+        }
     }
 }

@@ -107,5 +107,21 @@ namespace Program.Tests
             Db.UpdateLicenseStatus(new List<StudentLicenseEnabledResponse> { new StudentLicenseEnabledResponse { ActivationCode = Code, Status = 1, PkgDeviceConnectedToServerOn = Now } });
             Assert.Empty(Ids("-1", "-1", "-1", "-1", "-1"));
         }
+
+        [Fact]
+        public void TestScoresAndMarksSaves_ReportFailure_WhenTheDatabaseFileIsMissing()
+        {
+            DB_Helper db = Db;
+            File.Delete(Path.Combine(DataHome, "ispw_SHIELD.db"));
+            var test = new TESTS_TABLE { ID = 77, Name = "Optics and Mechanics", Path = "Test1.eml", Status = 3, PausedState = -1, TotalMarks = 12, AttemptedCount = 1 };
+            Assert.False(db.addTestToDB(test));
+            Assert.False(db.UpdateTest(test));
+            var score = new TESTS_SCORES_TABLE { TestID = 77, StudentLoginID = "STU_3", TestTakenDateTime = Now.ToString() };
+            Assert.False(db.addTESTSCORESToDB(score));
+            Assert.False(db.UpdateTESTSCORES(score));
+            Assert.False(db.SaveSubjectMarks(new List<SUBJECTS_TABLE>()));
+            Assert.False(db.SaveTopicMarks(new List<TOPICS_TABLE>()));
+            Assert.False(db.SaveSubtopicMarks(new List<SUB_TOPICS_TABLE>()));
+        }
     }
 }

@@ -172,6 +172,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 Sqlite_Command.Transaction.Commit();
@@ -179,7 +180,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                Sqlite_Command.Transaction.Rollback();
+                Sqlite_Command?.Transaction?.Rollback();
             }
             finally
             {

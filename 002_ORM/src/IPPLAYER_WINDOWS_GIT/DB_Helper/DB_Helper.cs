@@ -114,17 +114,19 @@ namespace PELRARA
                                     }
                                     catch (Exception)
                                     {
+                                        throw;
                                     }
                                 }
                             }
                             catch (Exception)
                             {
-                                continue;
+                                throw;
                             }
                         }
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 cmd.Transaction.Commit();
@@ -132,7 +134,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
             }
             finally
             {
@@ -490,7 +492,7 @@ namespace PELRARA
             }
             catch (Exception e)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(e.Message, e.ToString(), "");
                 return false;
             }
@@ -535,7 +537,7 @@ namespace PELRARA
             }
             catch (Exception e)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(e.Message, e.ToString(), "");
                 return false;
             }
@@ -678,7 +680,7 @@ namespace PELRARA
             }
             catch (Exception e)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(e.Message, e.ToString(), "");
                 return false;
             }
@@ -720,7 +722,7 @@ namespace PELRARA
             }
             catch (Exception e)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(e.Message, e.ToString(), "");
                 return false;
             }

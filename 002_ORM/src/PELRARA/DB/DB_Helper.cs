@@ -85,6 +85,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -92,7 +93,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
             }
             finally
             {
@@ -153,6 +154,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -160,7 +162,7 @@ namespace PELRARA
             }
             catch (Exception exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(exception.Message, exception.ToString(), "");
                 return false;
             }
@@ -353,6 +355,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -360,7 +363,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
             }
             finally
             {
@@ -421,6 +424,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -428,7 +432,7 @@ namespace PELRARA
             }
             catch (Exception exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(exception.Message, exception.ToString(), "");
                 return false;
             }
@@ -620,6 +624,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -627,7 +632,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
             }
             finally
             {
@@ -688,6 +693,7 @@ namespace PELRARA
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 command.Transaction.Commit();
@@ -695,7 +701,7 @@ namespace PELRARA
             }
             catch (Exception exception)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(exception.Message, exception.ToString(), "");
                 return false;
             }
