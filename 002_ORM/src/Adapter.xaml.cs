@@ -761,7 +761,7 @@ namespace PELRARA
                 };
                 MyBackgroundWorker.RunWorkerCompleted += (a, b) =>
                 {
-                    popup.Close();
+                    popup?.Close();
                     popup = null;
                     MessageBox.Show("Data synced successfully.", "Sync data", MessageBoxButton.OK, MessageBoxImage.Information);
                     IsDeviceEnabled = DB_Helper.getInstance().IsDeviceEnabled();

@@ -220,5 +220,20 @@ namespace Program.Tests
             Assert.Equal((5, "Optics", "Live class", Now + Day, "10:00", "11:00", 1, "https://live.example/5", "https://player.example/5"),
                 (live.liveId, live.subject, live.description, live.date, live.timeFrom, live.timeTo, live.sourceProvider, live.liveUrl, live.playerUrl));
         }
+
+        [Fact]
+        public void FolderListing_PutsANameBeforeTheLongerNamesItBegins()
+        {
+            IComparer<string> comparer = new NaturalSortComparer<string>(true);
+            Assert.Equal(new[] { "Chapter", "Chapter 2", "Chapter 10" }, new[] { "Chapter 10", "Chapter", "Chapter 2" }.OrderBy(n => n, comparer));
+        }
+
+        [Fact]
+        public void BrowserPlayers_BlockCtrlC_WhileNumLockIsOn()
+        {
+            bool isShortcut = false;
+            var numLockOn = (CefSharp.CefEventFlags)(1 << 8);
+            Assert.True(new CustomKeyboardHandler().OnPreKeyEvent(null, null, default(CefSharp.KeyType), 67, 0, CefSharp.CefEventFlags.ControlDown | numLockOn, false, ref isShortcut));
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace PELRARA
 
         public bool OnPreKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut)
         {
-            if (windowsKeyCode == 67 && modifiers == CefEventFlags.ControlDown) //disable ctrl-c
+            if (windowsKeyCode == 67 && (modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown) //disable ctrl-c
                 return true;
             else
                 return false;

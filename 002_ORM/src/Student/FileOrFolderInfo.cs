@@ -189,7 +189,7 @@ namespace PELRARA
                     {
                          this._showDeleteVsiability = value;
                     }
-                    NotifyPropertyChanged("ShowDownloadVsiability");
+                    NotifyPropertyChanged("ShowDeleteVsiability");
                }
           }
 

@@ -250,7 +250,7 @@ namespace PELRARA
                     try
                     {
                         File.Delete(inf);
-                        File.Create(inf);
+                        File.Create(inf).Close();
                     }
                     catch (Exception exx)
                     {
@@ -947,6 +947,8 @@ namespace PELRARA
                         while (!((IsPlayerSiteRunning && IsFileServerRunning) || stopPreparingStream))
                         {
                             //wait for both servers to be initialized.
+                            Dispatcher.Invoke(new Action(() => { }), DispatcherPriority.Background);
+                            Thread.Sleep(50);
                         }
                     }
                     popup.Close();

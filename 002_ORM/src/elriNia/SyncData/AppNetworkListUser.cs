@@ -42,7 +42,7 @@ namespace SHIELD.Helpers
                     { SyncData d = new SyncData(); d.fnUploadData(false); d.fnDownloadData(false); }));
 
                 }
-                if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
+                else if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
                 {
                     Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                     { SyncData.GetServerMacAddressUpdateStatus(); SyncData.GetIsStreamingAndDownlaodingAllowed(false); SyncData.GetPlayerParameters(false);
