@@ -1249,18 +1249,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
 
                 try
@@ -1288,18 +1291,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
 
                 try
@@ -1327,18 +1333,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
 
                 try
@@ -1366,18 +1375,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
 
                 try
@@ -1405,18 +1417,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
 
                 try
@@ -1444,18 +1459,21 @@ namespace SHIELD.SingleWindow
                 {
                     hierarchyFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     hierarchies = null;
-                    hierarchyFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = hierarchyFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (hierarchyFileDecryptdFile.Exists)
-                        hierarchyFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        hierarchyFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = hierarchyFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (hierarchyFileDecryptdFile.Exists)
+                            hierarchyFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
             }
             catch (Exception)
