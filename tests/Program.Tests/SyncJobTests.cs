@@ -81,7 +81,7 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// Runs the body that a SyncData method hands to Application.Current.Dispatcher (WPF does not run here),
+        /// Runs the body that a SyncData method hands to Application.Current.Dispatcher (WPF does not run here) or to a task,
         /// with the values it captures: the current time, clearApps and a SyncData.
         /// </summary>
         static void RunDispatched(string method, bool clearApps = false)
@@ -118,6 +118,19 @@ namespace Program.Tests
             Assert.NotEqual(0, DB_Helper.getInstance().getLastDataDownloadDate_mSec());
             COMPETITION_RANKS_TABLE rank = DB_Helper.getInstance().getCompetitionRanksByID("7");
             Assert.Equal((2, 2, "Test paper 7"), (rank.Rank, rank.NumOfParticipants, rank.Name));
+        }
+
+        [Fact]
+        public void Upload_RunsOffTheUiThread()
+        {
+            StartServer(null);
+            Activate();
+            AddScores();
+
+            new SyncData().fnUploadData(true);
+            for (int i = 0; i < 100 && DB_Helper.getInstance().getUnSyncedTestsScores().Count > 0; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Empty(DB_Helper.getInstance().getUnSyncedTestsScores());
         }
 
         [Fact]

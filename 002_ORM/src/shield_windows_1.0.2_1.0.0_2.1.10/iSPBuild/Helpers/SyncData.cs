@@ -29,7 +29,7 @@ namespace SHIELD.Helpers
 
                 if (span.TotalDays >= dataUploadMaxDays || IsForcedSync)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new System.Action(
+                    System.Threading.Tasks.Task.Run(new System.Action(
 
                     () =>
                     {
@@ -121,7 +121,7 @@ namespace SHIELD.Helpers
 
                 if (span.TotalDays >= dataDownoadMaxDays || IsForcedSync)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new System.Action(
+                    System.Threading.Tasks.Task.Run(new System.Action(
 
                         () =>
                         {
