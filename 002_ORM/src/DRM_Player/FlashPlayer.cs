@@ -460,6 +460,7 @@ namespace PELRARA
                 }
                 else
                 {
+                    if (kbh_HookProc != null && kbh_Handle == System.IntPtr.Zero) HookKeyboard();
                     RegisterHotKey();
                 }
             }
@@ -545,6 +546,7 @@ namespace PELRARA
                 if (kbh_Handle != System.IntPtr.Zero)
                 {
                     KeyboardHook.UnhookWindowsHookEx(kbh_Handle);
+                    kbh_Handle = System.IntPtr.Zero;
                 }
             }
             catch (Exception ex)
