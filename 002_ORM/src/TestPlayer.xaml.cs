@@ -270,6 +270,7 @@ namespace PELRARA
                 }
                 else
                 {
+                    if (kbh_HookProc != null && kbh_Handle == IntPtr.Zero) HookKeyboard();
                     RegisterHotKey();
                 }
 
@@ -2228,6 +2229,7 @@ namespace PELRARA
                 if (kbh_Handle != IntPtr.Zero)
                 {
                     KeyboardHook.UnhookWindowsHookEx(kbh_Handle);
+                    kbh_Handle = IntPtr.Zero;
                 }
             }
             catch (Exception ex)
