@@ -953,6 +953,11 @@ namespace PELRARA
                     }
                     popup.Close();
                     isPopUpActive = false;
+                    if (stopPreparingStream)
+                    {
+                        fnCloseServiceWorkersForOfflineStream();
+                        return;
+                    }
                     if (string.IsNullOrWhiteSpace(playerUrl) || string.IsNullOrWhiteSpace(fileUrl))
                     {
                         fnCloseServiceWorkersForOfflineStream();
