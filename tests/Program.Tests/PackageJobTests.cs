@@ -254,5 +254,20 @@ namespace Program.Tests
             Assert.False(db.SaveHierarchy(new List<Hierarchy>()));
             Assert.False(db.SaveQuestionAndOption(new List<SHIELD.QuestionBankHelpers.Question>(), Path.Combine(Root, ".QuestionBank"), 1));
         }
+
+        [Fact]
+        public void FolderListing_PutsANameBeforeTheLongerNamesItBegins()
+        {
+            IComparer<string> comparer = new NaturalSortComparer<string>(true);
+            Assert.Equal(new[] { "Chapter", "Chapter 2", "Chapter 10" }, new[] { "Chapter 10", "Chapter", "Chapter 2" }.OrderBy(n => n, comparer));
+        }
+
+        [Fact]
+        public void BrowserPlayers_BlockCtrlC_WhileNumLockIsOn()
+        {
+            bool isShortcut = false;
+            var numLockOn = (CefSharp.CefEventFlags)(1 << 8);
+            Assert.True(new CustomKeyboardHandler().OnPreKeyEvent(null, null, default(CefSharp.KeyType), 67, 0, CefSharp.CefEventFlags.ControlDown | numLockOn, false, ref isShortcut));
+        }
     }
 }
