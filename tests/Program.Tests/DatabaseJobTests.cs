@@ -85,5 +85,22 @@ namespace Program.Tests
             Assert.Null(Db.getStudentProfile());
             Assert.Empty(Db.getCompetitionRankForDashboard());
         }
+
+        [Fact]
+        public void OnlinePackage_Updates_ReportSuccessAndAreReadBack()
+        {
+            var online = new SHIELD.Helpers.TBL_ONLINE_PACKAGE { package_name = "Optics", package_base_url = "http://cdn.example/", package_url = "optics.zip", thumbnail = "o.png" };
+            Assert.True(Db.AddOnlinePackage(online));
+            online.thumbnail = "optics.png";
+            Assert.True(Db.UpdateOnlinePackage(online));
+            Assert.True(Db.updateOnlinePackageDownloadStatus("Optics", "Downloaded"));
+            Assert.True(Db.updateOnlinePackageLocalPath("Optics", Root));
+            Assert.True(Db.updateOnlinePackageLicenseKey("Optics", Code));
+            Assert.True(Db.updateOnlinePackageStreamAndDownload("Optics", "true", "false"));
+            var saved = Db.getOnlinePackageByName("Optics");
+            Assert.Equal(("optics.png", Root, Code), (saved.thumbnail, saved.PackageLocalPath, saved.LicenseKey));
+            Assert.True(Db.GetOnlinePackageStreamingOrDownloadAllowed("Optics", out bool stream, out bool download));
+            Assert.Equal((true, false), (stream, download));
+        }
     }
 }

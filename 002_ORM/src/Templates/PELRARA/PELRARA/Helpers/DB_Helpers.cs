@@ -279,6 +279,7 @@ namespace PELRARA
                 cmd.CommandText = cmdText;
                 cmd.CommandTimeout = 0;
                 cmd.ExecuteNonQuery();
+                retVal = true;
             }
             catch (Exception e)
             {
@@ -439,6 +440,7 @@ namespace PELRARA
                 cmd.CommandText = cmdText;
                 cmd.CommandTimeout = 0;
                 cmd.ExecuteNonQuery();
+                retVal = true;
             }
             catch (Exception e)
             {
@@ -469,6 +471,7 @@ namespace PELRARA
                 cmd.CommandText = cmdText;
                 cmd.CommandTimeout = 0;
                 cmd.ExecuteNonQuery();
+                retVal = true;
             }
             catch (Exception e)
             {
@@ -499,6 +502,7 @@ namespace PELRARA
                 cmd.CommandText = cmdText;
                 cmd.CommandTimeout = 0;
                 cmd.ExecuteNonQuery();
+                retVal = true;
             }
             catch (Exception e)
             {
@@ -530,6 +534,7 @@ namespace PELRARA
                 cmd.CommandText = cmdText;
                 cmd.CommandTimeout = 0;
                 cmd.ExecuteNonQuery();
+                retVal = true;
             }
             catch (Exception e)
             {
