@@ -182,6 +182,37 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Removing_APackageWhoseNameHasAnApostropheOrAnUnderscore_DropsItsRowAndItsMediaOnly()
+        {
+            Assert.True(Db.insertTokenDetails(Token, DecrypterFiles.SecKey, Code));
+            foreach (string name in new[] { "Rahul's_Maths", "Rahul'sXMaths" })
+            {
+                Record(name, "StartDate:" + (Now - Day) + "-ExpiryDate:" + (Now + Day));
+                Assert.True(Db.addMediaItemToDB(new MediaRecord { filePath = "\\" + name + "\\lesson1.eum", title = "lesson1.eum", thumbname = "", key = Utils.GetMACAddress(), token = Token, enabled = true, PackageID = -1 }));
+            }
+
+            Assert.True(Db.deletePackageAndMedia("Rahul's_Maths", Root));
+            Assert.Equal("Rahul'sXMaths", Db.getImportedPackagesList().Single().getName());
+            Assert.Equal((false, true), (Db.isMediaExists("\\Rahul's_Maths\\lesson1.eum"), Db.isMediaExists("\\Rahul'sXMaths\\lesson1.eum")));
+            Assert.True(Db.fnDeletePackage("Rahul'sXMaths", Root));
+            Assert.Empty(Db.getImportedPackagesList());
+        }
+
+        [Fact]
+        public void MovedPackage_IsFoundByNameAtItsNewPath()
+        {
+            Assert.True(Db.insertTokenDetails(Token, DecrypterFiles.SecKey, Code));
+            Record(Pkg, "StartDate:" + (Now - Day) + "-ExpiryDate:" + (Now + Day));
+            Record("Chemistry", "StartDate:" + (Now - Day) + "-ExpiryDate:" + (Now + Day));
+            string moved = Path.Combine(DataHome, "moved");
+
+            Assert.True(Db.UpdatePackagePathDB(Pkg, moved));
+            Package package = Db.getPackageFromDB(Pkg);
+            Assert.Equal((Pkg, moved), (package.getName(), package.getPath()));
+            Assert.Equal(Root, Db.getPackageFromDB("Chemistry").getPath());
+        }
+
+        [Fact]
         public void ReadingProgress_IsSavedReadBackAndShownOnTheDashboardAndByMediaType()
         {
             Import(Now - Day, Now + 30 * Day);

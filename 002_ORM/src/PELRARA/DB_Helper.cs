@@ -366,7 +366,7 @@ namespace PELRARA
                 connection.Open();
                 if (this.isPackageNameExists(pkgName))
                 {
-                    string query = "UPDATE " + IMPORTED_PACKAGES_TABLE_NAME + " SET " + Package.COLUMN_NAMES.PATH + " = \"" + EscapeSqlValue(path.ToString(), "\"") + "\" WHERE " + Package.COLUMN_NAMES.NAME + "=\"" + EscapeSqlValue(pkgName, "\"") + "\" AND " + Package.COLUMN_NAMES.PATH + "=\"" + EscapeSqlValue(path, "\"") + "\";";
+                    string query = "UPDATE " + IMPORTED_PACKAGES_TABLE_NAME + " SET " + Package.COLUMN_NAMES.PATH + " = \"" + EscapeSqlValue(path.ToString(), "\"") + "\" WHERE " + Package.COLUMN_NAMES.NAME + "=\"" + EscapeSqlValue(pkgName, "\"") + "\";";
                     cmd = connection.CreateCommand();
                     cmd.CommandText = query;
                     cmd.CommandTimeout = 0;
@@ -395,7 +395,7 @@ namespace PELRARA
             {
                 connection = new SQLiteConnection(this.ConnectionString2);
                 connection.Open();
-                string query = "SELECT * FROM " + IMPORTED_PACKAGES_TABLE_NAME + ";";
+                string query = "SELECT * FROM " + IMPORTED_PACKAGES_TABLE_NAME + " WHERE " + Package.COLUMN_NAMES.NAME + "='" + EscapeSqlValue(name, "'") + "';";
                 cmd = connection.CreateCommand();
                 cmd.CommandText = query;
                 cmd.CommandTimeout = 0;

@@ -27,9 +27,9 @@ namespace PELRARA
             try
             {
 
-                string sql1 = "DELETE FROM " + MEDIA_TABLE_NAME + " WHERE " + MediaRecord.FILENAME + " LIKE \"\\" + name.Replace("'", "''").Replace("\"", "\"\"") + "\\%\";";
+                string sql1 = "DELETE FROM " + MEDIA_TABLE_NAME + " WHERE " + MediaRecord.FILENAME + " LIKE '\\" + name.Replace("'", "''").Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "\\%' ESCAPE '!';";
                 string sql1_ = "DELETE FROM " + TOKENS_TABLE_NAME + " where packageId in (select ID from "+IMPORTED_PACKAGES_TABLE_NAME+" where "+Package.COLUMN_NAMES.NAME+" = '" + name.Replace("'", "''") + "' and "+Package.COLUMN_NAMES.PATH+" = '"+pkgPath.Replace("'", "''")+"')";
-                string sql2 = "DELETE FROM " + IMPORTED_PACKAGES_TABLE_NAME + " WHERE " + Package.COLUMN_NAMES.NAME + " = \"" + name.Replace("'", "''").Replace("\"", "\"\"") + "\" AND "+Package.COLUMN_NAMES.PATH+"=\""+pkgPath.Replace("'", "''").Replace("\"", "\"\"")+"\"";
+                string sql2 = "DELETE FROM " + IMPORTED_PACKAGES_TABLE_NAME + " WHERE " + Package.COLUMN_NAMES.NAME + " = '" + name.Replace("'", "''") + "' AND "+Package.COLUMN_NAMES.PATH+"='"+pkgPath.Replace("'", "''")+"'";
 
 
                 m_dbConnection = new SQLiteConnection(ConnectionString2);
@@ -70,8 +70,8 @@ namespace PELRARA
             SQLiteCommand command = null;
             try
             {
-                string sql1 = "delete from " + MEDIA_TABLE_NAME + " where " + MediaRecord.FILENAME + " = \"" + name.Replace("'", "''").Replace("\"", "\"\"") + "\";";
-                string sql2 = "delete from " + IMPORTED_PACKAGES_TABLE_NAME + " where " + Package.COLUMN_NAMES.NAME + " = \"" + name.Replace("'", "''").Replace("\"", "\"\"") + "\";";
+                string sql1 = "delete from " + MEDIA_TABLE_NAME + " where " + MediaRecord.FILENAME + " = '" + name.Replace("'", "''") + "';";
+                string sql2 = "delete from " + IMPORTED_PACKAGES_TABLE_NAME + " where " + Package.COLUMN_NAMES.NAME + " = '" + name.Replace("'", "''") + "';";
                 m_dbConnection = new SQLiteConnection(ConnectionString2);
                 m_dbConnection.Open(); 
                 
@@ -682,7 +682,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
             }
@@ -713,7 +713,7 @@ namespace PELRARA
             }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
 
@@ -727,7 +727,7 @@ namespace PELRARA
             }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
 
@@ -743,7 +743,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString());
             }
 
@@ -758,7 +758,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString());
             }
 
@@ -773,7 +773,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString());
             }
 
@@ -818,7 +818,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
@@ -855,7 +855,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
@@ -890,7 +890,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
@@ -925,7 +925,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
@@ -957,7 +957,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
-                command.Transaction.Rollback();
+                command?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
@@ -988,7 +988,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
@@ -1029,7 +1029,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
@@ -1123,7 +1123,7 @@ namespace PELRARA
                 }
                 catch (Exception ex)
                 {
-                    command.Transaction.Rollback();
+                    command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
                 }
                 finally
