@@ -36,7 +36,7 @@ namespace PELRARA
         private string loginID;
         private bool launchDashboard;
         private string password;
-        private readonly string finalProfilPicPath = "";
+        private string finalProfilPicPath = "";
         StudentProfile profile;
         ProgressBar pb;
         public static bool isPopUpActive = false;
@@ -91,6 +91,11 @@ namespace PELRARA
                             worker.DoWork += utls.callWebService;
                             worker.RunWorkerCompleted += worker_GetProfileCompleted;
                             worker.RunWorkerAsync(URL);
+                        }
+                        else
+                        {
+                            pb.Close();
+                            isPopUpActive = false;
                         }
                     }
                     else
@@ -233,7 +238,7 @@ namespace PELRARA
                     return;
                 }
 
-                if (!Regex.IsMatch(txtEmail.Text, @"^((([\w]+\.[\w]+)+)|([\w]+))@(([\w]+\.)+)([A-Za-z]{1,3})$"))
+                if (!Regex.IsMatch(txtEmail.Text, @"^((([\w]+\.[\w]+)+)|([\w]+))@(([\w-]+\.)+)([A-Za-z]+)$"))
                 {
                     Utils.ErrorDialog("Invalid", "Please input valid email address.");
                     return;
@@ -256,10 +261,10 @@ namespace PELRARA
                 }
 
                 string strUrlParameters = "StudentLoginId=" + profile.getLoginID()
-                                        + "&StudentName=" + stuName
-                                        + "&StudentEmail=" + stuEmail
-                                        + "&StudentMobileNo=" + stuMobNo
-                                        + "&ProfilePic=" + encodedImage;
+                                        + "&StudentName=" + java.net.URLEncoder.encode(stuName, "UTF-8")
+                                        + "&StudentEmail=" + java.net.URLEncoder.encode(stuEmail, "UTF-8")
+                                        + "&StudentMobileNo=" + java.net.URLEncoder.encode(stuMobNo, "UTF-8")
+                                        + "&ProfilePic=" + java.net.URLEncoder.encode(encodedImage, "UTF-8");
                 Utils utls = new Utils();
                 SHIELD.ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
 
@@ -426,12 +431,13 @@ namespace PELRARA
                     File.Delete(storeImgPath);
                 }
                 File.Copy(dlg.FileName, storeImgPath);
+                finalProfilPicPath = System.IO.Path.Combine(destDirName, "profile_pic.png");
                 if (File.Exists(finalProfilPicPath))
                 {
                     File.Delete(finalProfilPicPath);
                 }
                 Utils.ResizeImage(storeImgPath, finalProfilPicPath, 256, 256);
-                imgProfilePicture.Source = new BitmapImage(new Uri(appPath));
+                imgProfilePicture.Source = new BitmapImage(new Uri(finalProfilPicPath));
                 File.Delete(storeImgPath);
             }
             catch (Exception ex)
