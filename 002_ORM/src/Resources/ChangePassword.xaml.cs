@@ -119,7 +119,7 @@ namespace PELRARA
             }
             catch(Exception ex)
             {
-     
+                MessageBox.Show("Something is gone wrong", "Warning", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace PELRARA
                     Utils.ErrorDialog("Invalid", "Please fill in the details.");
                     return;
                }
-               else if (!System.Text.RegularExpressions.Regex.IsMatch(txtEmailId.Text, @"^((([\w]+\.[\w]+)+)|([\w]+))@(([\w]+\.)+)([A-Za-z]{1,3})$"))
+               else if (!System.Text.RegularExpressions.Regex.IsMatch(txtEmailId.Text, @"^((([\w]+\.[\w]+)+)|([\w]+))@(([\w-]+\.)+)([A-Za-z]+)$"))
                {
                     Utils.ErrorDialog("Invalid", "Please input a valid email address.");
                     return;
@@ -102,7 +102,9 @@ namespace PELRARA
                     }
                }
                catch (Exception)
-               { }
+               {
+                    MessageBox.Show("Something is gone wrong");
+               }
           }
 
           private void BtnResetPassword_Click(object sender, RoutedEventArgs e)
@@ -196,7 +198,9 @@ namespace PELRARA
                     }
                }
                catch (Exception)
-               { }
+               {
+                    MessageBox.Show("Something is gone wrong", "Warning", MessageBoxButton.OK, MessageBoxImage.Error);
+               }
           }
      }
 }
