@@ -384,7 +384,7 @@ namespace PELRARA
                         if (result == MessageBoxResult.OK)
                         {
                             String path = System.IO.Path.Combine(new string[] { ResultOK });
-                            System.Diagnostics.Process.Start(path, "–s –v –qn");
+                            System.Diagnostics.Process.Start(path, "-s -v -qn");
                             System.Windows.Application.Current.Shutdown();
                         }
                     }

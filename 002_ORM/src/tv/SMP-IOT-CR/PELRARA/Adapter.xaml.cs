@@ -128,7 +128,7 @@ namespace PELRARA
                     if (dlgResult == MessageBoxResult.OK)
                     {
                         string str = Path.Combine(new string[] { result });
-                        Process.Start(str, "–s –v –qn");
+                        Process.Start(str, "-s -v -qn");
                         Application.Current.Shutdown();
                     }
                 }
