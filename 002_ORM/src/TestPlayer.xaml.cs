@@ -454,6 +454,7 @@ namespace PELRARA
                 else
                 {
                     MessageBox.Show("Test Paper is not valid.");
+                    IsTestRunning = false;
                     this.Close();
                 }
             }
@@ -599,6 +600,7 @@ namespace PELRARA
                 else
                 {
                     MessageBox.Show("Test is Expired.", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
+                    IsTestRunning = false;
                     this.Close();
                 }
             }
@@ -1805,7 +1807,7 @@ namespace PELRARA
                             t.Status = 3;
                             t.AttemptedCount = 1;
                         }
-                        t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => item.Answer == item.UserAnswer).Sum(item => (-Convert.ToDouble(item.NegativeMarks) + Convert.ToDouble(item.MaxMarks)));
+                        t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => !string.IsNullOrEmpty(item.UserAnswer)).Sum(item => item.Answer == item.UserAnswer ? Convert.ToDouble(item.MaxMarks) : -Convert.ToDouble(item.NegativeMarks));
 
                         qs = DB_Helper.getInstance().addTestToDB(t);
                     }
@@ -1830,7 +1832,7 @@ namespace PELRARA
                             t.AttemptedCount++;
                         }
 
-                        t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => item.Answer == item.UserAnswer).Sum(item => (-Convert.ToDouble(item.NegativeMarks) + Convert.ToDouble(item.MaxMarks)));
+                        t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => !string.IsNullOrEmpty(item.UserAnswer)).Sum(item => item.Answer == item.UserAnswer ? Convert.ToDouble(item.MaxMarks) : -Convert.ToDouble(item.NegativeMarks));
 
                         qs = DB_Helper.getInstance().UpdateTest(t);
                     }
@@ -2054,7 +2056,7 @@ namespace PELRARA
             {
                 int correctCount = objTest.Tests.TestPaper.Questions.Question.Where(item => item.Answer == item.UserAnswer).Count();
                 float totalMarks = (float)Convert.ToDouble(objTest.Tests.TestPaper.TotalMarks);
-                float scored = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => item.Answer == item.UserAnswer).Sum(item => (-Convert.ToDouble(item.NegativeMarks) + Convert.ToDouble(item.MaxMarks)));
+                float scored = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => !string.IsNullOrEmpty(item.UserAnswer)).Sum(item => item.Answer == item.UserAnswer ? Convert.ToDouble(item.MaxMarks) : -Convert.ToDouble(item.NegativeMarks));
 
                 objTestResults = new TestResults(TotalQuestionCount, correctCount, totalMarks, scored);
                 objTestResults.btnExit.Click += (a, b) =>

@@ -455,6 +455,12 @@ namespace SHIELD
                                         AR2++;
                                     else if (AR3 <= AR1 && AR3 <= AR2 && ipHard >= Math.Min(ipEasy, ipMedium))
                                         AR3++;
+                                    else if (ipEasy >= ipMedium && ipEasy >= ipHard)
+                                        AR1++;
+                                    else if (ipMedium >= ipHard)
+                                        AR2++;
+                                    else
+                                        AR3++;
                                 }
 
                                 FinalRequiredQuestionsCount = AR1 + AR2 + AR3;
@@ -553,7 +559,7 @@ namespace SHIELD
                         }
 
                         finalQsns.AddRange(distinctFilter.Where(x => x.DifficultyLevel == 1) //EASY
-                                  .OrderBy(x => true)
+                                  .OrderBy(x => Guid.NewGuid())
                                   .Take(AR1)
                                   .ToList<QUESTION_BANK_TABLE>()
                                   .OrderBy(
@@ -562,7 +568,7 @@ namespace SHIELD
                                   .Take(AR1));
 
                         finalQsns.AddRange(distinctFilter.Where(x => x.DifficultyLevel == 2) //MEDIUM
-                                      .OrderBy(x => true)
+                                      .OrderBy(x => Guid.NewGuid())
                                       .Take(AR2)
                                       .ToList<QUESTION_BANK_TABLE>()
                                       .OrderBy(
@@ -571,7 +577,7 @@ namespace SHIELD
                                       .Take(AR2));
 
                         finalQsns.AddRange(distinctFilter.Where(x => x.DifficultyLevel == 3) //HARD
-                                               .OrderBy(x => true)
+                                               .OrderBy(x => Guid.NewGuid())
                                                .Take(AR3)
                                                .ToList<QUESTION_BANK_TABLE>()
                                                .OrderBy(
