@@ -88,6 +88,15 @@ namespace javax.crypto
             mode = opmode;
         }
 
+        public byte[] doFinal(byte[] input, int inputOffset, int inputLen)
+        {
+            if (input == null) throw new java.lang.IllegalArgumentException("Null input buffer");
+            java.io.InputStream.CheckRange(input, inputOffset, inputLen);
+            byte[] part = new byte[inputLen];
+            System.Array.Copy(input, inputOffset, part, 0, inputLen);
+            return doFinal(part);
+        }
+
         public byte[] doFinal(byte[] input)
         {
             if (key == null) throw new java.lang.IllegalStateException("Cipher not initialized");

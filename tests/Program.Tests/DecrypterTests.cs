@@ -22,21 +22,24 @@ namespace Program.Tests
 
         public static byte[] Thumbnail() => new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 1, 2, 3 };
 
-        /// <summary>Each 48-byte piece of the content as one AES/ECB/PKCS5 block of BlockSize bytes, with the security key.</summary>
-        public static byte[][] EncryptedBlocks(byte[] content)
+        /// <summary>A content whose last piece is shorter than 48 bytes: its block is shorter than BlockSize.</summary>
+        public static byte[] ShortEndedContent() => Content().Concat(new byte[] { 1, 2, 3, 4, 5 }).ToArray();
+
+        /// <summary>Each 48-byte piece of the content (the last may be shorter) as one AES/ECB/PKCS5 block, with the key.</summary>
+        public static byte[][] EncryptedBlocks(byte[] content, string secKey = SecKey)
         {
             using (var aes = Aes.Create())
             {
                 aes.Mode = CipherMode.ECB;
                 aes.Padding = PaddingMode.PKCS7;
-                aes.Key = Enumerable.Range(0, 16).Select(i => Convert.ToByte(SecKey.Substring(2 * i, 2), 16)).ToArray();
-                return Enumerable.Range(0, content.Length / 48)
-                    .Select(i => aes.CreateEncryptor().TransformFinalBlock(content, i * 48, 48)).ToArray();
+                aes.Key = Enumerable.Range(0, 16).Select(i => Convert.ToByte(secKey.Substring(2 * i, 2), 16)).ToArray();
+                return Enumerable.Range(0, (content.Length + 47) / 48)
+                    .Select(i => aes.CreateEncryptor().TransformFinalBlock(content, i * 48, Math.Min(48, content.Length - i * 48))).ToArray();
             }
         }
 
         /// <summary>An original package file: "*=-", L, "title;thumbSize;token;blockSize", thumbnail, blocks behind per-block headers.</summary>
-        public static string WriteOriginal(string dir, string name, string title)
+        public static string WriteOriginal(string dir, string name, string title, byte[] content = null)
         {
             var ms = new MemoryStream();
             byte[] header = Encoding.ASCII.GetBytes(title + ";" + Thumbnail().Length + ";" + PkgToken + ";" + BlockSize);
@@ -44,7 +47,7 @@ namespace Program.Tests
             ms.WriteByte((byte)header.Length);
             ms.Write(header, 0, header.Length);
             ms.Write(Thumbnail(), 0, Thumbnail().Length);
-            foreach (byte[] block in EncryptedBlocks(Content()))
+            foreach (byte[] block in EncryptedBlocks(content ?? Content()))
             {
                 ms.Write(Enumerable.Repeat((byte)0xEE, Constants.FILE_HEADER_SIZE).ToArray(), 0, Constants.FILE_HEADER_SIZE);
                 ms.Write(block, 0, block.Length);
@@ -55,14 +58,14 @@ namespace Program.Tests
         }
 
         /// <summary>A "*=/" file: header AES with the common key, blocks with the security key and no MAC.</summary>
-        public static string WriteCommonHeaderFile(string dir, string name)
+        public static string WriteCommonHeaderFile(string dir, string name, byte[] content = null)
         {
             var ms = new MemoryStream();
             byte[] header = Utils.commonEncryptionToBytes("Lesson2;0;" + PkgToken + ";" + BlockSize);
             ms.Write(Encoding.ASCII.GetBytes("*=/"), 0, 3);
             ms.WriteByte((byte)header.Length);
             ms.Write(header, 0, header.Length);
-            foreach (byte[] block in EncryptedBlocks(Content())) ms.Write(block, 0, block.Length);
+            foreach (byte[] block in EncryptedBlocks(content ?? Content())) ms.Write(block, 0, block.Length);
             string path = Path.Combine(dir, name);
             File.WriteAllBytes(path, ms.ToArray());
             return path;
@@ -133,6 +136,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void StartReEncryption_KeepsAShortLastBlockAsItIs_AndDecryptFileGivesItBack()
+        {
+            string dir = NewDir();
+            string path = DecrypterFiles.WriteOriginal(dir, "lesson1.eum", "Lesson1", DecrypterFiles.ShortEndedContent());
+
+            Assert.Equal(1, DecrypterFiles.NewConvertAndAdd(dir).startReEncryption(DecrypterFiles.Mac, path, DecrypterFiles.PkgToken, null));
+
+            string header = "Lesson1;" + DecrypterFiles.PkgToken + ";" + DecrypterFiles.BlockSize;
+            Assert.Equal(4 + header.Length + 3 * DecrypterFiles.BlockSize + 16, new FileInfo(path).Length);
+            java.io.File file = new DecryptAndPlay(path).decryptFile(Path.Combine(dir, "out.mp4"), DecrypterFiles.SecKey, DecrypterFiles.Mac, DecrypterFiles.Mac);
+            Assert.Equal(DecrypterFiles.ShortEndedContent(), File.ReadAllBytes(file.getAbsolutePath()));
+        }
+
+        [Fact]
         public void StartReEncryption_RefusesATokenThatIsNotTheFiles_AndLeavesTheFileAsItWas()
         {
             string dir = NewDir();
@@ -166,6 +183,9 @@ namespace Program.Tests
             string common = DecrypterFiles.WriteCommonHeaderFile(dir, "lesson2.eum");
             java.io.File file = new DecryptAndPlay(common).decryptFile(Path.Combine(dir, "out2.mp4"), DecrypterFiles.SecKey, DecrypterFiles.Mac, DecrypterFiles.Mac);
             Assert.Equal(DecrypterFiles.Content(), File.ReadAllBytes(file.getAbsolutePath()));
+            string shortEnded = DecrypterFiles.WriteCommonHeaderFile(dir, "lesson3.eum", DecrypterFiles.ShortEndedContent());
+            file = new DecryptAndPlay(shortEnded).decryptFile(Path.Combine(dir, "out5.mp4"), DecrypterFiles.SecKey, DecrypterFiles.Mac, DecrypterFiles.Mac);
+            Assert.Equal(DecrypterFiles.ShortEndedContent(), File.ReadAllBytes(file.getAbsolutePath()));
 
             string unknown = Path.Combine(dir, "plain.eum");
             File.WriteAllBytes(unknown, Encoding.ASCII.GetBytes("ID3 not a package file"));
@@ -204,6 +224,18 @@ namespace Program.Tests
             Assert.True(ConvertAndAdd.setPkgValidity(dir, DecrypterFiles.SecKey)); // the conf now holds the activation dates
             Assert.Equal(start.ToString(), ConvertAndAdd.getStartDate());
             Assert.Equal(expiryMillis, ConvertAndAdd.getExpiryDate());
+        }
+
+        [Fact]
+        public void AKeyWithAHighOrAZeroFirstByte_ReadsThePackageConfiguration()
+        {
+            string dir = NewDir();
+            foreach (string secKey in new[] { "9A7E151628AED2A6ABF7158809CF4F3C", "007E151628AED2A6ABF7158809CF4F3C" })
+            {
+                File.WriteAllBytes(Path.Combine(dir, "conf"), DecrypterFiles.EncryptedBlocks(Encoding.ASCII.GetBytes("NoExpiry:0"), secKey)[0]);
+                Assert.Equal("NoExpiry:0", Decrypter.getConfiguration(dir, secKey));
+                Assert.True(ConvertAndAdd.setPkgValidity(dir, secKey));
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using IKVM.Runtime;
 using zenmelor.decrypter.utils;
 
@@ -193,7 +194,7 @@ namespace zenmelor.decrypter
 							{
 								block[i] = (byte)(block[i] ^ java.lang.String.instancehelper_charAt(macAddress, i));
 							}
-							bufferedOutputStream.write(block, 0, blockSize);
+							bufferedOutputStream.write(block, 0, readCount);
 						}
 						if (!conversionStopped)
 						{
@@ -279,7 +280,7 @@ namespace zenmelor.decrypter
 				byte[] array = new byte[(int)file.length()];
 				fileInputStream.read(array);
 				fileInputStream.close();
-				byte[] key = new java.math.BigInteger(secKey, 16).toByteArray();
+				byte[] key = Enumerable.Range(0, secKey.Length / 2).Select(x => Convert.ToByte(secKey.Substring(x * 2, 2), 16)).ToArray();
 				javax.crypto.spec.SecretKeySpec secretKeySpec = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				javax.crypto.Cipher cipher = javax.crypto.Cipher.getInstance("AES");
 				cipher.init(2, secretKeySpec);
@@ -409,7 +410,7 @@ namespace zenmelor.decrypter
 				instance.@set(5, instance.@get(5) - 1);
 				setExpiryDate(new java.lang.StringBuilder().append(instance.getTimeInMillis()).toString());
 				text = new java.lang.StringBuilder().append(text).append("-ExpiryDate:").append(instance.getTimeInMillis()).toString();
-				byte[] key = new java.math.BigInteger(secKey, 16).toByteArray();
+				byte[] key = Enumerable.Range(0, secKey.Length / 2).Select(x => Convert.ToByte(secKey.Substring(x * 2, 2), 16)).ToArray();
 				javax.crypto.spec.SecretKeySpec secretKey = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				writePackageConfiguration(text, ROOT_DIR, secretKey);
 				return true;
@@ -498,7 +499,7 @@ namespace zenmelor.decrypter
 					file.delete();
 				}
 				file.createNewFile();
-				byte[] key = new java.math.BigInteger(secretKeyStr, 16).toByteArray();
+				byte[] key = Enumerable.Range(0, secretKeyStr.Length / 2).Select(x => Convert.ToByte(secretKeyStr.Substring(x * 2, 2), 16)).ToArray();
 				javax.crypto.spec.SecretKeySpec secretKey = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				byte[] array = encryptDoCrypto(confContent, secretKey);
 				java.io.FileOutputStream fileOutputStream = new java.io.FileOutputStream(file);

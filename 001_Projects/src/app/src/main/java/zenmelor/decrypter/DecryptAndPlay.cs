@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using java.io;
 using java.math;
@@ -156,7 +157,7 @@ namespace zenmelor.decrypter
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
-                    byte[] key = new BigInteger(securityKey, 16).toByteArray();
+                    byte[] key = Enumerable.Range(0, securityKey.Length / 2).Select(x => System.Convert.ToByte(securityKey.Substring(x * 2, 2), 16)).ToArray();
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);
@@ -196,7 +197,7 @@ namespace zenmelor.decrypter
                             }
 
 
-                            bytes = cipher.doFinal(buffer);
+                            bytes = cipher.doFinal(buffer, 0, c);
                         }
                     }
                     bout.flush();
@@ -249,7 +250,7 @@ namespace zenmelor.decrypter
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
-                    byte[] key = new BigInteger(securityKey, 16).toByteArray();
+                    byte[] key = Enumerable.Range(0, securityKey.Length / 2).Select(x => System.Convert.ToByte(securityKey.Substring(x * 2, 2), 16)).ToArray();
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);
@@ -281,7 +282,7 @@ namespace zenmelor.decrypter
                                 bout.write(bytes, 0, bytes.Length);
                             }                 
 
-                            bytes = cipher.doFinal(buffer);
+                            bytes = cipher.doFinal(buffer, 0, c);
                         }
                     }
                     bout.flush();
