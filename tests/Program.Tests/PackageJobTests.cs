@@ -201,6 +201,25 @@ namespace Program.Tests
             Assert.True(Db.saveFileReadingStatus(Lesson, 100, 100));        // read to the end
             Assert.Equal((0, 100), (Db.getFileReviewCount(Lesson), Db.getReadingProgressForDashboard()));
             Assert.Equal("100", Db.getMediaTypeWiseProgress("AUDIOs").Single().pValue);
+
+            const string lesson2 = "\\" + Pkg + "\\lesson2.eum";           // closed before its length was known
+            Assert.True(Db.addMediaItemToDB(new MediaRecord { filePath = lesson2, title = "Lesson2", thumbname = "", key = Utils.GetMACAddress(null), token = Token, enabled = true, PackageID = -1 }));
+            Assert.True(Db.saveFileReadingStatus(lesson2, 0, 0));
+            Assert.Equal(50, Db.getReadingProgressForDashboard());
+            Assert.Equal("50", Db.getMediaTypeWiseProgress().Single(p => p.pType == "AUDIOs").pValue);
+        }
+
+        [Fact]
+        public void Hierarchy_KeepsSavedNamesUnlessOverwritten_AndABatchWithABadRowSavesNothing()
+        {
+            Import(Now - Day, Now + 30 * Day);
+            Assert.True(Db.SaveCompany(Xml<CompanyInfo>("CompanyInfo", Rows("CompanyInfo", "Company", "Id,Name", "1,Renamed")).Company, false));
+            Assert.Equal("Board", Db.getCompany("1").Name);
+
+            Assert.False(Db.SaveCompany(Xml<CompanyInfo>("CompanyInfo", Rows("CompanyInfo", "Company", "Id,Name", "2,Council", ",Unnamed")).Company));
+            Assert.Null(Db.getCompany("2"));
+            Assert.False(Db.SaveCompetition(Xml<CompetitionInfo>("CompetitionInfo", Rows("CompetitionInfo", "Competition", "Id,Name,Company_id", "11,NEET,1", ",Unnamed,1")).Competition));
+            Assert.Null(Db.getCompetition("11"));
         }
 
         [Fact]

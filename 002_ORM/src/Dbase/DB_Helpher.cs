@@ -66,6 +66,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {
@@ -97,6 +98,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {
@@ -528,7 +530,14 @@ namespace PELRARA
                         }
                         else
                         {
-                            query2 = "update " + sCOMPANY_TABLE + " SET " + COMPANY_TABLE.COLUMN_NAMES.Name + "='" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
+                            if (overrite)
+                            {
+                                query2 = "update " + sCOMPANY_TABLE + " SET " + COMPANY_TABLE.COLUMN_NAMES.Name + "='" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
+                            }
+                            else
+                            {
+                                query2 = "select 1";
+                            }
                         }
                         mycommand.CommandText = query2;
                         mycommand.CommandTimeout = 0;
@@ -536,6 +545,7 @@ namespace PELRARA
                     }
                     catch (Exception exC)
                     {
+                        throw;
                     }
                 }
                 mycommand.Transaction.Commit();
@@ -543,7 +553,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
-                mycommand.Transaction.Rollback();
+                mycommand?.Transaction?.Rollback();
             }
             finally
             {
@@ -742,6 +752,7 @@ namespace PELRARA
                     }
                     catch (Exception exC)
                     {
+                        throw;
                     }
                 }
                 mycommand.Transaction.Commit();
@@ -749,7 +760,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
-                mycommand.Transaction.Rollback();
+                mycommand?.Transaction?.Rollback();
             }
             finally
             {
@@ -814,6 +825,7 @@ namespace PELRARA
                     }
                     catch (Exception exC)
                     {
+                        throw;
                     }
                 }
                 mycommand2.Transaction.Commit();
@@ -821,7 +833,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
-                mycommand2.Transaction.Rollback();
+                mycommand2?.Transaction?.Rollback();
                 Utils.LogFile(exC.Message, exC.ToString(), "");
                 return false;
             }

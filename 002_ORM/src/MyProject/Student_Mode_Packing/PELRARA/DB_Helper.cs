@@ -159,13 +159,14 @@ namespace PELRARA {
             sql_cmd.ExecuteNonQuery();
           }
           catch (Exception exsuper) {
+            throw;
           }
         }
         sql_cmd.Transaction.Commit();
         return true;
       }
       catch (Exception ex) {
-        sql_cmd.Transaction.Rollback();
+        sql_cmd?.Transaction?.Rollback();
         Utils.LogFile(ex.Message, ex.ToString());
         return false;
       }
@@ -533,7 +534,7 @@ namespace PELRARA {
           int ReviewCount = Convert.ToInt32(string.IsNullOrEmpty(Convert.ToString(sqlite_dtreader["ReviewCount"])) ? 0 : sqlite_dtreader["ReviewCount"]);
           if (ReviewCount > ReviewCount_L)
             CompletedDuration = TotalDuration;
-          AvgScore += (CompletedDuration * 100) / TotalDuration;
+          AvgScore += TotalDuration != 0 ? (CompletedDuration * 100) / TotalDuration : 0;
         }
         sqlite_dtreader.Close();
         return AvgScore / RecCount;
@@ -581,7 +582,7 @@ namespace PELRARA {
 
         List<MediaRecord> VideoList = new List<MediaRecord>();
         VideoList = LARecords.Where(x => x.filePath.Substring(x.filePath.LastIndexOf(".") + 1).ToLower().Trim() == "eub").ToList();
-        int Avg_V = VideoList.Sum(x => ((x.completedDuration * 100) / x.totalDuration));
+        int Avg_V = VideoList.Sum(x => (x.totalDuration != 0 ? (x.completedDuration * 100) / x.totalDuration : 0));
         list_PM.Add(new SHIELD.ProgressModel() {
           pTitle = "VIDEOs",
           pType = "VIDEOs",
@@ -590,7 +591,7 @@ namespace PELRARA {
 
         List<MediaRecord> PdfList = new List<MediaRecord>();
         PdfList = LARecords.Where(x => x.filePath.Substring(x.filePath.LastIndexOf(".") + 1).ToLower().Trim() == "epd").ToList();
-        int Avg_P = PdfList.Sum(x => ((x.completedDuration * 100) / x.totalDuration));
+        int Avg_P = PdfList.Sum(x => (x.totalDuration != 0 ? (x.completedDuration * 100) / x.totalDuration : 0));
         list_PM.Add(new SHIELD.ProgressModel() {
           pTitle = "PDFs",
           pType = "PDFs",
@@ -599,7 +600,7 @@ namespace PELRARA {
 
         List<MediaRecord> SwfList = new List<MediaRecord>();
         SwfList = LARecords.Where(x => x.filePath.Substring(x.filePath.LastIndexOf(".") + 1).ToLower().Trim() == "ewf").ToList();
-        int Avg_S = SwfList.Sum(x => ((x.completedDuration * 100) / x.totalDuration));
+        int Avg_S = SwfList.Sum(x => (x.totalDuration != 0 ? (x.completedDuration * 100) / x.totalDuration : 0));
         list_PM.Add(new SHIELD.ProgressModel() {
           pTitle = "SWFs",
           pType = "SWFs",
@@ -608,7 +609,7 @@ namespace PELRARA {
 
         List<MediaRecord> EpubList = new List<MediaRecord>();
         EpubList = LARecords.Where(x => x.filePath.Substring(x.filePath.LastIndexOf(".") + 1).ToLower().Trim() == "epb").ToList();
-        int Avg_E = EpubList.Sum(x => ((x.completedDuration * 100) / x.totalDuration));
+        int Avg_E = EpubList.Sum(x => (x.totalDuration != 0 ? (x.completedDuration * 100) / x.totalDuration : 0));
         list_PM.Add(new SHIELD.ProgressModel() {
           pTitle = "EPUBs",
           pType = "EPUBs",
@@ -617,7 +618,7 @@ namespace PELRARA {
 
         List<MediaRecord> AudioList = new List<MediaRecord>();
         AudioList = LARecords.Where(x => x.filePath.Substring(x.filePath.LastIndexOf(".") + 1).ToLower().Trim() == "eum").ToList();
-        int Avg_A = AudioList.Sum(x => ((x.completedDuration * 100) / x.totalDuration));
+        int Avg_A = AudioList.Sum(x => (x.totalDuration != 0 ? (x.completedDuration * 100) / x.totalDuration : 0));
         list_PM.Add(new SHIELD.ProgressModel() {
           pTitle = "AUDIOs",
           pType = "AUDIOs",
