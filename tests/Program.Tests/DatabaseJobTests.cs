@@ -26,6 +26,8 @@ namespace Program.Tests
             Assert.True(Db.addMediaItemToDB(new MediaRecord { filePath = Lesson, title = "Lesson1", thumbname = "", key = Utils.GetMACAddress(), token = Token, enabled = true, PackageID = 1 }));
             Record(Pkg, "StartDate:" + (Now - Day) + "-ExpiryDate:" + (Now + Day));
             Assert.True(Db.saveFileReadingStatus(Lesson, 100, 40));
+            int id = Db.getPackageID(Pkg, Root);
+            Assert.True(Db.update_TOKENS_TABLE_PackageID_ByID(Db.getLastTokenID(), id));
             const string media = "filename, name, thumbname, key, token, enabled, TotalDuration, CompletedDuration, ReviewCount";
             Sql("DROP TABLE TBL_SCREEN_CAPTURE_APPS; DROP TABLE TBL_ONLINE_PACKAGES;"
                 + "CREATE TABLE M AS SELECT " + media + " FROM MEDIA_TABLE; DROP TABLE MEDIA_TABLE; CREATE TABLE MEDIA_TABLE (filename TEXT PRIMARY KEY, name TEXT,"
@@ -43,6 +45,7 @@ namespace Program.Tests
             Assert.Equal(DecrypterFiles.SecKey, Db.getSecurityKey(Token));
             Assert.Equal((Token, Utils.GetMACAddress()), (Db.getMediaRecord(Lesson).token, Db.getMediaRecord(Lesson).key));
             Assert.Equal(40, Db.getFileReadingStatus(Lesson).completedDuration);
+            Assert.Equal(id.ToString(), Convert.ToString(Sql("SELECT PackageID FROM MEDIA_TABLE")));   // the media rows join their package again
             Assert.Equal((Now + Day).ToString(), Db.getPackageFromDB(Pkg, Root).getExpiryDate());
             Assert.True(Db.IsDeviceEnabled());
         }

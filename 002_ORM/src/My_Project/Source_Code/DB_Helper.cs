@@ -790,7 +790,7 @@ namespace PELRARA
 				string updateCmd = " UPDATE " + MEDIA_TABLE_NAME + " SET " +
 					MediaRecord.Package_ID + "=? WHERE " +
 					MediaRecord.TOKEN + "=? AND " +
-					MediaRecord.Package_ID + "='-1'";
+					MediaRecord.Package_ID + " IN ('-1','0')";
 				sQLiteCommand.CommandText = updateCmd;
 				sQLiteCommand.CommandTimeout = 0;
 				SetQueryParameters(sQLiteCommand, PackageID, Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(token, currentMacAddress)));

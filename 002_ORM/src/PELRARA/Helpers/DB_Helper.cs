@@ -130,7 +130,7 @@ namespace PELRARA
                 }
                 catch (Exception e)
                 {
-
+                    Utils.LogFile(e.Message, e.ToString(), "");
                 }
             }
             else
@@ -283,6 +283,7 @@ namespace PELRARA
                         if (3.1f > dbVersion)
                         {
                             fnMedia_removePK_filename_addColumn_PackageID();
+                            updatePackageIDForMediaBasedOnToken_3_1();
                             fnOnlinePackage_AddColumn_DownloadAndStreamAllowed();
                         }
 
@@ -291,7 +292,7 @@ namespace PELRARA
                 }
                 catch (Exception e)
                 {
-
+                    Utils.LogFile(e.Message, e.ToString(), "");
                 }
             }
 
