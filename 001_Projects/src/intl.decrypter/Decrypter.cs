@@ -57,7 +57,7 @@ namespace zenmelor.decrypter
                 var keyBytes = new byte[(int) file.length()];
                 inputS.read(keyBytes);
                 inputS.close();
-                byte[] key = global::System.Linq.Enumerable.Range(0, secretKeyStr.Length / 2).Select(x => global::System.Convert.ToByte(secretKeyStr.Substring(x * 2, 2), 16)).ToArray();
+                byte[] key = Enumerable.Range(0, secretKeyStr.Length / 2).Select(x => global::System.Convert.ToByte(secretKeyStr.Substring(x * 2, 2), 16)).ToArray();
                 global::javax.crypto.spec.SecretKeySpec secretKeyS = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
                 global::javax.crypto.Cipher cipher = global::javax.crypto.Cipher.getInstance("AES");
                 cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeyS);

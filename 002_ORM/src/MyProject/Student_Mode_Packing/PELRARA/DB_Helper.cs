@@ -74,7 +74,7 @@ namespace PELRARA {
         return true;
       }
       catch (Exception ex) {
-        sql_cmd.Transaction.Rollback();
+        sql_cmd?.Transaction?.Rollback();
         Utils.LogFile(ex.Message, ex.ToString());
         return false;
       }
@@ -115,7 +115,7 @@ namespace PELRARA {
         return true;
       }
       catch (Exception ex) {
-        sql_cmd.Transaction.Rollback();
+        sql_cmd?.Transaction?.Rollback();
         Utils.LogFile(ex.Message, ex.ToString());
         return false;
       }
