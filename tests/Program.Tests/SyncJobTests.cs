@@ -128,7 +128,7 @@ namespace Program.Tests
             AddScores();
 
             new SyncData().fnUploadData(true);
-            for (int i = 0; i < 100 && DB_Helper.getInstance().getUnSyncedTestsScores().Count > 0; i++)
+            for (int i = 0; i < 100 && DB_Helper.getInstance().getLastDataUploadDate_mSec() == 0; i++)   // its last step
                 System.Threading.Thread.Sleep(100);
             Assert.Empty(DB_Helper.getInstance().getUnSyncedTestsScores());
         }
