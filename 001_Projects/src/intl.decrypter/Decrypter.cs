@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 
 namespace zenmelor.decrypter
@@ -57,7 +56,7 @@ namespace zenmelor.decrypter
                 var keyBytes = new byte[(int) file.length()];
                 inputS.read(keyBytes);
                 inputS.close();
-                byte[] key = Enumerable.Range(0, secretKeyStr.Length / 2).Select(x => global::System.Convert.ToByte(secretKeyStr.Substring(x * 2, 2), 16)).ToArray();
+                byte[] key = global::zenmelor.decrypter.utils.Utils.keyBytes(secretKeyStr);
                 global::javax.crypto.spec.SecretKeySpec secretKeyS = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
                 global::javax.crypto.Cipher cipher = global::javax.crypto.Cipher.getInstance("AES");
                 cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeyS);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using IKVM.Runtime;
 using zenmelor.decrypter.utils;
 
@@ -280,7 +279,7 @@ namespace zenmelor.decrypter
 				byte[] array = new byte[(int)file.length()];
 				fileInputStream.read(array);
 				fileInputStream.close();
-				byte[] key = Enumerable.Range(0, secKey.Length / 2).Select(x => Convert.ToByte(secKey.Substring(x * 2, 2), 16)).ToArray();
+				byte[] key = Utils.keyBytes(secKey);
 				javax.crypto.spec.SecretKeySpec secretKeySpec = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				javax.crypto.Cipher cipher = javax.crypto.Cipher.getInstance("AES");
 				cipher.init(2, secretKeySpec);
@@ -410,7 +409,7 @@ namespace zenmelor.decrypter
 				instance.@set(5, instance.@get(5) - 1);
 				setExpiryDate(new java.lang.StringBuilder().append(instance.getTimeInMillis()).toString());
 				text = new java.lang.StringBuilder().append(text).append("-ExpiryDate:").append(instance.getTimeInMillis()).toString();
-				byte[] key = Enumerable.Range(0, secKey.Length / 2).Select(x => Convert.ToByte(secKey.Substring(x * 2, 2), 16)).ToArray();
+				byte[] key = Utils.keyBytes(secKey);
 				javax.crypto.spec.SecretKeySpec secretKey = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				writePackageConfiguration(text, ROOT_DIR, secretKey);
 				return true;
@@ -499,7 +498,7 @@ namespace zenmelor.decrypter
 					file.delete();
 				}
 				file.createNewFile();
-				byte[] key = Enumerable.Range(0, secretKeyStr.Length / 2).Select(x => Convert.ToByte(secretKeyStr.Substring(x * 2, 2), 16)).ToArray();
+				byte[] key = Utils.keyBytes(secretKeyStr);
 				javax.crypto.spec.SecretKeySpec secretKey = new javax.crypto.spec.SecretKeySpec(key, "AES");
 				byte[] array = encryptDoCrypto(confContent, secretKey);
 				java.io.FileOutputStream fileOutputStream = new java.io.FileOutputStream(file);

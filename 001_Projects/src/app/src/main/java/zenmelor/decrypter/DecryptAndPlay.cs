@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using java.io;
 using java.math;
@@ -157,7 +156,7 @@ namespace zenmelor.decrypter
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
-                    byte[] key = Enumerable.Range(0, securityKey.Length / 2).Select(x => System.Convert.ToByte(securityKey.Substring(x * 2, 2), 16)).ToArray();
+                    byte[] key = Utils.keyBytes(securityKey);
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);
@@ -250,7 +249,7 @@ namespace zenmelor.decrypter
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
-                    byte[] key = Enumerable.Range(0, securityKey.Length / 2).Select(x => System.Convert.ToByte(securityKey.Substring(x * 2, 2), 16)).ToArray();
+                    byte[] key = Utils.keyBytes(securityKey);
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);

@@ -97,6 +97,15 @@ namespace zenmelor.decrypter.utils
             return "";
         }
 
+        /// <summary>The bytes of a hex key, two digits a byte: leading zero bytes kept, no sign byte added.</summary>
+        public static byte[] keyBytes(String hexKey)
+        {
+            byte[] key = new byte[hexKey.Length / 2];
+            for (int i = 0; i < key.Length; i++)
+                key[i] = Convert.ToByte(hexKey.Substring(i * 2, 2), 16);
+            return key;
+        }
+
         [Obsolete]
         public static String commonEncryptionToString(String str)
         {
