@@ -15,6 +15,6 @@ namespace zenmelor.decrypter
         public const int FILE_HEADER_SIZE = 16;
 
         /// <summary>The message of the last exception the decrypter met.</summary>
-        public static string str = "";
+        public static string lastError = "";
     }
 }

@@ -73,49 +73,49 @@ namespace zenmelor.decrypter
 			}
 			catch (FileNotFoundException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (IOException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (IllegalBlockSizeException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (BadPaddingException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (java.security.NoSuchAlgorithmException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (NoSuchPaddingException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
 			}
 			catch (java.security.InvalidKeyException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 				setError(-11);
 				return null;
@@ -303,37 +303,37 @@ namespace zenmelor.decrypter
 			}
 			catch (FileNotFoundException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			catch (IOException e)
 			{
-				   Constants.str =  e.getMessage();
+				   Constants.lastError =  e.getMessage();
                  e.printStackTrace();
 			}
 			catch (IllegalBlockSizeException e)
 			{
-				   Constants.str =  e.getMessage();
+				   Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			catch (BadPaddingException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			catch (java.security.NoSuchAlgorithmException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			catch (NoSuchPaddingException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			catch (java.security.InvalidKeyException e)
 			{
-				Constants.str =  e.getMessage();
+				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
 			}
 			setError(-11);

@@ -47,7 +47,7 @@ namespace zenmelor.decrypter
             catch (System.Exception e) when (e is Newtonsoft.Json.JsonException || e is System.InvalidCastException
                                               || e is System.ArgumentException || e is IOException)
             {
-                Constants.str = e.Message;
+                Constants.lastError = e.Message;
             }
             return "";
         }
