@@ -19,16 +19,16 @@ namespace zenmelor.decrypter
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void main(global::System.String[] args)
         {
-            global::System.String text1 = "/home/jdoe/Desktop/conf";
-            global::System.String text2 = "SECRET_KEY_PLACEHOLDER";
-            global::System.String text3 = "00:00:5e:00:53:01";
-            global::System.String text4 = "/home/jdoe/Desktop/conf2.txt";
+            global::System.String filePath = "/home/jdoe/Desktop/conf";
+            global::System.String securityKey = "SECRET_KEY_PLACEHOLDER";
+            global::System.String macAddress = "00:00:5e:00:53:01";
+            global::System.String destFilePath = "/home/jdoe/Desktop/conf2.txt";
             long startTime = global::java.util.Calendar.getInstance().getTimeInMillis();
             global::java.lang.System.@out.println("Decrypter.main() Started decrypting.");
-            global::zenmelor.decrypter.DecryptAndPlay decryptAndPlay = new global::zenmelor.decrypter.DecryptAndPlay(text1);
-            long looptTime = global::java.util.Calendar.getInstance(global::java.util.Locale.getDefault()).getTimeInMillis();
-            global::java.io.File file = decryptAndPlay.decryptFile(text4, text2, text3, text3);
-            global::java.lang.System.@out.println(new global::java.lang.StringBuilder().append("time taken to decrypt: " ).append(global::java.util.Calendar.getInstance(global::java.util.Locale.getDefault()).getTimeInMillis() - looptTime).toString());
+            global::zenmelor.decrypter.DecryptAndPlay decryptAndPlay = new global::zenmelor.decrypter.DecryptAndPlay(filePath);
+            long decryptStartTime = global::java.util.Calendar.getInstance(global::java.util.Locale.getDefault()).getTimeInMillis();
+            global::java.io.File file = decryptAndPlay.decryptFile(destFilePath, securityKey, macAddress, macAddress);
+            global::java.lang.System.@out.println(new global::java.lang.StringBuilder().append("time taken to decrypt: " ).append(global::java.util.Calendar.getInstance(global::java.util.Locale.getDefault()).getTimeInMillis() - decryptStartTime).toString());
             if (file == null)
             {
                 global::java.lang.System.@out.println(decryptAndPlay.getError());
@@ -48,56 +48,48 @@ namespace zenmelor.decrypter
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static global::System.String getConfiguration(global::System.String parent, global::System.String secretKeyStr)
         {
-            global::java.io.File file = new global::java.io.File(new global::java.lang.StringBuilder().append(global::java.lang.String.valueOf((object)parent)).append("/conf").toString());
+            global::java.io.File file = new global::java.io.File(new global::java.lang.StringBuilder().append(global::java.lang.String.valueOf(parent)).append("/conf").toString());
             //Decrypting the configuration file
             try
             {
-                var inputS = new global::java.io.FileInputStream(file);
-                var keyBytes = new byte[(int) file.length()];
-                inputS.read(keyBytes);
-                inputS.close();
+                var inputStream = new global::java.io.FileInputStream(file);
+                var encrypted = new byte[(int) file.length()];
+                inputStream.read(encrypted);
+                inputStream.close();
                 byte[] key = global::zenmelor.decrypter.utils.Utils.keyBytes(secretKeyStr);
-                global::javax.crypto.spec.SecretKeySpec secretKeyS = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
+                global::javax.crypto.spec.SecretKeySpec secretKeySpec = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
                 global::javax.crypto.Cipher cipher = global::javax.crypto.Cipher.getInstance("AES");
-                cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeyS);
-                var configByte = cipher.doFinal(keyBytes);
-                var s = global::java.lang.String.newhelper(configByte);
-                return s;
+                cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeySpec);
+                var configByte = cipher.doFinal(encrypted);
+                return global::java.lang.String.newhelper(configByte);
             }
-            catch (global::java.io.FileNotFoundException fileNotFoundException)
+            catch (global::java.io.FileNotFoundException ex)
             {
-                global::java.io.FileNotFoundException ex = fileNotFoundException;
                 global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::java.io.IOException ioException)
+            catch (global::java.io.IOException ex)
             {
-                global::java.io.IOException ex2 = ioException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex2);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::java.security.NoSuchAlgorithmException noSuchAlgorithmException)
+            catch (global::java.security.NoSuchAlgorithmException ex)
             {
-                global::java.security.NoSuchAlgorithmException ex3 = noSuchAlgorithmException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex3);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::javax.crypto.NoSuchPaddingException noSuchPaddingException)
+            catch (global::javax.crypto.NoSuchPaddingException ex)
             {
-                global::javax.crypto.NoSuchPaddingException ex4 = noSuchPaddingException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex4);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::java.security.InvalidKeyException invalidKeyException)
+            catch (global::java.security.InvalidKeyException ex)
             {
-                global::java.security.InvalidKeyException ex5 = invalidKeyException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex5);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::javax.crypto.IllegalBlockSizeException illegalBlockSizeException)
+            catch (global::javax.crypto.IllegalBlockSizeException ex)
             {
-                global::javax.crypto.IllegalBlockSizeException ex6 = illegalBlockSizeException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex6);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::javax.crypto.BadPaddingException badPaddingException)
+            catch (global::javax.crypto.BadPaddingException ex)
             {
-                global::javax.crypto.BadPaddingException ex7 = badPaddingException;
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex7);
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
             return "";
         }
