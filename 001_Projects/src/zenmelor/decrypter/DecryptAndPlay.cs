@@ -18,8 +18,7 @@ namespace zenmelor.decrypter
 
         static internal string getFileExtension(File f) {
             string fileName = f.getAbsolutePath();
-            string ext = fileName.Substring(fileName.LastIndexOf(".") + 1).Trim();
-            return ext;
+            return fileName.Substring(fileName.LastIndexOf(".") + 1).Trim();
         }
 
         private void setError(int error) {
@@ -133,8 +132,8 @@ namespace zenmelor.decrypter
 
 					string headerstr = Encoding.Default.GetString(header);
 					System.Console.WriteLine("DecryptAndPlay.decryptFile() headerstr: " + headerstr);
-                    string[] tempStr = headerstr.Split (';');
-                    int BUFFER_LENGTH = System.Convert.ToInt32(tempStr[2]);
+                    string[] headerFields = headerstr.Split (';');
+                    int bufferLength = System.Convert.ToInt32(headerFields[2]);
                     //parse elements
                     if (INPUT_FILE_TYPE.Equals ("eml")) {
                         if (securityKey == null || trim(securityKey).Length == 0) {
@@ -145,8 +144,7 @@ namespace zenmelor.decrypter
 
                     File outputFile;
 
-                    string name = destFilePath;
-                    outputFile = new File(name);
+                    outputFile = new File(destFilePath);
                     if (outputFile.exists()) {// delete if exists
                         outputFile.delete();
                     }
@@ -160,7 +158,7 @@ namespace zenmelor.decrypter
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);
-                    byte[] buffer = new byte[BUFFER_LENGTH];
+                    byte[] buffer = new byte[bufferLength];
                     byte[] bytes = null;
 
                     System.Console.WriteLine("DecryptAndPlay.decryptFile() input file is xml: " + INPUT_FILE_TYPE.Equals ("eml"));
@@ -191,7 +189,7 @@ namespace zenmelor.decrypter
 
                             for(int i = 0; i < macAddress.Length && i< c; i++){
 
-                                buffer[i] = (byte)((sbyte)buffer[i] ^ macAddress[i]);
+                                buffer[i] = (byte)(buffer[i] ^ macAddress[i]);
 
                             }
 
@@ -226,8 +224,8 @@ namespace zenmelor.decrypter
 
                     string headerstr = zenmelor.decrypter.utils.Utils.commonDecryptionFromBytes(header);
                     System.Console.WriteLine("DecryptAndPlay.decryptFile() headerstr: " + headerstr);
-                    string[] tempStr = headerstr.Split (';');
-                    int BUFFER_LENGTH = System.Convert.ToInt32(tempStr[3]);
+                    string[] headerFields = headerstr.Split (';');
+                    int bufferLength = System.Convert.ToInt32(headerFields[3]);
 
                     if (INPUT_FILE_TYPE.Equals ("eml")) {
                         if (securityKey == null || trim(securityKey).Length == 0) {
@@ -238,8 +236,7 @@ namespace zenmelor.decrypter
 
                     File outputFile;
 
-                    string name = destFilePath;
-                    outputFile = new File(name);
+                    outputFile = new File(destFilePath);
                     if (outputFile.exists()) {// delete if exists
                         outputFile.delete();
                     }
@@ -253,7 +250,7 @@ namespace zenmelor.decrypter
                     SecretKeySpec skeySpec = new SecretKeySpec(key, "AES");
                     Cipher cipher = Cipher.getInstance("AES");
                     cipher.init(Cipher.DECRYPT_MODE, skeySpec);
-                    byte[] buffer = new byte[BUFFER_LENGTH];
+                    byte[] buffer = new byte[bufferLength];
                     byte[] bytes = null;
 
                     System.Console.WriteLine("DecryptAndPlay.decryptFile() input file is xml: " + INPUT_FILE_TYPE.Equals ("eml"));
