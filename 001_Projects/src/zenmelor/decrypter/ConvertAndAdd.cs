@@ -22,15 +22,15 @@ namespace zenmelor.decrypter
 		
 		private string password;
 		
-		private MediaRecord mr;
+		private MediaRecord lastMediaRecord;
 		
-		public ConvertAndAdd(string rootDir, string loginID, string password, string serverIPAddress, int port, string product, string buildeNumber)
+		public ConvertAndAdd(string rootDir, string loginID, string password, string serverIPAddress, int port, string product, string buildNumber)
 		{
 			mediaRecords = new java.util.ArrayList();
 			this.loginID = loginID;
 			this.password = password;
 			ROOT_DIR = rootDir;
-			THUMBS_DIR_PATH = new java.lang.StringBuilder(java.lang.String.valueOf((object)rootDir)).append("/").append(".thumbs").toString();
+			THUMBS_DIR_PATH = new java.lang.StringBuilder(java.lang.String.valueOf(rootDir)).append("/").append(".thumbs").toString();
 			java.io.File file = new java.io.File(THUMBS_DIR_PATH);
 			if (!file.exists() || !file.isDirectory())
 			{
@@ -72,7 +72,7 @@ namespace zenmelor.decrypter
 							record.setTitle(parts[0]);
 							record.setKey(macAddress);
 							record.setFilePath(filePath);
-							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf((object)THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
+							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf(THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
 							record.setToken(parts[1]);
 							if (loginID == null || java.lang.String.instancehelper_trim(loginID).Length <= 0 || password == null || java.lang.String.instancehelper_trim(password).Length <= 0)
 							{
@@ -108,8 +108,8 @@ namespace zenmelor.decrypter
 					}
 					else if (third == 45)
 					{
-						string str = new java.lang.StringBuilder(java.lang.String.valueOf((object)ROOT_DIR)).append("/.eafttemp").toString();
-						java.io.File tempFile = new java.io.File(str);
+						string tempFilePath = new java.lang.StringBuilder(java.lang.String.valueOf(ROOT_DIR)).append("/.eafttemp").toString();
+						java.io.File tempFile = new java.io.File(tempFilePath);
 						if (tempFile.exists())
 						{
 							tempFile.delete();
@@ -154,7 +154,7 @@ namespace zenmelor.decrypter
 						bufferedOutputStream.write(java.lang.String.instancehelper_getBytes(newHeader));
 						if (thumbSize > 0)
 						{
-							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf((object)THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
+							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf(THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
 							java.io.File thumbFile = new java.io.File(record.getThumbname());
 							if (!thumbFile.exists())
 							{
@@ -236,7 +236,7 @@ namespace zenmelor.decrypter
 						}
 						if (thumbSize > 0)
 						{
-							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf((object)THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
+							record.setThumbname(new java.lang.StringBuilder(java.lang.String.valueOf(THUMBS_DIR_PATH)).append("/").append(record.getTitle()).append(".png").toString());
 						}
 					}
 					else
@@ -261,12 +261,12 @@ namespace zenmelor.decrypter
 			}
 		}
 		
-		private void setMediaRecord(MediaRecord mr)
+		private void setMediaRecord(MediaRecord record)
 		{
-			this.mr = mr;
-			if (!mediaRecords.contains(mr))
+			lastMediaRecord = record;
+			if (!mediaRecords.contains(record))
 			{
-				mediaRecords.add(mr);
+				mediaRecords.add(record);
 			}
 		}
 		
@@ -462,7 +462,7 @@ namespace zenmelor.decrypter
 		
 		public virtual MediaRecord getMediaRecord()
 		{
-			return mr;
+			return lastMediaRecord;
 		}
 		
 		public virtual MediaRecord getMediaRecord(string filepath)

@@ -30,8 +30,8 @@ namespace zenmelor.decrypter
 		    ConvertAndAdd convertAndAdd = new ConvertAndAdd("D:/", "STU_3", "asd", "203.0.113.52", 5558, "Windows", "Windows");
 			string macAddress = "7845C4061E59";
 			long timeInMillis = Calendar.getInstance(Locale.getDefault()).getTimeInMillis();
-			int num = convertAndAdd.startReEncryption(macAddress, contentPath, token);
-			java.lang.System.@out.println(new java.lang.StringBuilder("Converter.main() temp: ").append(num).toString());
+			int status = convertAndAdd.startReEncryption(macAddress, contentPath, token);
+			java.lang.System.@out.println(new java.lang.StringBuilder("Converter.main() temp: ").append(status).toString());
 			java.lang.System.@out.println(new java.lang.StringBuilder("With Mac Rencryption Time taken: ").append(Calendar.getInstance(Locale.getDefault()).getTimeInMillis() - timeInMillis).toString());
 			java.lang.System.@out.println(new java.lang.StringBuilder("Converter.enclosing_method(): ").append(Token.getInstance().getToken()).toString());
 			java.lang.System.@out.println(new java.lang.StringBuilder("Converter.enclosing_method(): ").append(Token.getInstance().getSecurityKey()).toString());

@@ -48,48 +48,56 @@ namespace zenmelor.decrypter
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static global::System.String getConfiguration(global::System.String parent, global::System.String secretKeyStr)
         {
-            global::java.io.File file = new global::java.io.File(new global::java.lang.StringBuilder().append(global::java.lang.String.valueOf(parent)).append("/conf").toString());
+            global::java.io.File file = new global::java.io.File(new global::java.lang.StringBuilder().append(global::java.lang.String.valueOf((object)parent)).append("/conf").toString());
             //Decrypting the configuration file
             try
             {
-                var inputStream = new global::java.io.FileInputStream(file);
-                var encrypted = new byte[(int) file.length()];
-                inputStream.read(encrypted);
-                inputStream.close();
+                var inputS = new global::java.io.FileInputStream(file);
+                var keyBytes = new byte[(int) file.length()];
+                inputS.read(keyBytes);
+                inputS.close();
                 byte[] key = global::zenmelor.decrypter.utils.Utils.keyBytes(secretKeyStr);
-                global::javax.crypto.spec.SecretKeySpec secretKeySpec = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
+                global::javax.crypto.spec.SecretKeySpec secretKeyS = new global::javax.crypto.spec.SecretKeySpec(key, "AES");
                 global::javax.crypto.Cipher cipher = global::javax.crypto.Cipher.getInstance("AES");
-                cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeySpec);
-                var configByte = cipher.doFinal(encrypted);
-                return global::java.lang.String.newhelper(configByte);
+                cipher.init(global::javax.crypto.Cipher.DECRYPT_MODE, secretKeyS);
+                var configByte = cipher.doFinal(keyBytes);
+                var s = global::java.lang.String.newhelper(configByte);
+                return s;
             }
-            catch (global::java.io.FileNotFoundException ex)
+            catch (global::java.io.FileNotFoundException fileNotFoundException)
             {
+                global::java.io.FileNotFoundException ex = fileNotFoundException;
                 global::java.lang.Throwable.instancehelper_printStackTrace(ex);
             }
-            catch (global::java.io.IOException ex)
+            catch (global::java.io.IOException ioException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::java.io.IOException ex2 = ioException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex2);
             }
-            catch (global::java.security.NoSuchAlgorithmException ex)
+            catch (global::java.security.NoSuchAlgorithmException noSuchAlgorithmException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::java.security.NoSuchAlgorithmException ex3 = noSuchAlgorithmException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex3);
             }
-            catch (global::javax.crypto.NoSuchPaddingException ex)
+            catch (global::javax.crypto.NoSuchPaddingException noSuchPaddingException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::javax.crypto.NoSuchPaddingException ex4 = noSuchPaddingException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex4);
             }
-            catch (global::java.security.InvalidKeyException ex)
+            catch (global::java.security.InvalidKeyException invalidKeyException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::java.security.InvalidKeyException ex5 = invalidKeyException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex5);
             }
-            catch (global::javax.crypto.IllegalBlockSizeException ex)
+            catch (global::javax.crypto.IllegalBlockSizeException illegalBlockSizeException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::javax.crypto.IllegalBlockSizeException ex6 = illegalBlockSizeException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex6);
             }
-            catch (global::javax.crypto.BadPaddingException ex)
+            catch (global::javax.crypto.BadPaddingException badPaddingException)
             {
-                global::java.lang.Throwable.instancehelper_printStackTrace(ex);
+                global::javax.crypto.BadPaddingException ex7 = badPaddingException;
+                global::java.lang.Throwable.instancehelper_printStackTrace(ex7);
             }
             return "";
         }

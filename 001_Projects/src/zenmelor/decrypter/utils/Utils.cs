@@ -12,16 +12,16 @@ namespace zenmelor.decrypter.utils
             return null;
         }
 
-        public static String commonDecryptionFromBytes(byte[] base64Data)
+        public static String commonDecryptionFromBytes(byte[] encrypted)
         {
             try
             {
-                java.lang.System.@out.println(base64Data.Length);
+                java.lang.System.@out.println(encrypted.Length);
                 byte[] raw = new java.math.BigInteger(Constants.COMMON_SEC_KEY_STR, 16).toByteArray();
                 javax.crypto.spec.SecretKeySpec skeySpec = new javax.crypto.spec.SecretKeySpec(raw, "AES");
                 javax.crypto.Cipher cipher = javax.crypto.Cipher.getInstance("AES");
                 cipher.init(javax.crypto.Cipher.DECRYPT_MODE, skeySpec);
-                byte[] decrypted = cipher.doFinal(base64Data);
+                byte[] decrypted = cipher.doFinal(encrypted);
                 return java.lang.String.newhelper(decrypted);
             }
             catch (java.security.NoSuchAlgorithmException e)
@@ -152,30 +152,30 @@ namespace zenmelor.decrypter.utils
         public static byte[] commonEncryptionWithMac(String str,
                 String macAddress)
         {
-            byte[] base64 = commonEncryptionToBytes(str);
-            if (base64 != null && macAddress != null
-                    && base64.Length > 0 && macAddress.Trim().Length > 0)
+            byte[] encrypted = commonEncryptionToBytes(str);
+            if (encrypted != null && macAddress != null
+                    && encrypted.Length > 0 && macAddress.Trim().Length > 0)
             {
-                for (int i = 0; i < macAddress.Length && i < base64.Length; i++)
+                for (int i = 0; i < macAddress.Length && i < encrypted.Length; i++)
                 {
-                    base64[i] = (byte)(base64[i] ^ macAddress[i]);
+                    encrypted[i] = (byte)(encrypted[i] ^ macAddress[i]);
                 }
-                return base64;
+                return encrypted;
             }
             return null;
         }
 
-        public static String commonDecryptionWithMac(byte[] base64Data,
+        public static String commonDecryptionWithMac(byte[] encrypted,
                 String macAddress)
         {
-            if (base64Data != null && macAddress != null
-                    && base64Data.Length > 0 && macAddress.Trim().Length > 0)
+            if (encrypted != null && macAddress != null
+                    && encrypted.Length > 0 && macAddress.Trim().Length > 0)
             {
-                for (int i = 0; i < macAddress.Length && i < base64Data.Length; i++)
+                for (int i = 0; i < macAddress.Length && i < encrypted.Length; i++)
                 {
-                    base64Data[i] = (byte)(base64Data[i] ^ macAddress[i]);
+                    encrypted[i] = (byte)(encrypted[i] ^ macAddress[i]);
                 }
-                return commonDecryptionFromBytes(base64Data);
+                return commonDecryptionFromBytes(encrypted);
             }
             return "";
         }
