@@ -671,8 +671,7 @@ namespace PELRARA
                 XmlSerializer deserializer = new XmlSerializer(typeof(Test), new XmlRootAttribute("Test"));
                 using (XmlReader reader = new XmlTextReader(path))
                 {
-                    object obj = deserializer.Deserialize(reader);
-                    objTest = (Test)obj;
+                    objTest = (Test)deserializer.Deserialize(reader);
                 }
 
                 if (objTest.Tests.TestPaper.Questions.Question.Count > 0)
@@ -916,7 +915,7 @@ namespace PELRARA
                             String[] selectedAnswertest = new string[0];
 
                             if (objCurrentQuestion.UserAnswer != null)
-                                selectedAnswertest = objCurrentQuestion.UserAnswer.ToString().Split(',');
+                                selectedAnswertest = objCurrentQuestion.UserAnswer.Split(',');
 
                             foreach (Option option in objCurrentQuestion.Options.Option)
                             {
@@ -1846,8 +1845,8 @@ namespace PELRARA
                         ts.StudentLoginID = DB_Helper.getInstance().getStudentLoginID();
                         ts.Score = t.Score;
                         ts.TEST_MODE = 0;
-                        DateTime o = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                        ts.TestTakenDateTime = Convert.ToString((long)(DateTime.UtcNow - o).TotalMilliseconds);
+                        DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        ts.TestTakenDateTime = Convert.ToString((long)(DateTime.UtcNow - epoch).TotalMilliseconds);
                         if (t.Status == 3)
                             ts.IsSubmittedToServer = 0;
                         else
@@ -2190,8 +2189,7 @@ namespace PELRARA
 
                 if (wParam == KeyboardHook.KEY_DOWN)
                 {
-                    IntPtr ptrHook = lParam;
-                    KeyboardHook.KBDLLHOOKSTRUCT objKeyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(ptrHook, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
+                    KeyboardHook.KBDLLHOOKSTRUCT objKeyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
 
                     if (objKeyInfo.vkCode == 44)
                     {
