@@ -64,7 +64,7 @@ namespace PELRARA
 
         System.Windows.Threading.DispatcherTimer timerForScreenDetector = null;
 
-        bool screenRecoderWarningDisplayed = false;
+        bool screenRecorderWarningDisplayed = false;
         ProgressBar popup = null;
         bool isPopUpActive = false;
         private static bool IsMultiMonitorsFound = false;
@@ -907,15 +907,15 @@ namespace PELRARA
                             RadioButton rb = null;
                             CheckBox cb = null;
                             StackPanel subSpAnsOptions = null;
-                            Image thumImage = null;
+                            Image thumbImage = null;
                             TextBlock downText = null;
                             Image imgOption = null;
                             string imgPath = "";
 
-                            String[] selectedAnswertest = new string[0];
+                            String[] selectedAnswers = new string[0];
 
                             if (objCurrentQuestion.UserAnswer != null)
-                                selectedAnswertest = objCurrentQuestion.UserAnswer.Split(',');
+                                selectedAnswers = objCurrentQuestion.UserAnswer.Split(',');
 
                             foreach (Option option in objCurrentQuestion.Options.Option)
                             {
@@ -951,9 +951,9 @@ namespace PELRARA
                                     else
                                         rb.Content = option.Value;
 
-                                    if (selectedAnswertest.Count() > 0)
+                                    if (selectedAnswers.Count() > 0)
                                     {
-                                        foreach (String id in selectedAnswertest)
+                                        foreach (String id in selectedAnswers)
                                         {
                                             if (option.Id == id)
                                                 rb.IsChecked = true;
@@ -981,15 +981,15 @@ namespace PELRARA
 
                                         subSpAnsOptions = new StackPanel();
                                         subSpAnsOptions.Margin = new Thickness(6);
-                                        thumImage = new Image();
+                                        thumbImage = new Image();
                                         downText = new TextBlock();
 
                                         rb.IsEnabled = false;
 
                                         if (rb.IsChecked == true)
                                         {
-                                            thumImage.Stretch = System.Windows.Media.Stretch.None;
-                                            thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_down.png", UriKind.Relative));
+                                            thumbImage.Stretch = System.Windows.Media.Stretch.None;
+                                            thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_down.png", UriKind.Relative));
 
                                             String[] correctAns = objCurrentQuestion.Answer.Split(',');
 
@@ -999,17 +999,17 @@ namespace PELRARA
                                                 {
                                                     if (rb.Tag.ToString() == id)
                                                     {
-                                                        thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
+                                                        thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
                                                         break;
                                                     }
                                                 }
                                             }
 
-                                            subSpAnsOptions.Children.Add(thumImage);
+                                            subSpAnsOptions.Children.Add(thumbImage);
                                         }
                                         else
                                         {
-                                            thumImage.Stretch = System.Windows.Media.Stretch.None;
+                                            thumbImage.Stretch = System.Windows.Media.Stretch.None;
 
                                             Boolean status = false;
 
@@ -1021,7 +1021,7 @@ namespace PELRARA
                                                 {
                                                     if (rb.Tag.ToString() == id)
                                                     {
-                                                        thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
+                                                        thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
                                                         status = true;
                                                         break;
                                                     }
@@ -1030,7 +1030,7 @@ namespace PELRARA
 
                                             if (status == true)
                                             {
-                                                subSpAnsOptions.Children.Add(thumImage);
+                                                subSpAnsOptions.Children.Add(thumbImage);
                                             }
                                             else
                                             {
@@ -1076,9 +1076,9 @@ namespace PELRARA
                                     else
                                         cb.Content = option.Value;
 
-                                    if (selectedAnswertest.Count() > 0)
+                                    if (selectedAnswers.Count() > 0)
                                     {
-                                        foreach (String id in selectedAnswertest)
+                                        foreach (String id in selectedAnswers)
                                         {
                                             if (option.Id == id)
                                                 cb.IsChecked = true;
@@ -1106,15 +1106,15 @@ namespace PELRARA
 
                                         subSpAnsOptions = new StackPanel();
                                         subSpAnsOptions.Margin = new Thickness(6);
-                                        thumImage = new Image();
+                                        thumbImage = new Image();
                                         downText = new TextBlock();
 
                                         cb.IsEnabled = false;
 
                                         if (cb.IsChecked == true)
                                         {
-                                            thumImage.Stretch = System.Windows.Media.Stretch.None;
-                                            thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_down.png", UriKind.Relative));
+                                            thumbImage.Stretch = System.Windows.Media.Stretch.None;
+                                            thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_down.png", UriKind.Relative));
 
                                             String[] correctAns = objCurrentQuestion.Answer.Split(',');
 
@@ -1124,17 +1124,17 @@ namespace PELRARA
                                                 {
                                                     if (cb.Tag.ToString() == id)
                                                     {
-                                                        thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
+                                                        thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
                                                         break;
                                                     }
                                                 }
                                             }
 
-                                            subSpAnsOptions.Children.Add(thumImage);
+                                            subSpAnsOptions.Children.Add(thumbImage);
                                         }
                                         else
                                         {
-                                            thumImage.Stretch = System.Windows.Media.Stretch.None;
+                                            thumbImage.Stretch = System.Windows.Media.Stretch.None;
 
                                             Boolean status = false;
 
@@ -1146,7 +1146,7 @@ namespace PELRARA
                                                 {
                                                     if (cb.Tag.ToString() == id)
                                                     {
-                                                        thumImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
+                                                        thumbImage.Source = new BitmapImage(new Uri(@"./Resources/Pictures/ic_action_thumb_up.png", UriKind.Relative));
                                                         status = true;
                                                         break;
                                                     }
@@ -1155,7 +1155,7 @@ namespace PELRARA
 
                                             if (status == true)
                                             {
-                                                subSpAnsOptions.Children.Add(thumImage);
+                                                subSpAnsOptions.Children.Add(thumbImage);
                                             }
                                             else
                                             {
@@ -1231,16 +1231,16 @@ namespace PELRARA
             }
         }
 
-        private void NavigateToQuestion(int CQI)
+        private void NavigateToQuestion(int questionIndex)
         {
             try
             {
                 if (!IsReviewOn)
                     SaveUserDataForQuestion();
                 ResetQuestionArea();
-                CurrentQuestionIndex = CQI;
+                CurrentQuestionIndex = questionIndex;
                 BindQuestionDetails();
-                if (QuestionLevelTiming && CQI != -1 && !IsReviewOn)
+                if (QuestionLevelTiming && questionIndex != -1 && !IsReviewOn)
                 {
                     lblTimer.Text = "00:00:00";
                     CountDownTimer();
@@ -1514,7 +1514,7 @@ namespace PELRARA
                     popup.Owner = this;
                     isPopUpActive = true;
 
-                    if (!screenRecoderWarningDisplayed)
+                    if (!screenRecorderWarningDisplayed)
                         popup.Show();
                 }
             }
@@ -1528,7 +1528,7 @@ namespace PELRARA
         {
             try
             {
-                if (screenRecoderWarningDisplayed)
+                if (screenRecorderWarningDisplayed)
                 {
                     return;
                 }
@@ -1539,7 +1539,7 @@ namespace PELRARA
 
                     grdBlank.Visibility = Visibility.Visible;
                     grdContent.Visibility = Visibility.Hidden;
-                    screenRecoderWarningDisplayed = true;
+                    screenRecorderWarningDisplayed = true;
                     if (objTPMB != null)
                         objTPMB.Hide();
                     if (objTestResults != null)
@@ -1570,9 +1570,9 @@ namespace PELRARA
 
                         ClosePopUp();
 
-                        screenRecoderWarningDisplayed = false;
+                        screenRecorderWarningDisplayed = false;
                         ShowPopUp("Please wait as test is pausing ...");
-                        screenRecoderWarningDisplayed = true;
+                        screenRecorderWarningDisplayed = true;
 
                         BackgroundWorker bw = new BackgroundWorker();
                         bw.WorkerReportsProgress = true;
@@ -1588,7 +1588,7 @@ namespace PELRARA
                                 _timer.Stop();
 
                             ClosePopUp();
-                            screenRecoderWarningDisplayed = false;
+                            screenRecorderWarningDisplayed = false;
                             this.Close();
                         };
                         bw.RunWorkerAsync();
@@ -1599,7 +1599,7 @@ namespace PELRARA
                             objTestResults = null;
 
                         ClosePopUp();
-                        screenRecoderWarningDisplayed = false;
+                        screenRecorderWarningDisplayed = false;
 
                         this.Close();
                     }
@@ -1609,13 +1609,13 @@ namespace PELRARA
                     var recorders = CheckvideoForCapturingApps.checkVideoRecorders();
                     if (recorders.Count > 0)
                     {
-                        string result = string.Join(",\n", recorders.Select(x => x.Key));
+                        string videoCapturingApps = string.Join(",\n", recorders.Select(x => x.Key));
 
                         timer.Stop();
 
                         grdBlank.Visibility = Visibility.Visible;
                         grdContent.Visibility = Visibility.Hidden;
-                        screenRecoderWarningDisplayed = true;
+                        screenRecorderWarningDisplayed = true;
                         if (objTPMB != null)
                             objTPMB.Hide();
                         if (objTestResults != null)
@@ -1623,9 +1623,9 @@ namespace PELRARA
                         if (isPopUpActive)
                             popup.Hide();
 
-                        System.Windows.Forms.DialogResult result2 = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + result + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
+                        System.Windows.Forms.DialogResult closeAnswer = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + videoCapturingApps + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
                                                                   "Active Video Recorder", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Exclamation);
-                        if (result2 == System.Windows.Forms.DialogResult.Yes)
+                        if (closeAnswer == System.Windows.Forms.DialogResult.Yes)
                         {
                             List<string> failedprocesses = CheckvideoForCapturingApps.KillVideoRecordersProcess(recorders);
                             if (failedprocesses.Count > 0)
@@ -1639,9 +1639,9 @@ namespace PELRARA
 
                                     ClosePopUp();
 
-                                    screenRecoderWarningDisplayed = false;
+                                    screenRecorderWarningDisplayed = false;
                                     ShowPopUp("Please wait as test is pausing ...");
-                                    screenRecoderWarningDisplayed = true;
+                                    screenRecorderWarningDisplayed = true;
 
                                     BackgroundWorker bw = new BackgroundWorker();
                                     bw.WorkerReportsProgress = true;
@@ -1657,7 +1657,7 @@ namespace PELRARA
                                             _timer.Stop();
 
                                         ClosePopUp();
-                                        screenRecoderWarningDisplayed = false;
+                                        screenRecorderWarningDisplayed = false;
                                         this.Close();
                                     };
                                     bw.RunWorkerAsync();
@@ -1668,7 +1668,7 @@ namespace PELRARA
                                         objTestResults = null;
 
                                     ClosePopUp();
-                                    screenRecoderWarningDisplayed = false;
+                                    screenRecorderWarningDisplayed = false;
 
                                     this.Close();
                                 }
@@ -1679,7 +1679,7 @@ namespace PELRARA
 
                                 grdBlank.Visibility = Visibility.Hidden;
                                 grdContent.Visibility = Visibility.Visible;
-                                screenRecoderWarningDisplayed = false;
+                                screenRecorderWarningDisplayed = false;
                                 if (objTPMB != null)
                                     objTPMB.ShowDialog();
                                 if (objTestResults != null)
@@ -1696,9 +1696,9 @@ namespace PELRARA
 
                                 ClosePopUp();
 
-                                screenRecoderWarningDisplayed = false;
+                                screenRecorderWarningDisplayed = false;
                                 ShowPopUp("Please wait as test is pausing ...");
-                                screenRecoderWarningDisplayed = true;
+                                screenRecorderWarningDisplayed = true;
 
                                 BackgroundWorker bw = new BackgroundWorker();
                                 bw.WorkerReportsProgress = true;
@@ -1714,7 +1714,7 @@ namespace PELRARA
                                         _timer.Stop();
 
                                     ClosePopUp();
-                                    screenRecoderWarningDisplayed = false;
+                                    screenRecorderWarningDisplayed = false;
                                     this.Close();
                                 };
                                 bw.RunWorkerAsync();
@@ -1725,7 +1725,7 @@ namespace PELRARA
                                     objTestResults = null;
 
                                 ClosePopUp();
-                                screenRecoderWarningDisplayed = false;
+                                screenRecorderWarningDisplayed = false;
 
                                 this.Close();
                             }
@@ -1777,9 +1777,9 @@ namespace PELRARA
         {
             try
             {
-                bool qs = false;
-                bool uts = false;
-                bool ch = false;
+                bool testSaved = false;
+                bool scoreSaved = false;
+                bool questionsSaved = false;
                 int attemptedCount = 0;
                 List<HIERARCHY_TABLE> lhts;
 
@@ -1809,7 +1809,7 @@ namespace PELRARA
                         }
                         t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => !string.IsNullOrEmpty(item.UserAnswer)).Sum(item => item.Answer == item.UserAnswer ? Convert.ToDouble(item.MaxMarks) : -Convert.ToDouble(item.NegativeMarks));
 
-                        qs = DB_Helper.getInstance().addTestToDB(t);
+                        testSaved = DB_Helper.getInstance().addTestToDB(t);
                     }
                     else
                     {
@@ -1834,7 +1834,7 @@ namespace PELRARA
 
                         t.Score = (float)objTest.Tests.TestPaper.Questions.Question.Where(item => !string.IsNullOrEmpty(item.UserAnswer)).Sum(item => item.Answer == item.UserAnswer ? Convert.ToDouble(item.MaxMarks) : -Convert.ToDouble(item.NegativeMarks));
 
-                        qs = DB_Helper.getInstance().UpdateTest(t);
+                        testSaved = DB_Helper.getInstance().UpdateTest(t);
                     }
 
                     TESTS_SCORES_TABLE ts = DB_Helper.getInstance().getTESTSCORES(objTest.Tests.TestPaper.Id, attemptedCount);
@@ -1851,7 +1851,7 @@ namespace PELRARA
                             ts.IsSubmittedToServer = 0;
                         else
                             ts.IsSubmittedToServer = -1;
-                        uts = DB_Helper.getInstance().addTESTSCORESToDB(ts);
+                        scoreSaved = DB_Helper.getInstance().addTESTSCORESToDB(ts);
                     }
                     else
                     {
@@ -1862,7 +1862,7 @@ namespace PELRARA
                             ts.IsSubmittedToServer = 0;
                         else
                             ts.IsSubmittedToServer = -1;
-                        uts = DB_Helper.getInstance().UpdateTESTSCORES(ts);
+                        scoreSaved = DB_Helper.getInstance().UpdateTESTSCORES(ts);
                     }
 
                     QUESTIONS_TABLE q = null;
@@ -1889,7 +1889,7 @@ namespace PELRARA
                             }
                         }
                         if (lstQues.Count() > 0)
-                            ch = DB_Helper.getInstance().addQUESTIONSToDB(lstQues);
+                            questionsSaved = DB_Helper.getInstance().addQUESTIONSToDB(lstQues);
                     }
                 }
 
@@ -2099,7 +2099,7 @@ namespace PELRARA
                 };
 
                 objTestResults.Owner = this;
-                if (!screenRecoderWarningDisplayed)
+                if (!screenRecorderWarningDisplayed)
                     objTestResults.ShowDialog();
             }
             catch (Exception ex)
