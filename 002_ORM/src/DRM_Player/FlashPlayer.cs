@@ -498,14 +498,13 @@ namespace PELRARA
                 }
                 else
                 {
-                    if (wParam == 256) // If it is WM_KEYDOWN
+                    if (wParam == KeyboardHook.KEY_DOWN) // If it is WM_KEYDOWN
                     {
-                        IntPtr kbh_LParam = lParam;
                         KeyboardHook.KBDLLHOOKSTRUCT MyKeyboardHookStruct =
-                            (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(kbh_LParam,
+                            (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(lParam,
                             typeof(KeyboardHook.KBDLLHOOKSTRUCT));
 
-                        if ((Convert.ToInt32(MyKeyboardHookStruct.vkCode) == 44))  //Print Screen key
+                        if ((MyKeyboardHookStruct.vkCode == 44))  //Print Screen key
                         {
                             return -1;
                         }
