@@ -21,7 +21,7 @@ namespace PELRARA
 
         private string stuLoginId;
 
-        private static bool screenRecoderWarningDisplayed = false;
+        private static bool screenRecorderWarningDisplayed = false;
         private static System.Windows.Threading.DispatcherTimer timer;
         private int fWidth;
         private int fHeight;
@@ -50,7 +50,7 @@ namespace PELRARA
         private static extern bool RegisterHotKey(
             IntPtr hWnd,
             int id,
-            int fsModifires,
+            int fsModifiers,
             int vk);
 
         //Un Register Keys
@@ -64,7 +64,7 @@ namespace PELRARA
             int id);
 
         // Predifined Keys
-        private enum HotKeyModifires
+        private enum HotKeyModifiers
         {
             None = 0,
             Alt = 1,
@@ -145,8 +145,8 @@ namespace PELRARA
                 List<System.Drawing.PointF> sizes = ScreenDetector.GetDesktopMonitorsPhysicalSize();
                 foreach (System.Drawing.PointF size in sizes)
                 {
-                    double mmInInch = ScreenDetector.GetMonitorSizeInMMToInches(size);
-                    if (mmInInch > iMaxScreenSize)
+                    double inches = ScreenDetector.GetMonitorSizeInMMToInches(size);
+                    if (inches > iMaxScreenSize)
                     {
                         IsLargeMonitorFound = true;
                         break;
@@ -204,9 +204,9 @@ namespace PELRARA
 
                             if (notClosedApps.Count > 0)
                             {
-                                string notClosedApps1 = String.Join(",\n", notClosedApps.Select(x => x));
+                                string notClosedAppNames = String.Join(",\n", notClosedApps.Select(x => x));
 
-                                System.Windows.MessageBox.Show("SHIELD can't close following video capturing applications\n" + notClosedApps1 + "\nThis needs to be closed while running SHIELD.\nPlease close manually, SHIELD player is exiting.", "Video Recorders not closed");
+                                System.Windows.MessageBox.Show("SHIELD can't close following video capturing applications\n" + notClosedAppNames + "\nThis needs to be closed while running SHIELD.\nPlease close manually, SHIELD player is exiting.", "Video Recorders not closed");
                                 Close();
                                 return;
                             }
@@ -396,17 +396,17 @@ namespace PELRARA
         {
             try
             {
-                RegisterHotKey(this.Handle, 0, Convert.ToInt32(HotKeyModifires.None),
+                RegisterHotKey(this.Handle, 0, Convert.ToInt32(HotKeyModifiers.None),
                     Convert.ToInt32(Keys.Snapshot));
-                RegisterHotKey(this.Handle, 1, Convert.ToInt32(HotKeyModifires.Alt),
+                RegisterHotKey(this.Handle, 1, Convert.ToInt32(HotKeyModifiers.Alt),
                     Convert.ToInt32(Keys.Snapshot));
-                RegisterHotKey(this.Handle, 2, Convert.ToInt32(HotKeyModifires.Control),
+                RegisterHotKey(this.Handle, 2, Convert.ToInt32(HotKeyModifiers.Control),
                     Convert.ToInt32(Keys.Snapshot));
-                RegisterHotKey(this.Handle, 3, Convert.ToInt32(HotKeyModifires.NOREPEAT),
+                RegisterHotKey(this.Handle, 3, Convert.ToInt32(HotKeyModifiers.NOREPEAT),
                     Convert.ToInt32(Keys.Snapshot));
-                RegisterHotKey(this.Handle, 4, Convert.ToInt32(HotKeyModifires.Shift),
+                RegisterHotKey(this.Handle, 4, Convert.ToInt32(HotKeyModifiers.Shift),
                     Convert.ToInt32(Keys.Snapshot));
-                RegisterHotKey(this.Handle, 5, Convert.ToInt32(HotKeyModifires.Windows),
+                RegisterHotKey(this.Handle, 5, Convert.ToInt32(HotKeyModifiers.Windows),
                     Convert.ToInt32(Keys.Snapshot));
             }
             catch (Exception ex)
