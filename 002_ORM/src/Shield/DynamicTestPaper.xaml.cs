@@ -470,27 +470,27 @@ namespace SHIELD
 
 
                             //CHECK THE AVAILABILITY BY DIFFICUALTY LEVELS
-                            int RequiredEasyCount = distinctFilter.Where(x => x.DifficultyLevel == 1).Count();
-                            int RequiredMediumCount = distinctFilter.Where(x => x.DifficultyLevel == 2).Count();
-                            int RequiredHardCount = distinctFilter.Where(x => x.DifficultyLevel == 3).Count();
+                            int AvailableEasyCount = distinctFilter.Where(x => x.DifficultyLevel == 1).Count();
+                            int AvailableMediumCount = distinctFilter.Where(x => x.DifficultyLevel == 2).Count();
+                            int AvailableHardCount = distinctFilter.Where(x => x.DifficultyLevel == 3).Count();
 
-                            Console.WriteLine("Ava : {0},{1},{2}", RequiredEasyCount, RequiredMediumCount, RequiredHardCount);
+                            Console.WriteLine("Ava : {0},{1},{2}", AvailableEasyCount, AvailableMediumCount, AvailableHardCount);
                             Console.WriteLine("Req : {0},{1},{2}", AR1, AR2, AR3);
 
-                            int EasyPending = AR1 - RequiredEasyCount;
-                            int MediumPending = AR2 - RequiredMediumCount;
-                            int HardPending = AR3 - RequiredHardCount;
+                            int EasyPending = AR1 - AvailableEasyCount;
+                            int MediumPending = AR2 - AvailableMediumCount;
+                            int HardPending = AR3 - AvailableHardCount;
 
                             int FinalEasyCount = AR1;
                             int FinalMediumCount = AR2;
                             int FinalHardCount = AR3;
 
                             if (EasyPending > 0)
-                                FinalEasyCount = RequiredEasyCount;
+                                FinalEasyCount = AvailableEasyCount;
                             if (MediumPending > 0)
-                                FinalMediumCount = RequiredMediumCount;
+                                FinalMediumCount = AvailableMediumCount;
                             if (HardPending > 0)
-                                FinalHardCount = RequiredHardCount;
+                                FinalHardCount = AvailableHardCount;
 
                             //MOVE THE SHORTAGE OF A LEVEL TO THE LEVELS HAVING SPARE QUESTIONS
                             if (EasyPending > 0 && AR1 != 0)
@@ -714,53 +714,53 @@ namespace SHIELD
         {
             try
             {
-                Dictionary<string, int> d = new Dictionary<string, int>();
-                d.Add("Easy", txtEasy.Text.Trim() == "" ? -1 : Convert.ToInt32(txtEasy.Text.Trim()));
-                d.Add("Medium", txtMedium.Text.Trim() == "" ? -1 : Convert.ToInt32(txtMedium.Text.Trim()));
-                d.Add("Hard", txtHard.Text.Trim() == "" ? -1 : Convert.ToInt32(txtHard.Text.Trim()));
+                Dictionary<string, int> percentages = new Dictionary<string, int>();
+                percentages.Add("Easy", txtEasy.Text.Trim() == "" ? -1 : Convert.ToInt32(txtEasy.Text.Trim()));
+                percentages.Add("Medium", txtMedium.Text.Trim() == "" ? -1 : Convert.ToInt32(txtMedium.Text.Trim()));
+                percentages.Add("Hard", txtHard.Text.Trim() == "" ? -1 : Convert.ToInt32(txtHard.Text.Trim()));
 
-                int emptyItemsCount = d.Where(x => x.Value == -1).Count();
-                int filledItemsSum = d.Where(x => x.Value != -1).Sum(x => x.Value);
+                int emptyItemsCount = percentages.Where(x => x.Value == -1).Count();
+                int filledItemsSum = percentages.Where(x => x.Value != -1).Sum(x => x.Value);
 
                 if (emptyItemsCount != 0)
                 {
-                    string peflerId = "";
-                    if (d["Hard"] == -1)
+                    string levelToRoundUp = "";
+                    if (percentages["Hard"] == -1)
                     {
-                        d["Hard"] = (100 - filledItemsSum) / emptyItemsCount;
-                        if (peflerId == "")
-                            peflerId = "Hard";
-                        if (d["Hard"] < 0)
-                            d["Hard"] = 0;
+                        percentages["Hard"] = (100 - filledItemsSum) / emptyItemsCount;
+                        if (levelToRoundUp == "")
+                            levelToRoundUp = "Hard";
+                        if (percentages["Hard"] < 0)
+                            percentages["Hard"] = 0;
                     }
 
-                    if (d["Medium"] == -1)
+                    if (percentages["Medium"] == -1)
                     {
-                        d["Medium"] = (100 - filledItemsSum) / emptyItemsCount;
-                        if (peflerId == "")
-                            peflerId = "Medium";
-                        if (d["Medium"] < 0)
-                            d["Medium"] = 0;
+                        percentages["Medium"] = (100 - filledItemsSum) / emptyItemsCount;
+                        if (levelToRoundUp == "")
+                            levelToRoundUp = "Medium";
+                        if (percentages["Medium"] < 0)
+                            percentages["Medium"] = 0;
                     }
 
-                    if (d["Easy"] == -1)
+                    if (percentages["Easy"] == -1)
                     {
-                        d["Easy"] = (100 - filledItemsSum) / emptyItemsCount;
-                        if (peflerId == "")
-                            peflerId = "Easy";
-                        if (d["Easy"] < 0)
-                            d["Easy"] = 0;
+                        percentages["Easy"] = (100 - filledItemsSum) / emptyItemsCount;
+                        if (levelToRoundUp == "")
+                            levelToRoundUp = "Easy";
+                        if (percentages["Easy"] < 0)
+                            percentages["Easy"] = 0;
                     }
 
-                    if (d["Easy"] + d["Medium"] + d["Hard"] < 100)
+                    if (percentages["Easy"] + percentages["Medium"] + percentages["Hard"] < 100)
                     {
-                        d[peflerId] += 1;
+                        percentages[levelToRoundUp] += 1;
                     }
                 }
 
-                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtEasy, ((d["Easy"].ToString().Length != 1) ? (d["Easy"].ToString().Length == 2 ? "  " : " ") : "   ") + d["Easy"]);
-                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtMedium, ((d["Medium"].ToString().Length != 1) ? (d["Medium"].ToString().Length == 2 ? "  " : " ") : "   ") + d["Medium"]);
-                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtHard, ((d["Hard"].ToString().Length != 1) ? (d["Hard"].ToString().Length == 2 ? "  " : " ") : "   ") + d["Hard"]);
+                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtEasy, ((percentages["Easy"].ToString().Length != 1) ? (percentages["Easy"].ToString().Length == 2 ? "  " : " ") : "   ") + percentages["Easy"]);
+                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtMedium, ((percentages["Medium"].ToString().Length != 1) ? (percentages["Medium"].ToString().Length == 2 ? "  " : " ") : "   ") + percentages["Medium"]);
+                PELRARA.WaterMarkTextHelper.SetWatermarkText(txtHard, ((percentages["Hard"].ToString().Length != 1) ? (percentages["Hard"].ToString().Length == 2 ? "  " : " ") : "   ") + percentages["Hard"]);
             }
             catch (Exception ex)
             {
@@ -823,11 +823,11 @@ namespace SHIELD
 
                 CheckvideoForCapturingApps.clearApps();
 
-                var screenRecorderInActive = CheckvideoForCapturingApps.checkVideoRecorders();
+                var activeScreenRecorders = CheckvideoForCapturingApps.checkVideoRecorders();
 
-                if (screenRecorderInActive.Count > 0)
+                if (activeScreenRecorders.Count > 0)
                 {
-                    string output = String.Join(",\n", screenRecorderInActive.Select(x => x.Key));
+                    string output = String.Join(",\n", activeScreenRecorders.Select(x => x.Key));
                     MessageBoxResult result = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + output + "\nThis needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return true;
                 }
