@@ -16,7 +16,7 @@ namespace SHIELD
             try
             {
                 int questionsWrong = totalQuestionCount - questionsCorrect;
-                float totalPercentage = ((float)score / (float)totalMarks) * 100.0f;
+                float totalPercentage = (score / totalMarks) * 100.0f;
                 if (totalPercentage >= 40.0f)
                 {
                     txtTitle.Text = "YOU PASSED !";
