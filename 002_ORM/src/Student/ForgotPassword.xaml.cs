@@ -17,10 +17,10 @@ namespace PELRARA
           public ForgotPassword()
           {
                InitializeComponent();
-               StudentProfile spLoginTimeValue = DB_Helper.getInstance().getStudentProfile();
-               if (spLoginTimeValue != null)
+               StudentProfile profile = DB_Helper.getInstance().getStudentProfile();
+               if (profile != null)
                {
-                    txtEmailId.Text = spLoginTimeValue.getEmailID();
+                    txtEmailId.Text = profile.getEmailID();
                     txtEmailId.IsEnabled = false;
                }
           }
@@ -43,11 +43,11 @@ namespace PELRARA
                     return;
                }
 
-               String email = txtEmailId.Text.ToString();
+               String email = txtEmailId.Text;
 
-               String enrollmentString = "StudentEmailId=" + email;
+               String queryString = "StudentEmailId=" + email;
 
-               Utils u = new Utils();
+               Utils utils = new Utils();
 
                ServerSettings ss = DB_Helper.getInstance().getServerSettings();
                String url;
@@ -58,7 +58,7 @@ namespace PELRARA
                }
                else
                {
-                    url = "http://" + ss.getIP() + ":" + ss.getPort().ToString() + "/Service.asmx/" + Utils.WebServiceMethods.RESET_PASSWORD + "?" + enrollmentString;
+                    url = "http://" + ss.getIP() + ":" + ss.getPort().ToString() + "/Service.asmx/" + Utils.WebServiceMethods.RESET_PASSWORD + "?" + queryString;
 
                     if (Utils.CheckNetworkConnectivity(true))
                     {
@@ -68,7 +68,7 @@ namespace PELRARA
 
                          BackgroundWorker worker = new BackgroundWorker();
                          worker.WorkerReportsProgress = true;
-                         worker.DoWork += new DoWorkEventHandler(u.callWebService);
+                         worker.DoWork += new DoWorkEventHandler(utils.callWebService);
                          worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_ResetPasswordCompleted);
                          worker.RunWorkerAsync(url);
                     }
@@ -136,10 +136,10 @@ namespace PELRARA
                     }
 
 
-                    Utils u = new Utils();
+                    Utils utils = new Utils();
 
                     ServerSettings ss = DB_Helper.getInstance().getServerSettings();
-                    String enrollmentString;
+                    String queryString;
                     String url;
                     if (ss == null)
                     {
@@ -148,8 +148,8 @@ namespace PELRARA
                          return;
                     }
 
-                    enrollmentString = "student_email=" + txtEmailId.Text + "&reset_code=" + java.net.URLEncoder.encode(txtResetCode.Text, "UTF-8") + "&new_password=" + java.net.URLEncoder.encode(txtNewPassword.Password, "UTF-8");;
-                    url = "http://" + ss.getIP() + ":" + ss.getPort().ToString() + "/Service.asmx/" + Utils.WebServiceMethods.SetStudentForgotPassword + "?" + enrollmentString;
+                    queryString = "student_email=" + txtEmailId.Text + "&reset_code=" + java.net.URLEncoder.encode(txtResetCode.Text, "UTF-8") + "&new_password=" + java.net.URLEncoder.encode(txtNewPassword.Password, "UTF-8");;
+                    url = "http://" + ss.getIP() + ":" + ss.getPort().ToString() + "/Service.asmx/" + Utils.WebServiceMethods.SetStudentForgotPassword + "?" + queryString;
 
                     if (Utils.CheckNetworkConnectivity(true))
                     {
@@ -159,7 +159,7 @@ namespace PELRARA
 
                          BackgroundWorker worker = new BackgroundWorker();
                          worker.WorkerReportsProgress = true;
-                         worker.DoWork += new DoWorkEventHandler(u.callWebService);
+                         worker.DoWork += new DoWorkEventHandler(utils.callWebService);
                          worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_SetStudentForgotPassword);
                          worker.RunWorkerAsync(url);
                     }
