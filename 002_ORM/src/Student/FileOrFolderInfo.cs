@@ -30,13 +30,13 @@ namespace PELRARA
           private Visibility _reDownloadRequired { get; set; } = Visibility.Collapsed;
           private Visibility _showDeleteVsiability = Visibility.Collapsed;
 
-          public FileOrFolderInfo(String dn, String ext, String fn, String n, bool id, String imgSrc, bool bIsTestHistoryAvailable)
+          public FileOrFolderInfo(String dn, String ext, String fn, String n, bool isDir, String imgSrc, bool bIsTestHistoryAvailable)
           {
                directoryName = dn;
                extension = ext;
                fullName = fn;
                name = n;
-               isDirectory = id;
+               isDirectory = isDir;
                imageSource = imgSrc;
                IsTestHistoryAvailable = (bIsTestHistoryAvailable ? Visibility.Visible : Visibility.Collapsed);
           }
