@@ -1189,10 +1189,10 @@ namespace PELRARA
 
                             if (File.Exists(imagePath))
                             {
-                                var BIimg_Answer_explanation_image = new BitmapImage(new Uri(imagePath, UriKind.Absolute));
-                                imgAnswerExplanantion.Source = BIimg_Answer_explanation_image;
-                                imgAnswerExplanantion.Width = BIimg_Answer_explanation_image.PixelWidth;
-                                imgAnswerExplanantion.Height = BIimg_Answer_explanation_image.PixelHeight;
+                                var explanationImage = new BitmapImage(new Uri(imagePath, UriKind.Absolute));
+                                imgAnswerExplanantion.Source = explanationImage;
+                                imgAnswerExplanantion.Width = explanationImage.PixelWidth;
+                                imgAnswerExplanantion.Height = explanationImage.PixelHeight;
                             }
                             else
                             {
