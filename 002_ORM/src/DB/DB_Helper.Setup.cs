@@ -18,15 +18,15 @@ namespace PELRARA
         #region Initialize DB
         private DB_Helper()
         {
-            string allAppDataDirPath = System.IO.Path.Combine(localAppData, "ispw_backups");
+            string backupsDirPath = System.IO.Path.Combine(localAppData, "ispw_backups");
 
             /**
              * Create backups directory if it does not exists
              */
             try
             {
-                if (!System.IO.Directory.Exists(allAppDataDirPath))
-                    System.IO.Directory.CreateDirectory(allAppDataDirPath);
+                if (!System.IO.Directory.Exists(backupsDirPath))
+                    System.IO.Directory.CreateDirectory(backupsDirPath);
             }
             catch (Exception)
             {
@@ -43,7 +43,7 @@ namespace PELRARA
             {
                 try
                 {
-                    string oldFile = System.IO.Path.Combine(allAppDataDirPath, "ispw_before_" + AppDisplayName + ".db");
+                    string oldFile = System.IO.Path.Combine(backupsDirPath, "ispw_before_" + AppDisplayName + ".db");
                     System.IO.File.Copy(ispw_DB, oldFile, true);
                     System.IO.File.Move(ispw_DB, DB_NAME);
                 }
@@ -68,7 +68,7 @@ namespace PELRARA
             {
                 try
                 {
-                    string oldFile = System.IO.Path.Combine(allAppDataDirPath, "SHIELD_METADATA_before_" + AppDisplayName + ".db");
+                    string oldFile = System.IO.Path.Combine(backupsDirPath, "SHIELD_METADATA_before_" + AppDisplayName + ".db");
                     System.IO.File.Copy(SHIELD_METADATA_DB, oldFile, true);
                     System.IO.File.Move(SHIELD_METADATA_DB, DB_NAME);
                 }
@@ -140,7 +140,7 @@ namespace PELRARA
                     float dbVersion = 0;
                     try
                     {
-                        dbVersion = (float)GetAppVersion();
+                        dbVersion = GetAppVersion();
                     }
                     catch (Exception e)
                     {
@@ -151,7 +151,7 @@ namespace PELRARA
                     {
                         try
                         {
-                            string oldFile = System.IO.Path.Combine(allAppDataDirPath, "ispw_" + AppDisplayName + dbVersion.ToString() + ".db");
+                            string oldFile = System.IO.Path.Combine(backupsDirPath, "ispw_" + AppDisplayName + dbVersion.ToString() + ".db");
                             System.IO.File.Copy(DB_NAME, oldFile, true);
                         }
                         catch (Exception) { }
