@@ -900,21 +900,21 @@ namespace PELRARA
                 connection = new SQLiteConnection(this.ConnectionString2);
                 connection.Open();
 
-                String emailID = null;
-                String emailSelectSQL = "SELECT " + StudentProfile.COLUMN_NAMES.LOGIN_ID + " FROM " + DB_Helper.PROFILE_TABLE_NAME + ";";
+                String loginID = null;
+                String loginIDSelectSQL = "SELECT " + StudentProfile.COLUMN_NAMES.LOGIN_ID + " FROM " + DB_Helper.PROFILE_TABLE_NAME + ";";
 
                 command = connection.CreateCommand();
-                command.CommandText = emailSelectSQL;
+                command.CommandText = loginIDSelectSQL;
                 command.CommandTimeout = 0;
 
                 SQLiteDataReader dr = command.ExecuteReader();
                 while (dr.Read())
                 {
-                    emailID = ((object)dr[StudentProfile.COLUMN_NAMES.LOGIN_ID]).ToString();
+                    loginID = dr[StudentProfile.COLUMN_NAMES.LOGIN_ID].ToString();
                 }
                 dr.Close();
 
-                return emailID;
+                return loginID;
             }
             catch (SQLException e)
             {
@@ -953,12 +953,11 @@ namespace PELRARA
                 SQLiteDataReader dr = command.ExecuteReader();
                 while (dr.Read())
                 {
-                    password = ((object)dr[StudentProfile.COLUMN_NAMES.PASSWORD]).ToString();
+                    password = dr[StudentProfile.COLUMN_NAMES.PASSWORD].ToString();
                 }
                 dr.Close();
 
-                string dPW = zenmelor.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(password), Utils.GetMACAddress());
-                return dPW;
+                return zenmelor.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(password), Utils.GetMACAddress());
             }
             catch (SQLException e)
             {
