@@ -887,7 +887,7 @@ namespace PELRARA
 
         public string getStudentLoginID()
         {
-            if (!this.isProfileExits())
+            if (!this.isProfileExists())
             {
                 return null;
             }
@@ -930,7 +930,7 @@ namespace PELRARA
 
         public string getStudentLoginPassword()
         {
-            if (!this.isProfileExits())
+            if (!this.isProfileExists())
             {
                 return null;
             }

@@ -81,7 +81,7 @@ namespace PELRARA
             {
                 connection = new SQLiteConnection(this.ConnectionString2);
                 connection.Open();
-                if (!this.isProfileExits())
+                if (!this.isProfileExists())
                 {
                     string macAddress = Utils.GetMACAddress(null);
                     string query = string.Concat(new object[] { "INSERT INTO ", PROFILE_TABLE_NAME, "(", StudentProfile.COLUMN_NAMES.LOGIN_ID, ", ", StudentProfile.COLUMN_NAMES.NAME, ", ", StudentProfile.COLUMN_NAMES.EMAIL_ID, ", ", StudentProfile.COLUMN_NAMES.MOBILE_NUM, ", ", StudentProfile.COLUMN_NAMES.PICTURE_PATH, ", ", StudentProfile.COLUMN_NAMES.PASSWORD, ") VALUES (\"", EscapeSqlValue(profile.getLoginID(), "\""), "\", \"", EscapeSqlValue(profile.getName(), "\""), "\", \"", EscapeSqlValue(profile.getEmailID(), "\""), "\", \"", EscapeSqlValue(profile.getMobileNum(), "\""), "\", \"", EscapeSqlValue(profile.getPicturePath(), "\""), "\", \"", Convert.ToBase64String(zenmelor.decrypter.utils.Utils.commonEncryptionWithMac(profile.getPassword(), macAddress)), "\");" });
@@ -113,7 +113,7 @@ namespace PELRARA
             {
                 connection = new SQLiteConnection(this.ConnectionString2);
                 connection.Open();
-                if (this.isProfileExits())
+                if (this.isProfileExists())
                 {
                     string query = string.Concat(new object[] { "UPDATE ", PROFILE_TABLE_NAME, " set ", StudentProfile.COLUMN_NAMES.NAME, " = \"", EscapeSqlValue(profile.getName(), "\""), "\", ", StudentProfile.COLUMN_NAMES.EMAIL_ID, " = \"", EscapeSqlValue(profile.getEmailID(), "\""), "\", ", StudentProfile.COLUMN_NAMES.MOBILE_NUM, " = \"", EscapeSqlValue(profile.getMobileNum(), "\""), "\", ", StudentProfile.COLUMN_NAMES.PICTURE_PATH, " = \"", EscapeSqlValue(profile.getPicturePath(), "\""), "\" where ", StudentProfile.COLUMN_NAMES.LOGIN_ID, " = \"", EscapeSqlValue(profile.getLoginID(), "\""), "\";" });
                     cmd = connection.CreateCommand();
@@ -138,7 +138,7 @@ namespace PELRARA
 
         public StudentProfile getStudentProfile()
         {
-            if (!this.isProfileExits())
+            if (!this.isProfileExists())
             {
                 return null;
             }
@@ -208,7 +208,7 @@ namespace PELRARA
             return false;
         }
 
-        public bool isProfileExits()
+        public bool isProfileExists()
         {
             SQLiteConnection connection = null;
             SQLiteCommand cmd = null;
