@@ -526,13 +526,13 @@ namespace PELRARA
                         int count = Convert.ToInt32((mycommand.ExecuteScalar()));
                         if (count == 0)
                         {
-                            query2 = "INSERT INTO " + sCOMPANY_TABLE + " (" + COMPANY_TABLE.COLUMN_NAMES.ID + ", " + COMPANY_TABLE.COLUMN_NAMES.Name + ") VALUES ( '" + Convert.ToInt32(tt.Id).ToString() + "','" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "' )";
+                            query2 = "INSERT INTO " + sCOMPANY_TABLE + " (" + COMPANY_TABLE.COLUMN_NAMES.ID + ", " + COMPANY_TABLE.COLUMN_NAMES.Name + ") VALUES ( '" + Convert.ToInt32(tt.Id).ToString() + "','" + (tt.Name ?? "").Replace("'", "''") + "' )";
                         }
                         else
                         {
                             if (overrite)
                             {
-                                query2 = "update " + sCOMPANY_TABLE + " SET " + COMPANY_TABLE.COLUMN_NAMES.Name + "='" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
+                                query2 = "update " + sCOMPANY_TABLE + " SET " + COMPANY_TABLE.COLUMN_NAMES.Name + "='" + (tt.Name ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
                             }
                             else
                             {
@@ -733,13 +733,13 @@ namespace PELRARA
                         int count = Convert.ToInt32((mycommand.ExecuteScalar()));
                         if (count == 0)
                         {
-                            query2 = "INSERT INTO " + sCOMPETITION_TABLE + " (" + COMPETITION_TABLE.COLUMN_NAMES.ID + ", " + COMPETITION_TABLE.COLUMN_NAMES.Name + ", " + COMPETITION_TABLE.COLUMN_NAMES.CompanyID + ") VALUES ( '" + Convert.ToInt32(tt.Id).ToString() + "','" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "','" + Convert.ToInt32(tt.Company_id).ToString() + "' )";
+                            query2 = "INSERT INTO " + sCOMPETITION_TABLE + " (" + COMPETITION_TABLE.COLUMN_NAMES.ID + ", " + COMPETITION_TABLE.COLUMN_NAMES.Name + ", " + COMPETITION_TABLE.COLUMN_NAMES.CompanyID + ") VALUES ( '" + Convert.ToInt32(tt.Id).ToString() + "','" + (tt.Name ?? "").Replace("'", "''") + "','" + Convert.ToInt32(tt.Company_id).ToString() + "' )";
                         }
                         else
                         {
                             if (overrite)
                             {
-                                query2 = "UPDATE " + sCOMPETITION_TABLE + " SET " + COMPETITION_TABLE.COLUMN_NAMES.Name + "='" + (Convert.ToString(tt.Name) ?? "").Replace("'", "''") + "'," + COMPETITION_TABLE.COLUMN_NAMES.CompanyID + "='" + (Convert.ToString(tt.Company_id) ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
+                                query2 = "UPDATE " + sCOMPETITION_TABLE + " SET " + COMPETITION_TABLE.COLUMN_NAMES.Name + "='" + (tt.Name ?? "").Replace("'", "''") + "'," + COMPETITION_TABLE.COLUMN_NAMES.CompanyID + "='" + (tt.Company_id ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
                             }
                             else
                             {

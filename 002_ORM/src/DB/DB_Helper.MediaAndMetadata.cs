@@ -888,7 +888,7 @@ namespace PELRARA
                         + " WHERE "
                         + TBL_PACKAGE_PATHS.COLUMN_NAMES.PATH
                         + "='{0}';",
-                        (Convert.ToString(Path) ?? "").Replace("'", "''"));
+                        (Path ?? "").Replace("'", "''"));
                 cmdDB.CommandText = sqlcmd;
                 cmdDB.CommandTimeout = 0;
                 cmdDB.ExecuteNonQuery();
@@ -896,7 +896,7 @@ namespace PELRARA
                         + DB_Helper.sTBL_PACKAGE_PATHS + " ("
                         + TBL_PACKAGE_PATHS.COLUMN_NAMES.PATH
                         + ") VALUES ( '"
-                        + (Convert.ToString(Path) ?? "").Replace("'", "''") + "' )";
+                        + (Path ?? "").Replace("'", "''") + "' )";
 
                 cmdDB.CommandText = sqlcmd;
                 cmdDB.ExecuteNonQuery();

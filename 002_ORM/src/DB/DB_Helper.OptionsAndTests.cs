@@ -67,20 +67,20 @@ namespace PELRARA
                                     QUESTION_BANK_TABLE.COLUMN_NAMES.PackageID +
                                     ") VALUES ( '" +
                                     Convert.ToInt32(loQuestion.Id).ToString() + "','" +
-                                    EscapeSqlValue(Convert.ToString(loQuestion.question)) + "','" +
+                                    EscapeSqlValue(loQuestion.question) + "','" +
                                     Convert.ToInt32(loQuestion.Type).ToString() + "','" +
                                     Convert.ToInt32(loQuestion.Difficulty_level).ToString() + "','" +
                                     ((loQuestion.Year.Trim() != "") ? Convert.ToInt32(loQuestion.Year) : 0).ToString() + "','" +
                                     ((float)Convert.ToDouble(loQuestion.Max_marks)).ToString() + "','" +
                                     ((float)Convert.ToDouble(loQuestion.Negative_marks)).ToString() + "','" +
-                                    EscapeSqlValue(Convert.ToString(loQuestion.Answer)) + "','" +
-                                    EscapeSqlValue(Convert.ToString(loQuestion.Answer_value)) + "','" +
+                                    EscapeSqlValue(loQuestion.Answer) + "','" +
+                                    EscapeSqlValue(loQuestion.Answer_value) + "','" +
                                     ((float)Convert.ToDouble(loQuestion.Duration)).ToString() + "','" +
                                     Convert.ToBoolean(loQuestion.Is_question_image).ToString() + "','" +
-                                    EscapeSqlValue((Convert.ToBoolean(loQuestion.Is_question_image)) ? QuestionBankFolderPath + "\\" + Convert.ToString(loQuestion.Image_path) : "") + "','" +
+                                    EscapeSqlValue((Convert.ToBoolean(loQuestion.Is_question_image)) ? QuestionBankFolderPath + "\\" + loQuestion.Image_path : "") + "','" +
                                     Convert.ToBoolean(loQuestion.Is_answer_explanantion_has_image).ToString() + "','" +
-                                    EscapeSqlValue(Convert.ToString(loQuestion.Answer_explanation)) + "','" +
-                                    EscapeSqlValue((Convert.ToBoolean(loQuestion.Is_answer_explanantion_has_image)) ? QuestionBankFolderPath + "\\" + Convert.ToString(loQuestion.Answer_explanation_image_path) : "") + "','" +
+                                    EscapeSqlValue(loQuestion.Answer_explanation) + "','" +
+                                    EscapeSqlValue((Convert.ToBoolean(loQuestion.Is_answer_explanantion_has_image)) ? QuestionBankFolderPath + "\\" + loQuestion.Answer_explanation_image_path : "") + "','" +
                                     (true).ToString() + "','" +
                                     PackageID.ToString() + "' )";
 
@@ -105,9 +105,9 @@ namespace PELRARA
                                             ") VALUES ( '" +
                                             Convert.ToInt32(loQuestionOption.Id).ToString() + "','" +
                                             Convert.ToInt32(loQuestion.Id).ToString() + "','" +
-                                            EscapeSqlValue(Convert.ToString(loQuestionOption.Value)) + "','" +
+                                            EscapeSqlValue(loQuestionOption.Value) + "','" +
                                             Convert.ToBoolean(loQuestionOption.Is_option_image).ToString() + "','" +
-                                            EscapeSqlValue((Convert.ToBoolean(loQuestionOption.Is_option_image)) ? QuestionBankFolderPath + "\\" + Convert.ToString(loQuestionOption.Image_path) : "") + "' );";
+                                            EscapeSqlValue((Convert.ToBoolean(loQuestionOption.Is_option_image)) ? QuestionBankFolderPath + "\\" + loQuestionOption.Image_path : "") + "' );";
                                         cmd.CommandText = sqlq;
                                         cmd.CommandTimeout = 0;
                                         cmd.ExecuteNonQuery();

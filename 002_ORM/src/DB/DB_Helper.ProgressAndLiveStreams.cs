@@ -111,7 +111,7 @@ namespace PELRARA
                     }
                 }
                 reader.Close();
-                return Convert.ToInt32((int)totalSum / counter);
+                return (int)totalSum / counter;
             }
             catch (Exception err)
             {
@@ -362,8 +362,8 @@ namespace PELRARA
 
                 string sql = "";
 
-                TotalDuration = Convert.ToString(TotalDuration).Trim();
-                CompletedDuration = Convert.ToString(CompletedDuration).Trim();
+                TotalDuration = TotalDuration.Trim();
+                CompletedDuration = CompletedDuration.Trim();
                 if (TotalDuration == "") TotalDuration = total.ToString();
                 if (CompletedDuration == "") CompletedDuration = current.ToString();
                 else if (Convert.ToInt32(CompletedDuration) < current) CompletedDuration = current.ToString();
@@ -376,7 +376,7 @@ namespace PELRARA
                 sql = "UPDATE " + DB_Helper.MEDIA_TABLE_NAME + " SET "  
                 + MediaRecord.TOTAL_DURATION + "='" + TotalDuration + "', " 
                 + MediaRecord.COMPLETED_DURATION + "='" + CompletedDuration + "'," 
-                + MediaRecord.REVIEW_COUNT + " = (" + MediaRecord.REVIEW_COUNT.ToString() + " + " + CompletedCount.ToString()
+                + MediaRecord.REVIEW_COUNT + " = (" + MediaRecord.REVIEW_COUNT + " + " + CompletedCount.ToString()
                 + ")  WHERE "+ MediaRecord.FILENAME + " ='"
                 + filename.Replace("'", "''") + "'";
 

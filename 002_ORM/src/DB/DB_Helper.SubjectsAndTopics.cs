@@ -69,11 +69,11 @@ namespace PELRARA
                         command.CommandTimeout = 0;
                         if (Convert.ToInt32(command.ExecuteScalar()) == 0)
                         {
-                            str = string.Concat(new object[] { "INSERT INTO ", sSUBJECTS_TABLE, " (", SUBJECTS_TABLE.COLUMN_NAMES.ID, ", ", SUBJECTS_TABLE.COLUMN_NAMES.Name, ", ", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, ") VALUES ( '", Convert.ToInt32(objSubject2.Id).ToString(), "','", EscapeSqlValue(Convert.ToString(objSubject2.Name)), "','", Convert.ToInt32(objSubject2.Competition_id).ToString(), "' )" });
+                            str = string.Concat(new object[] { "INSERT INTO ", sSUBJECTS_TABLE, " (", SUBJECTS_TABLE.COLUMN_NAMES.ID, ", ", SUBJECTS_TABLE.COLUMN_NAMES.Name, ", ", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, ") VALUES ( '", Convert.ToInt32(objSubject2.Id).ToString(), "','", EscapeSqlValue(objSubject2.Name), "','", Convert.ToInt32(objSubject2.Competition_id).ToString(), "' )" });
                         }
                         else if (overrite)
                         {
-                            str = string.Concat(new object[] { "UPDATE ", sSUBJECTS_TABLE, " SET ", SUBJECTS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(Convert.ToString(objSubject2.Name)), "',", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(Convert.ToString(objSubject2.Competition_id)), "' WHERE ID='", Convert.ToInt32(objSubject2.Id).ToString(), "'" });
+                            str = string.Concat(new object[] { "UPDATE ", sSUBJECTS_TABLE, " SET ", SUBJECTS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(objSubject2.Name), "',", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(objSubject2.Competition_id), "' WHERE ID='", Convert.ToInt32(objSubject2.Id).ToString(), "'" });
                         }
                         else
                         {
@@ -339,11 +339,11 @@ namespace PELRARA
                         command.CommandTimeout = 0;
                         if (Convert.ToInt32(command.ExecuteScalar()) == 0)
                         {
-                            str = string.Concat(new object[] { "INSERT INTO ", sTOPICS_TABLE, " (", TOPICS_TABLE.COLUMN_NAMES.ID, ", ", TOPICS_TABLE.COLUMN_NAMES.Name, ", ", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, ", ", TOPICS_TABLE.COLUMN_NAMES.SubjectID, ") VALUES ( '", Convert.ToInt32(topic.Id).ToString(), "','", EscapeSqlValue(Convert.ToString(topic.Name)), "','", Convert.ToInt32(topic.Competition_id).ToString(), "','", Convert.ToInt32(topic.Subject_id).ToString(), "' )" });
+                            str = string.Concat(new object[] { "INSERT INTO ", sTOPICS_TABLE, " (", TOPICS_TABLE.COLUMN_NAMES.ID, ", ", TOPICS_TABLE.COLUMN_NAMES.Name, ", ", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, ", ", TOPICS_TABLE.COLUMN_NAMES.SubjectID, ") VALUES ( '", Convert.ToInt32(topic.Id).ToString(), "','", EscapeSqlValue(topic.Name), "','", Convert.ToInt32(topic.Competition_id).ToString(), "','", Convert.ToInt32(topic.Subject_id).ToString(), "' )" });
                         }
                         else if (overrite)
                         {
-                            str = string.Concat(new object[] { "UPDATE ", sTOPICS_TABLE, " SET ", TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(Convert.ToString(topic.Name)), "',", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(Convert.ToString(topic.Competition_id)), "',", TOPICS_TABLE.COLUMN_NAMES.SubjectID, "='", EscapeSqlValue(Convert.ToString(topic.Subject_id)), "' WHERE ID='", Convert.ToInt32(topic.Id).ToString(), "'" });
+                            str = string.Concat(new object[] { "UPDATE ", sTOPICS_TABLE, " SET ", TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(topic.Name), "',", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(topic.Competition_id), "',", TOPICS_TABLE.COLUMN_NAMES.SubjectID, "='", EscapeSqlValue(topic.Subject_id), "' WHERE ID='", Convert.ToInt32(topic.Id).ToString(), "'" });
                         }
                         else
                         {
@@ -608,11 +608,11 @@ namespace PELRARA
                         command.CommandTimeout = 0;
                         if (Convert.ToInt32(command.ExecuteScalar()) == 0)
                         {
-                            str = string.Concat(new object[] { "INSERT INTO ", sSUB_TOPICS_TABLE, " (", SUB_TOPICS_TABLE.COLUMN_NAMES.ID, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, ") VALUES ( '", Convert.ToInt32(subtopic.Id).ToString(), "','", EscapeSqlValue(Convert.ToString(subtopic.Name)), "','", Convert.ToInt32(subtopic.Topic_id).ToString(), "' )" });
+                            str = string.Concat(new object[] { "INSERT INTO ", sSUB_TOPICS_TABLE, " (", SUB_TOPICS_TABLE.COLUMN_NAMES.ID, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, ") VALUES ( '", Convert.ToInt32(subtopic.Id).ToString(), "','", EscapeSqlValue(subtopic.Name), "','", Convert.ToInt32(subtopic.Topic_id).ToString(), "' )" });
                         }
                         else if (overrite)
                         {
-                            str = string.Concat(new object[] { "UPDATE ", sSUB_TOPICS_TABLE, " SET ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(Convert.ToString(subtopic.Name)), "',", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, "='", EscapeSqlValue(Convert.ToString(subtopic.Topic_id)), "' WHERE ID='", Convert.ToInt32(subtopic.Id).ToString(), "'" });
+                            str = string.Concat(new object[] { "UPDATE ", sSUB_TOPICS_TABLE, " SET ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(subtopic.Name), "',", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, "='", EscapeSqlValue(subtopic.Topic_id), "' WHERE ID='", Convert.ToInt32(subtopic.Id).ToString(), "'" });
                         }
                         else
                         {
