@@ -584,9 +584,9 @@ namespace PELRARA
                 SQLiteDataReader reader = cmdDB.ExecuteReader();
                 while (reader.Read())
                 {
-                    string conn = @reader[TBL_METADATA.COLUMN_NAMES.LastPlayerParamsSyncedOn].ToString();
+                    string value = @reader[TBL_METADATA.COLUMN_NAMES.LastPlayerParamsSyncedOn].ToString();
 
-                    Date = (conn == "") ? 0 : Convert.ToDouble(conn);
+                    Date = (value == "") ? 0 : Convert.ToDouble(value);
                     break;
                 }
                 reader.Close();
@@ -658,8 +658,8 @@ namespace PELRARA
                 SQLiteDataReader reader = cmdDB.ExecuteReader();
                 while (reader.Read())
                 {
-                    string conn = @reader[TBL_METADATA.COLUMN_NAMES.LastDataUploadDate].ToString();
-                    Date = (conn == "") ? 0 : Convert.ToDouble(conn);
+                    string value = @reader[TBL_METADATA.COLUMN_NAMES.LastDataUploadDate].ToString();
+                    Date = (value == "") ? 0 : Convert.ToDouble(value);
                     break;
                 }
                 reader.Close();
@@ -694,8 +694,8 @@ namespace PELRARA
                 SQLiteDataReader reader = cmdDB.ExecuteReader();
                 while (reader.Read())
                 {
-                    string conn = @reader[TBL_METADATA.COLUMN_NAMES.LastDataDownloadDate].ToString();
-                    Date = (conn == "") ? 0 : Convert.ToDouble(conn);
+                    string value = @reader[TBL_METADATA.COLUMN_NAMES.LastDataDownloadDate].ToString();
+                    Date = (value == "") ? 0 : Convert.ToDouble(value);
                     break;
                 }
                 reader.Close();

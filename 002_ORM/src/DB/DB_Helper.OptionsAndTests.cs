@@ -154,7 +154,7 @@ namespace PELRARA
             {
                 conn = new SQLiteConnection(this.ConnectionString2);
                 conn.Open();
-                QUESTION_OPTIONS_TABLE pp = null;
+                QUESTION_OPTIONS_TABLE option = null;
                 string sqlq = string.Format("SELECT * FROM " + sQUESTION_OPTIONS_TABLE + " WHERE ID='{0}' and QuestionID='{1}';", EscapeSqlValue(ID), EscapeSqlValue(QuestionID));
                 cmd = conn.CreateCommand();
                 cmd.CommandText = sqlq;
@@ -162,7 +162,7 @@ namespace PELRARA
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    pp = new QUESTION_OPTIONS_TABLE
+                    option = new QUESTION_OPTIONS_TABLE
                     { 
                         Id = Convert.ToInt32(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.Id]),
                         QuestionID = Convert.ToInt32(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.QuestionID]),
@@ -173,7 +173,7 @@ namespace PELRARA
                 }
                 reader.Close();
 
-                return pp;
+                return option;
             }
             catch (Exception ex)
             {
@@ -199,7 +199,7 @@ namespace PELRARA
                 conn.Open();
 
                 List<QUESTION_OPTIONS_TABLE> loListOfQuestionBank = new List<QUESTION_OPTIONS_TABLE>();
-                QUESTION_OPTIONS_TABLE pp = null;
+                QUESTION_OPTIONS_TABLE option = null;
                 string sqlq = string.Format("SELECT * FROM " + sQUESTION_OPTIONS_TABLE + " WHERE QuestionID='{0}';", EscapeSqlValue(QuestionID));
                 cmd = conn.CreateCommand();
                 cmd.CommandText = sqlq;
@@ -207,7 +207,7 @@ namespace PELRARA
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    pp = new QUESTION_OPTIONS_TABLE
+                    option = new QUESTION_OPTIONS_TABLE
                     { 
                         Id = Convert.ToInt32(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.Id]),
                         QuestionID = Convert.ToInt32(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.QuestionID]), 
@@ -215,7 +215,7 @@ namespace PELRARA
                         IsOptionImage = Convert.ToBoolean(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.IsOptionImage]), 
                         ImagePath = Convert.ToString(reader[QUESTION_OPTIONS_TABLE.COLUMN_NAMES.ImagePath])
                     };
-                    loListOfQuestionBank.Add(pp);
+                    loListOfQuestionBank.Add(option);
                 }
                 reader.Close();
 
@@ -419,7 +419,7 @@ namespace PELRARA
             {
                 conn = new SQLiteConnection(this.ConnectionString2);
                 conn.Open();
-                TESTS_TABLE pp = null;
+                TESTS_TABLE test = null;
                 string s = string.Format("SELECT * FROM " + sTESTS_TABLE + " WHERE ID='{0}';", EscapeSqlValue(ID));
                 cmd = conn.CreateCommand();
                 cmd.CommandText = s;
@@ -427,7 +427,7 @@ namespace PELRARA
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    pp = new TESTS_TABLE
+                    test = new TESTS_TABLE
                     {
                         ID = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.ID]),
                         Name = Convert.ToString(reader[TESTS_TABLE.COLUMN_NAMES.Name]),
@@ -442,7 +442,7 @@ namespace PELRARA
                 }
 
                 reader.Close();
-                return pp;
+                return test;
             }
             catch (Exception e)
             {
@@ -559,7 +559,7 @@ namespace PELRARA
                 conn = new SQLiteConnection(this.ConnectionString2);
                 conn.Open();
 
-                TESTS_TABLE pp = null;
+                TESTS_TABLE test = null;
                 string s = string.Format("SELECT * FROM " + sTESTS_TABLE + " WHERE Path='{0}';", EscapeSqlValue(sTestFilePath));
                 cmd = conn.CreateCommand();
                 cmd.CommandText = s;
@@ -567,7 +567,7 @@ namespace PELRARA
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    pp = new TESTS_TABLE
+                    test = new TESTS_TABLE
                     {
                         ID = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.ID]),
                         Name = Convert.ToString(reader[TESTS_TABLE.COLUMN_NAMES.Name]),
@@ -583,8 +583,8 @@ namespace PELRARA
                 }
                 reader.Close();
 
-                if (pp != null)
-                    iTestStatus = pp.Status;
+                if (test != null)
+                    iTestStatus = test.Status;
             }
             catch (Exception e)
             {
@@ -611,7 +611,7 @@ namespace PELRARA
             {
                 conn = new SQLiteConnection(this.ConnectionString2);
                 conn.Open();
-                TESTS_SCORES_TABLE pp = null;
+                TESTS_SCORES_TABLE testScore = null;
                 string s = string.Format("SELECT * FROM " + sTESTS_SCORES_TABLE + " WHERE TestID='{0}' ORDER BY ID LIMIT 1 OFFSET {1};", EscapeSqlValue(TestID), AttemptedCount);
                 cmd = conn.CreateCommand();
                 cmd.CommandText = s;
@@ -619,7 +619,7 @@ namespace PELRARA
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    pp = new TESTS_SCORES_TABLE
+                    testScore = new TESTS_SCORES_TABLE
                     {
                         ID = Convert.ToInt32(reader[TESTS_SCORES_TABLE.COLUMN_NAMES.ID]),
                         TestID = Convert.ToInt32(reader[TESTS_SCORES_TABLE.COLUMN_NAMES.TestID]),
@@ -633,7 +633,7 @@ namespace PELRARA
                 }
 
                 reader.Close();
-                return pp;
+                return testScore;
             }
             catch (Exception e)
             {

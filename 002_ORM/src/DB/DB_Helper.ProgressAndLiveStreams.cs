@@ -307,7 +307,7 @@ namespace PELRARA
         {
             SQLiteConnection conn = null;
             SQLiteCommand cmd = null;
-            MediaRecord pdf = new MediaRecord();
+            MediaRecord status = new MediaRecord();
             try
             {
 
@@ -328,8 +328,8 @@ namespace PELRARA
                 {
                     string TotalDuration = Convert.ToString(reader[MediaRecord.TOTAL_DURATION]);
                     string CompletedDuration = Convert.ToString(reader[MediaRecord.COMPLETED_DURATION]);
-                    if (TotalDuration.Trim() != "" && TotalDuration.Trim() != "0") pdf.totalDuration = Convert.ToInt32(TotalDuration);
-                    if (CompletedDuration.Trim() != "" && CompletedDuration.Trim() != "0") pdf.completedDuration = Convert.ToInt32(CompletedDuration);
+                    if (TotalDuration.Trim() != "" && TotalDuration.Trim() != "0") status.totalDuration = Convert.ToInt32(TotalDuration);
+                    if (CompletedDuration.Trim() != "" && CompletedDuration.Trim() != "0") status.completedDuration = Convert.ToInt32(CompletedDuration);
                     break;
                 }
                 reader.Close();
@@ -344,7 +344,7 @@ namespace PELRARA
                 conn = null;
                 cmd = null;
             }
-            return pdf;
+            return status;
         }
 
 

@@ -60,20 +60,20 @@ namespace PELRARA
                 string str = "";
                 command = connection.CreateCommand();
                 command.Transaction = connection.BeginTransaction();
-                foreach (SHIELD.TestPaper.Subject objSubject2 in objSubject)
+                foreach (SHIELD.TestPaper.Subject subject in objSubject)
                 {
                     try
                     {
-                        str = string.Format("SELECT COUNT(*) FROM " + sSUBJECTS_TABLE + " WHERE ID='{0}';", Convert.ToInt32(objSubject2.Id));
+                        str = string.Format("SELECT COUNT(*) FROM " + sSUBJECTS_TABLE + " WHERE ID='{0}';", Convert.ToInt32(subject.Id));
                         command.CommandText = str;
                         command.CommandTimeout = 0;
                         if (Convert.ToInt32(command.ExecuteScalar()) == 0)
                         {
-                            str = string.Concat(new object[] { "INSERT INTO ", sSUBJECTS_TABLE, " (", SUBJECTS_TABLE.COLUMN_NAMES.ID, ", ", SUBJECTS_TABLE.COLUMN_NAMES.Name, ", ", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, ") VALUES ( '", Convert.ToInt32(objSubject2.Id).ToString(), "','", EscapeSqlValue(objSubject2.Name), "','", Convert.ToInt32(objSubject2.Competition_id).ToString(), "' )" });
+                            str = string.Concat(new object[] { "INSERT INTO ", sSUBJECTS_TABLE, " (", SUBJECTS_TABLE.COLUMN_NAMES.ID, ", ", SUBJECTS_TABLE.COLUMN_NAMES.Name, ", ", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, ") VALUES ( '", Convert.ToInt32(subject.Id).ToString(), "','", EscapeSqlValue(subject.Name), "','", Convert.ToInt32(subject.Competition_id).ToString(), "' )" });
                         }
                         else if (overrite)
                         {
-                            str = string.Concat(new object[] { "UPDATE ", sSUBJECTS_TABLE, " SET ", SUBJECTS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(objSubject2.Name), "',", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(objSubject2.Competition_id), "' WHERE ID='", Convert.ToInt32(objSubject2.Id).ToString(), "'" });
+                            str = string.Concat(new object[] { "UPDATE ", sSUBJECTS_TABLE, " SET ", SUBJECTS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(subject.Name), "',", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(subject.Competition_id), "' WHERE ID='", Convert.ToInt32(subject.Id).ToString(), "'" });
                         }
                         else
                         {
