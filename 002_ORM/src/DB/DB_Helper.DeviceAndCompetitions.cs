@@ -502,7 +502,7 @@ namespace PELRARA
             }
         }
 
-        public bool SaveCompany(List<Company> objCompany, bool overrite = true)
+        public bool SaveCompany(List<Company> objCompany, bool overwrite = true)
         {
             SQLiteConnection m_dbConnection = null;
             SQLiteCommand mycommand = null;
@@ -530,7 +530,7 @@ namespace PELRARA
                         }
                         else
                         {
-                            if (overrite)
+                            if (overwrite)
                             {
                                 query2 = "update " + sCOMPANY_TABLE + " SET " + COMPANY_TABLE.COLUMN_NAMES.Name + "='" + (tt.Name ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
                             }
@@ -709,7 +709,7 @@ namespace PELRARA
             }
         }
 
-        public bool SaveCompetition(List<Competition> objCompetition, bool overrite = true)
+        public bool SaveCompetition(List<Competition> objCompetition, bool overwrite = true)
         {
             SQLiteConnection m_dbConnection = null;
             SQLiteCommand mycommand = null;
@@ -737,7 +737,7 @@ namespace PELRARA
                         }
                         else
                         {
-                            if (overrite)
+                            if (overwrite)
                             {
                                 query2 = "UPDATE " + sCOMPETITION_TABLE + " SET " + COMPETITION_TABLE.COLUMN_NAMES.Name + "='" + (tt.Name ?? "").Replace("'", "''") + "'," + COMPETITION_TABLE.COLUMN_NAMES.CompanyID + "='" + (tt.Company_id ?? "").Replace("'", "''") + "' WHERE ID='" + Convert.ToInt32(tt.Id).ToString() + "'";
                             }

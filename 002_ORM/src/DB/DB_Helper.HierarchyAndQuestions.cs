@@ -127,7 +127,7 @@ namespace PELRARA
             }
         }
 
-        public Boolean SaveHierarchy(List<SHIELD.TestPaper.Hierarchy> objHierarchy, Boolean overrite = true)
+        public Boolean SaveHierarchy(List<SHIELD.TestPaper.Hierarchy> objHierarchy, Boolean overwrite = true)
         {
             Finisar.SQLite.SQLiteConnection myConnection = null;
             Finisar.SQLite.SQLiteCommand Sqlite_Command = null;
@@ -155,7 +155,7 @@ namespace PELRARA
                         }
                         else
                         {
-                            if (overrite)
+                            if (overwrite)
                             {
                                 queryString = "UPDATE " + sHIERARCHY_TABLE + " SET " + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.CompanyID + "='" + Convert.ToString(Convert.ToInt32(h.Company_id)) + "'," + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.CompetitionID + "='" + Convert.ToString(Convert.ToInt32(h.Competition_id)) + "'," + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.SubjectID + "='" + Convert.ToString(Convert.ToInt32(h.Subject_id)) + "'," + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.TopicID + "='" + Convert.ToString(h.Topic_id.Trim() != "" ? Convert.ToInt32(h.Topic_id) : 0) + "'," + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.SubTopicID + "='" + Convert.ToString(h.Sub_topic_id.Trim() != "" ? Convert.ToInt32(h.Sub_topic_id) : 0) + "'," + PELRARA.HIERARCHY_TABLE.COLUMN_NAMES.QuestionID + "='" + Convert.ToString(Convert.ToInt32(h.Question_id)) + "' WHERE ID='" + Convert.ToInt32(h.Id).ToString() + "'";
 

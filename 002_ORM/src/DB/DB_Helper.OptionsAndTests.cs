@@ -15,7 +15,7 @@ namespace PELRARA
         /// Master Method to save the Entire Question Bank
         /// </summary>
         /// <returns>true on Success</returns>
-        public bool SaveQuestionAndOption(List<Question> objQuestion, string QuestionBankFolderPath, int PackageID, bool overrite = true)
+        public bool SaveQuestionAndOption(List<Question> objQuestion, string QuestionBankFolderPath, int PackageID, bool overwrite = true)
         {
             SQLiteConnection conn = null;
             SQLiteCommand cmd = null;
@@ -37,7 +37,7 @@ namespace PELRARA
                         int iCountQuestionID = Convert.ToInt32(cmd.ExecuteScalar());
 
 
-                        if ((iCountQuestionID == 0) | (overrite))
+                        if ((iCountQuestionID == 0) | (overwrite))
                         {
                             try
                             {

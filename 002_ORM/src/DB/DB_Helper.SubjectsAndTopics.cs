@@ -49,7 +49,7 @@ namespace PELRARA
             }
         }
 
-        public bool SaveSubject(List<SHIELD.TestPaper.Subject> objSubject, bool overrite = true)
+        public bool SaveSubject(List<SHIELD.TestPaper.Subject> objSubject, bool overwrite = true)
         {
             Finisar.SQLite.SQLiteConnection connection = null;
             Finisar.SQLite.SQLiteCommand command = null;
@@ -71,7 +71,7 @@ namespace PELRARA
                         {
                             str = string.Concat(new object[] { "INSERT INTO ", sSUBJECTS_TABLE, " (", SUBJECTS_TABLE.COLUMN_NAMES.ID, ", ", SUBJECTS_TABLE.COLUMN_NAMES.Name, ", ", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, ") VALUES ( '", Convert.ToInt32(subject.Id).ToString(), "','", EscapeSqlValue(subject.Name), "','", Convert.ToInt32(subject.Competition_id).ToString(), "' )" });
                         }
-                        else if (overrite)
+                        else if (overwrite)
                         {
                             str = string.Concat(new object[] { "UPDATE ", sSUBJECTS_TABLE, " SET ", SUBJECTS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(subject.Name), "',", SUBJECTS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(subject.Competition_id), "' WHERE ID='", Convert.ToInt32(subject.Id).ToString(), "'" });
                         }
@@ -319,7 +319,7 @@ namespace PELRARA
             }
         }
 
-        public bool SaveTopic(List<SHIELD.TestPaper.Topic> objTopic, bool overrite = true)
+        public bool SaveTopic(List<SHIELD.TestPaper.Topic> objTopic, bool overwrite = true)
         {
             Finisar.SQLite.SQLiteConnection connection = null;
             Finisar.SQLite.SQLiteCommand command = null;
@@ -341,7 +341,7 @@ namespace PELRARA
                         {
                             str = string.Concat(new object[] { "INSERT INTO ", sTOPICS_TABLE, " (", TOPICS_TABLE.COLUMN_NAMES.ID, ", ", TOPICS_TABLE.COLUMN_NAMES.Name, ", ", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, ", ", TOPICS_TABLE.COLUMN_NAMES.SubjectID, ") VALUES ( '", Convert.ToInt32(topic.Id).ToString(), "','", EscapeSqlValue(topic.Name), "','", Convert.ToInt32(topic.Competition_id).ToString(), "','", Convert.ToInt32(topic.Subject_id).ToString(), "' )" });
                         }
-                        else if (overrite)
+                        else if (overwrite)
                         {
                             str = string.Concat(new object[] { "UPDATE ", sTOPICS_TABLE, " SET ", TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(topic.Name), "',", TOPICS_TABLE.COLUMN_NAMES.CompetitionID, "='", EscapeSqlValue(topic.Competition_id), "',", TOPICS_TABLE.COLUMN_NAMES.SubjectID, "='", EscapeSqlValue(topic.Subject_id), "' WHERE ID='", Convert.ToInt32(topic.Id).ToString(), "'" });
                         }
@@ -588,7 +588,7 @@ namespace PELRARA
             }
         }
 
-        public bool SaveSubtopic(List<SHIELD.TestPaper.Subtopic> objSubtopic, bool overrite = true)
+        public bool SaveSubtopic(List<SHIELD.TestPaper.Subtopic> objSubtopic, bool overwrite = true)
         {
             Finisar.SQLite.SQLiteConnection connection = null;
             Finisar.SQLite.SQLiteCommand command = null;
@@ -610,7 +610,7 @@ namespace PELRARA
                         {
                             str = string.Concat(new object[] { "INSERT INTO ", sSUB_TOPICS_TABLE, " (", SUB_TOPICS_TABLE.COLUMN_NAMES.ID, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, ", ", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, ") VALUES ( '", Convert.ToInt32(subtopic.Id).ToString(), "','", EscapeSqlValue(subtopic.Name), "','", Convert.ToInt32(subtopic.Topic_id).ToString(), "' )" });
                         }
-                        else if (overrite)
+                        else if (overwrite)
                         {
                             str = string.Concat(new object[] { "UPDATE ", sSUB_TOPICS_TABLE, " SET ", SUB_TOPICS_TABLE.COLUMN_NAMES.Name, "='", EscapeSqlValue(subtopic.Name), "',", SUB_TOPICS_TABLE.COLUMN_NAMES.TopicID, "='", EscapeSqlValue(subtopic.Topic_id), "' WHERE ID='", Convert.ToInt32(subtopic.Id).ToString(), "'" });
                         }
