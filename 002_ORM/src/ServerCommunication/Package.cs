@@ -10,7 +10,7 @@ namespace PELRARA
         private String name;
         private String path;
         private String addedOn;
-        private bool isAvailbleFlag;
+        private bool isAvailableFlag;
         public bool isQuestionBankAdded = false;
         public int OpenLimit = 0;
         public int OriginalOpenLimit = 0;
@@ -53,12 +53,12 @@ namespace PELRARA
             this.expiryDate = expiryDate;
         }
 
-        public Package(String name, String path, String addedOn, bool isAvailbleFlag, String cid, String startDate, String expiryDate)
+        public Package(String name, String path, String addedOn, bool isAvailableFlag, String cid, String startDate, String expiryDate)
         {
             this.name = name;
             this.path = path;
             this.addedOn = addedOn;
-            this.isAvailbleFlag = isAvailbleFlag;
+            this.isAvailableFlag = isAvailableFlag;
             this.startDate = startDate;
             this.expiryDate = expiryDate;
             setCID(cid);
@@ -72,13 +72,13 @@ namespace PELRARA
             this.expiryDate = expiryDate;
         }
 
-        public Package(int id, String name, String path, String addedOn, bool isAvailbleFlag, String cid, String startDate, String expiryDate)
+        public Package(int id, String name, String path, String addedOn, bool isAvailableFlag, String cid, String startDate, String expiryDate)
         {
             this.id = id;
             this.name = name;
             this.path = path;
             this.addedOn = addedOn;
-            this.isAvailbleFlag = isAvailbleFlag;
+            this.isAvailableFlag = isAvailableFlag;
             this.startDate = startDate;
             this.expiryDate = expiryDate;
             setCID(cid);
@@ -106,7 +106,7 @@ namespace PELRARA
 
         public void setIsAvailable(bool isAvailable)
         {
-            this.isAvailbleFlag = isAvailable;
+            this.isAvailableFlag = isAvailable;
         }
 
         public int getId()
@@ -131,7 +131,7 @@ namespace PELRARA
 
         public bool isAvailable()
         {
-            return isAvailbleFlag;
+            return isAvailableFlag;
         }
         public String getCID()
         {
