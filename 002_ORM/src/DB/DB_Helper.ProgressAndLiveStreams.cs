@@ -111,7 +111,7 @@ namespace PELRARA
                     }
                 }
                 reader.Close();
-                return Convert.ToInt32((int)totalSum / counter);
+                return (int)totalSum / counter;
             }
             catch (Exception err)
             {
@@ -307,7 +307,7 @@ namespace PELRARA
         {
             SQLiteConnection conn = null;
             SQLiteCommand cmd = null;
-            MediaRecord pdf = new MediaRecord();
+            MediaRecord status = new MediaRecord();
             try
             {
 
@@ -328,8 +328,8 @@ namespace PELRARA
                 {
                     string TotalDuration = Convert.ToString(reader[MediaRecord.TOTAL_DURATION]);
                     string CompletedDuration = Convert.ToString(reader[MediaRecord.COMPLETED_DURATION]);
-                    if (TotalDuration.Trim() != "" && TotalDuration.Trim() != "0") pdf.totalDuration = Convert.ToInt32(TotalDuration);
-                    if (CompletedDuration.Trim() != "" && CompletedDuration.Trim() != "0") pdf.completedDuration = Convert.ToInt32(CompletedDuration);
+                    if (TotalDuration.Trim() != "" && TotalDuration.Trim() != "0") status.totalDuration = Convert.ToInt32(TotalDuration);
+                    if (CompletedDuration.Trim() != "" && CompletedDuration.Trim() != "0") status.completedDuration = Convert.ToInt32(CompletedDuration);
                     break;
                 }
                 reader.Close();
@@ -344,7 +344,7 @@ namespace PELRARA
                 conn = null;
                 cmd = null;
             }
-            return pdf;
+            return status;
         }
 
 
@@ -362,8 +362,8 @@ namespace PELRARA
 
                 string sql = "";
 
-                TotalDuration = Convert.ToString(TotalDuration).Trim();
-                CompletedDuration = Convert.ToString(CompletedDuration).Trim();
+                TotalDuration = TotalDuration.Trim();
+                CompletedDuration = CompletedDuration.Trim();
                 if (TotalDuration == "") TotalDuration = total.ToString();
                 if (CompletedDuration == "") CompletedDuration = current.ToString();
                 else if (Convert.ToInt32(CompletedDuration) < current) CompletedDuration = current.ToString();
@@ -376,7 +376,7 @@ namespace PELRARA
                 sql = "UPDATE " + DB_Helper.MEDIA_TABLE_NAME + " SET "  
                 + MediaRecord.TOTAL_DURATION + "='" + TotalDuration + "', " 
                 + MediaRecord.COMPLETED_DURATION + "='" + CompletedDuration + "'," 
-                + MediaRecord.REVIEW_COUNT + " = (" + MediaRecord.REVIEW_COUNT.ToString() + " + " + CompletedCount.ToString()
+                + MediaRecord.REVIEW_COUNT + " = (" + MediaRecord.REVIEW_COUNT + " + " + CompletedCount.ToString()
                 + ")  WHERE "+ MediaRecord.FILENAME + " ='"
                 + filename.Replace("'", "''") + "'";
 
