@@ -30,7 +30,7 @@ namespace PELRARA
 
         Button btnBrowsePackageForImport;
         Button btnCreateTest;
-        Button BntTestOnline;
+        Button btnTestOnline;
 
         Grid grdPackageListContainer;
         Label lblImportedPackages;

@@ -434,7 +434,7 @@ namespace PELRARA
         #endregion
 
         #region Online player and tiles
-        private void BntTestOnline_Click(object sender, RoutedEventArgs e)
+        private void btnTestOnline_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -83,9 +83,9 @@ namespace PELRARA
             btnCreateTest = new Button { Content = "Create Test", Margin = new Thickness(5), Visibility = Visibility.Collapsed };
             btnCreateTest.Click += btnCreateTest_Click;
             spButtons.Children.Add(btnCreateTest);
-            BntTestOnline = new Button { Content = "Test Online", Margin = new Thickness(5), Visibility = Visibility.Collapsed };
-            BntTestOnline.Click += BntTestOnline_Click;
-            spButtons.Children.Add(BntTestOnline);
+            btnTestOnline = new Button { Content = "Test Online", Margin = new Thickness(5), Visibility = Visibility.Collapsed };
+            btnTestOnline.Click += btnTestOnline_Click;
+            spButtons.Children.Add(btnTestOnline);
             DockPanel.SetDock(spButtons, Dock.Top);
             dp.Children.Add(spButtons);
 

@@ -678,7 +678,7 @@ namespace PELRARA
                 popup.Show();
                 if (SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerLinkRequired").ToLower() == "true")
                     if (atleastOnePackageActivated)
-                        BntTestOnline.Visibility = Visibility.Visible;
+                        btnTestOnline.Visibility = Visibility.Visible;
 
                 BackgroundWorker MyBackgroundWorker = new BackgroundWorker();
                 MyBackgroundWorker.WorkerReportsProgress = true;

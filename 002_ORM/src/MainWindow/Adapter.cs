@@ -109,7 +109,7 @@ namespace PELRARA
         bool restart = false;
 
         List<clsRecommendations> RecommendationsList = null;
-        int iRowCompettition = -1;
+        int iRowCompetition = -1;
 
         Thread currentThread;
 
@@ -123,7 +123,7 @@ namespace PELRARA
                 showOnlinePlayerLinkAferPkgActivation = Convert.ToBoolean(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "ShowOnlinePlayerLinkAferPkgActivation"));
 
                 if (SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerLinkRequired").ToLower() == "true")
-                    BntTestOnline.Visibility = Visibility.Visible;
+                    btnTestOnline.Visibility = Visibility.Visible;
 
                 AllowOnlyCDPackages = Convert.ToBoolean(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AllowOnlyCDPackages"));
 
@@ -244,10 +244,10 @@ namespace PELRARA
                 }
 
                 SHIELD.Helpers.CheckvideoForCapturingApps.clearApps();
-                Dictionary<string, Process> d = SHIELD.Helpers.CheckvideoForCapturingApps.checkVideoRecorders();
-                if (d.Count > 0)
+                Dictionary<string, Process> recorders = SHIELD.Helpers.CheckvideoForCapturingApps.checkVideoRecorders();
+                if (recorders.Count > 0)
                 {
-                    var activeProcessesInfo = string.Join(",\n", d.Select(x => x.Key));
+                    var activeProcessesInfo = string.Join(",\n", recorders.Select(x => x.Key));
                     MessageBoxResult result = System.Windows.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" +
                         activeProcessesInfo + "\n" +
                         "This needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -375,10 +375,10 @@ namespace PELRARA
                 {
                     if (list_rank.Count() > 0)
                     {
-                        iRowCompettition++;
-                        if (iRowCompettition >= list_rank.Count())
-                            iRowCompettition = 0;
-                        rank = list_rank[iRowCompettition];
+                        iRowCompetition++;
+                        if (iRowCompetition >= list_rank.Count())
+                            iRowCompetition = 0;
+                        rank = list_rank[iRowCompetition];
                     }
                 }
 
