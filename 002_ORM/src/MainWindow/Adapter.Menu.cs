@@ -326,7 +326,7 @@ namespace PELRARA
             {
                 if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
 
-                string appVersionPlaceholder = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion");
+                string appVersion = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion");
                 string ClientCode = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "ClientCode");
                 string AllowOnlyCDPackages = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AllowOnlyCDPackages");
                 string GuestMode = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "GuestMode");
@@ -342,7 +342,7 @@ namespace PELRARA
                 string _data = "BuildNumber=" + buildNumber
                     + "&ModelNumber=" + modelNum
                     + "&MacAddress=" + macAdress
-                    + "&ApplicationVersion=" + appVersionPlaceholder
+                    + "&ApplicationVersion=" + appVersion
                     + "&ClientCode=" + ClientCode
                     + "&QSParams=" + java.net.URLEncoder.encode(qsParams);
 
@@ -486,7 +486,7 @@ namespace PELRARA
             try
             {
                 string ClientName = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "ClientName");
-                string appVersionPlaceholder = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion");
+                string appVersion = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion");
                 string SupportMail = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "SupportMail");
                 string MobileNo = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "MobileNo");
                 string Timings = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "Timings");
@@ -498,7 +498,7 @@ namespace PELRARA
 
                 About about = new About();
                 about.lblClientName.Text = ClientName;
-                about.lblcurrentVersion.Text = "v " + appVersionPlaceholder;
+                about.lblcurrentVersion.Text = "v " + appVersion;
                 about.lblnContactus.Text = "Contact us:";
                 about.lblEmail.Text = "Email: " + SupportMail;
                 about.lblMobile.Text = "Mobile: " + MobileNo;

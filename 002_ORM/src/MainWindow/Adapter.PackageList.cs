@@ -44,8 +44,8 @@ namespace PELRARA
                     return false;
                 });
 
-                List<DrivesClass> iFoldersLst = new List<DrivesClass>();
-                List<DrivesClass> iFilesLst = new List<DrivesClass>();
+                List<DrivesClass> importedPackages = new List<DrivesClass>();
+                List<DrivesClass> notImportedPackages = new List<DrivesClass>();
 
                 mediaPathParent = ConfigurationManager.AppSettings.Get("MediaPathParent");
                 mediaPath = ConfigurationManager.AppSettings.Get("MediaPath");
@@ -125,13 +125,13 @@ namespace PELRARA
                     .Select(a => new DrivesClass() { name = a.getName(), path = a.getPath() })
                     .ToList());
 
-                var down_items = inPackagesFolders
+                var uniquePackages = inPackagesFolders
                                     .GroupBy(p => new { p.name, p.path })
                                     .Select(g => g.FirstOrDefault())
                                     .ToList();
 
 
-                foreach (var package in down_items)
+                foreach (var package in uniquePackages)
                 {
                     List<string> packageDates = DB_Helper.getInstance().getStartNExpiryDate(package.name, package.path);
                     string tempStartDate = packageDates.ElementAt(0);
@@ -145,7 +145,7 @@ namespace PELRARA
                     package.thumbnailPath = File.Exists(thumbnailPath) ? thumbnailPath : File.Exists(thumbnailPath1) ? thumbnailPath1 : ".\\Images\\book.png";
                     if (tempStartDate.Equals(String.Empty) && tempExpDate.Equals(String.Empty))
                     {
-                        iFilesLst.Add(package);
+                        notImportedPackages.Add(package);
                     }
                     else if (!tempStartDate.Equals(String.Empty) && !tempExpDate.Equals(String.Empty))
                     {
@@ -185,7 +185,7 @@ namespace PELRARA
                             package.IsPackageExpired = true;
                         }
 
-                        iFoldersLst.Add(package);
+                        importedPackages.Add(package);
 
 
                     }
@@ -212,22 +212,22 @@ namespace PELRARA
 
                         }
 
-                        iFoldersLst.Add(package);
+                        importedPackages.Add(package);
                     }
                 }
 
-                iFoldersLst = iFoldersLst
+                importedPackages = importedPackages
                    .OrderBy(item => item.name, new SHIELD.Helpers.NaturalSortComparer<string>(true))
                    .ToList();
 
-                iFilesLst = iFilesLst
+                notImportedPackages = notImportedPackages
                     .OrderBy(item => item.name, new SHIELD.Helpers.NaturalSortComparer<string>(true))
                     .ToList();
 
-                icPackagesList.ItemsSource = iFoldersLst;
-                icPackagesList1.ItemsSource = iFilesLst;
+                icPackagesList.ItemsSource = importedPackages;
+                icPackagesList1.ItemsSource = notImportedPackages;
 
-                if (iFoldersLst.Count == 0)
+                if (importedPackages.Count == 0)
                 {
                     icPackagesList.Visibility = Visibility.Hidden;
                 }
@@ -238,7 +238,7 @@ namespace PELRARA
 
                 lblNoImportedPackagesFound.Visibility = icPackagesList.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
 
-                if (iFilesLst.Count == 0)
+                if (notImportedPackages.Count == 0)
                 {
                     icPackagesList1.Visibility = Visibility.Hidden;
                 }
@@ -249,7 +249,7 @@ namespace PELRARA
                 lblNoPackagesFoundForImporting.Visibility = icPackagesList1.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
 
 
-                if (iFoldersLst.Count == 0 && iFilesLst.Count == 0)
+                if (importedPackages.Count == 0 && notImportedPackages.Count == 0)
                 {
                     MessageBoxResult mr;
                     bool launchPackageDetect = Convert.ToBoolean(AppSettings.GetValueForKey("App2.config", "LaunchAutoDetectPackagesAfterLogin"));
@@ -323,13 +323,13 @@ namespace PELRARA
         {
             try
             {
-                FileInfo_Class my = new FileInfo_Class();
-                my.Name = f.Name;
-                my.length = Convert.ToUInt32(f.Length);
-                my.DirectoryName = f.DirectoryName;
-                my.FullName = f.FullName;
-                my.Extension = f.Extension;
-                obcinfo.Add(my);
+                FileInfo_Class fileInfo = new FileInfo_Class();
+                fileInfo.Name = f.Name;
+                fileInfo.length = Convert.ToUInt32(f.Length);
+                fileInfo.DirectoryName = f.DirectoryName;
+                fileInfo.FullName = f.FullName;
+                fileInfo.Extension = f.Extension;
+                folderFiles.Add(fileInfo);
             }
             catch (Exception e)
             {

@@ -82,7 +82,7 @@ namespace PELRARA
         }
 
         List<UpgradeFile> upgradeFiles = new List<UpgradeFile>();
-        List<FileInfo_Class> obcinfo = new List<FileInfo_Class>();
+        List<FileInfo_Class> folderFiles = new List<FileInfo_Class>();
 
         internal static string filepkgpath;
         double fWidth;
