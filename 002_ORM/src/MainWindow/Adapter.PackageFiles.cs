@@ -264,11 +264,10 @@ namespace PELRARA
 
         private String TempDirectoryName()
         {
-            String cmMonthhour = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString();
-            String fileRandMonth = Process.GetCurrentProcess().Id.ToString();
-            String pdfRandomSegment = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
-            String tempDirName = cmMonthhour + fileRandMonth + pdfRandomSegment;
-            return tempDirName;
+            String timestamp = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString();
+            String processId = Process.GetCurrentProcess().Id.ToString();
+            String randomSegment = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
+            return timestamp + processId + randomSegment;
         }
 
         private String RandomString(int size)
@@ -288,19 +287,19 @@ namespace PELRARA
         /// <summary>
         /// Saves Company, Competition, Subject, Topics, Subtopics and Hierarchy data in corresponding Database tables
         /// </summary>
-        private void SaveHierarchyFiles(bool overrite = true)
+        private void SaveHierarchyFiles(bool overwrite = true)
         {
             try
             {
-                String sfoldernamehirarchy = System.IO.Path.Combine(CurrentPackagePath, ".Hierarchy");
+                String hierarchyFolder = System.IO.Path.Combine(CurrentPackagePath, ".Hierarchy");
                 FileInfo[] encFileInfo = null;
-                DirectoryInfo Path = null;
-                if (System.IO.Directory.Exists(sfoldernamehirarchy))
+                DirectoryInfo hierarchyDir = null;
+                if (System.IO.Directory.Exists(hierarchyFolder))
                 {
-                    Path = new DirectoryInfo(sfoldernamehirarchy);
-                    encFileInfo = Path.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
+                    hierarchyDir = new DirectoryInfo(hierarchyFolder);
+                    encFileInfo = hierarchyDir.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
                     if(encFileInfo.Count() > 0)
-                    startSavingHierarchyFiles(Path, overrite);
+                    startSavingHierarchyFiles(hierarchyDir, overwrite);
                 }
             }
             catch (Exception ex)
@@ -313,7 +312,7 @@ namespace PELRARA
         /// <summary>
         /// Saves Company, Competition, Subject, Topics, Subtopics and Hierarchy data in corresponding Database tables
         /// </summary>
-        private void startSavingHierarchyFiles(DirectoryInfo dirInfo, bool overrite = true)
+        private void startSavingHierarchyFiles(DirectoryInfo dirInfo, bool overwrite = true)
         {
             try
             {
@@ -350,7 +349,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveCompany(ci.Company, overrite);
+                            DB_Helper.getInstance().SaveCompany(ci.Company, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -395,7 +394,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveCompetition(comp.Competition, overrite);
+                            DB_Helper.getInstance().SaveCompetition(comp.Competition, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -439,7 +438,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveSubject(sub.Subject, overrite);
+                            DB_Helper.getInstance().SaveSubject(sub.Subject, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -483,7 +482,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveTopic(top.Topic, overrite);
+                            DB_Helper.getInstance().SaveTopic(top.Topic, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -527,7 +526,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveSubtopic(subtop.Subtopic, overrite);
+                            DB_Helper.getInstance().SaveSubtopic(subtop.Subtopic, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -571,7 +570,7 @@ namespace PELRARA
                         
                         try
                         {
-                            DB_Helper.getInstance().SaveHierarchy(hier.Hierarchy, overrite);
+                            DB_Helper.getInstance().SaveHierarchy(hier.Hierarchy, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -609,19 +608,19 @@ namespace PELRARA
         /// <summary>
         /// Saves Question and Options data in corresponding Database tables.
         /// </summary>
-        private void SaveQuestionBankFiles(bool overrite = true)
+        private void SaveQuestionBankFiles(bool overwrite = true)
         {
             try
             {
-                String sfoldernameqb = System.IO.Path.Combine(CurrentPackagePath, ".QuestionBank");
+                String questionBankFolder = System.IO.Path.Combine(CurrentPackagePath, ".QuestionBank");
                 FileInfo[] encFileInfo = null;
-                DirectoryInfo Path = null;
-                if (System.IO.Directory.Exists(sfoldernameqb))
+                DirectoryInfo questionBankDir = null;
+                if (System.IO.Directory.Exists(questionBankFolder))
                 {
-                    Path = new DirectoryInfo(sfoldernameqb);
-                    encFileInfo = Path.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
+                    questionBankDir = new DirectoryInfo(questionBankFolder);
+                    encFileInfo = questionBankDir.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
                     if (encFileInfo.Count() > 0)
-                    startSavingQuestionBankFiles(Path, overrite);
+                    startSavingQuestionBankFiles(questionBankDir, overwrite);
                 }
 
             }
@@ -634,7 +633,7 @@ namespace PELRARA
         /// <summary>
         /// Saves Question and Options data in corresponding Database tables.
         /// </summary>
-        private void startSavingQuestionBankFiles(DirectoryInfo dirInfo, bool overrite = true)
+        private void startSavingQuestionBankFiles(DirectoryInfo dirInfo, bool overwrite = true)
         {try
             {
                 String selectedPath = "";
@@ -670,7 +669,7 @@ namespace PELRARA
                         packageid = Convert.ToInt32(pakg.getId());
                         try
                         {
-                        DB_Helper.getInstance().SaveQuestionAndOption(qb.Question, picpath, packageid, overrite);
+                        DB_Helper.getInstance().SaveQuestionAndOption(qb.Question, picpath, packageid, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -935,12 +934,12 @@ namespace PELRARA
                                 RemoveDirectories(setupdir);
                             }
 
-                            string appData = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                            Utils.Download waller = new Utils.Download();
-                            waller.url = result["URL"];
+                            string documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                            Utils.Download download = new Utils.Download();
+                            download.url = result["URL"];
 
                             string Filename = System.IO.Path.GetFileName(result["URL"]);
-                            waller.destination = appData + "\\" + Filename;
+                            download.destination = documentsFolder + "\\" + Filename;
 
                             popup = new PopUp();
                             popup.ProgressLable.Text = "Update is being downloaded, this may take few minutes.";
@@ -954,7 +953,7 @@ namespace PELRARA
                             workers.WorkerReportsProgress = true;
                             workers.DoWork += Utils.downloadFile;
                             workers.RunWorkerCompleted += worker_UpdateDownloadCompleteds;
-                            workers.RunWorkerAsync(waller);
+                            workers.RunWorkerAsync(download);
                         }
 
                     }
