@@ -60,24 +60,24 @@ namespace PELRARA
                     }
                     convertAndAdd = new ConvertAndAdd(strUpgradePkgPath, strUserID, strPassword, server.getIP(), server.getPort(), "Windows", "Windows-Build");
                     filepkgpath = strUpgradePkgPath;
-                    bool bTampered = false;
+                    bool isUpgradePackage = false;
                     if (File.Exists(Path.Combine(strUpgradePkgPath, strUpgradeFile)))
                     {
-                        bTampered = Convert.ToBoolean(convertAndAdd.getUpgrade(Path.Combine(strUpgradePkgPath, strUpgradeFile)));
+                        isUpgradePackage = Convert.ToBoolean(convertAndAdd.getUpgrade(Path.Combine(strUpgradePkgPath, strUpgradeFile)));
                     }
-                    if (!bTampered)
+                    if (!isUpgradePackage)
                     {
                         e.Result = 102;
                         return;
                     }
-                    var uritOverWites = "";
+                    var overwriteSettings = "";
                     if (File.Exists(Path.Combine(strUpgradePkgPath, strOverWriteFile)))
                     {
-                        uritOverWites = Convert.ToString(convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile)));
+                        overwriteSettings = Convert.ToString(convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile)));
                     }
-                    if (uritOverWites != "")
+                    if (overwriteSettings != "")
                     {
-                        Dictionary<string, string> overWrite = uritOverWites
+                        Dictionary<string, string> overWrite = overwriteSettings
                            .Split(',')
                            .Select(s => s.Trim().Split('='))
                            .ToDictionary(a => a[0], a => a[1]);
