@@ -31,7 +31,7 @@ namespace PELRARA
         }
         public void Populatelist()
         {
-            List<Copy> Drives = new List<Copy>();
+            List<Copy> copies = new List<Copy>();
             //copied packages that are tagged as unsuccessful
             List<CopyStatus> Packages = new List<CopyStatus>();
             if (DB_Helper.getInstance().isTableExists(DB_Helper.TBL_COPY_STATUS))
@@ -44,9 +44,9 @@ namespace PELRARA
                 p.name = Package.packageName;
                 p.path = Package.packagePath;
 
-                Drives.Add(p);
+                copies.Add(p);
             }
-            icUnsCopyList.ItemsSource = Drives;
+            icUnsCopyList.ItemsSource = copies;
         }
     }
 }
