@@ -485,7 +485,7 @@ namespace PELRARA
                         return;
                     }
                     //Package size limit exceeded
-                    if (result == 103)
+                    if (result == Constant.DIR_SIZE_EXCEEDED)
                     {
                         VERIFIED_TOKEN = null;
                         VERIFIED_ACTIVATION_CODE = null;

@@ -67,7 +67,7 @@ namespace PELRARA
                     }
                     if (!isUpgradePackage)
                     {
-                        e.Result = 102;
+                        e.Result = Constant.UPGRADE_FALSE;
                         return;
                     }
                     var overwriteSettings = "";
