@@ -149,7 +149,7 @@ namespace SHIELD.Helpers
                 {
                         string studentLoginId = DB_Helper.getInstance().getStudentLoginID();
 
-                        if (Convert.ToString(studentLoginId) != "")
+                        if (studentLoginId != "")
                         {
 
                             ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
@@ -178,7 +178,7 @@ namespace SHIELD.Helpers
                                     COMPETITION_RANKS_TABLE crank = new COMPETITION_RANKS_TABLE()
                                     {
                                         ID = Convert.ToInt32(xmlRes.GetElementsByTagName("competitionId")[0].InnerText.Trim()),
-                                        Name = Convert.ToString(xmlRes.GetElementsByTagName("competitionName")[0].InnerText.Trim()),
+                                        Name = xmlRes.GetElementsByTagName("competitionName")[0].InnerText.Trim(),
                                         NumOfParticipants = Convert.ToInt32(xmlRes.GetElementsByTagName("noOfParticipants")[0].InnerText.Trim()),
                                         Rank = Convert.ToInt32(xmlRes.GetElementsByTagName("Rank")[0].InnerText.Trim()),
                                         UpdatedOn = timeMSecint
@@ -641,24 +641,24 @@ namespace SHIELD.Helpers
 
                                                     foreach (XmlNode priceNode in liveStreamNodeLists)
                                                     {
-                                                        XElement xmlLIVE = XElement.Parse(priceNode.OuterXml.ToString());
+                                                        XElement xmlLIVE = XElement.Parse(priceNode.OuterXml);
 
                                                         Utils.GenericNode nodeLIVE = new Utils.GenericNode(xmlLIVE);
                                                         Dictionary<string, string> lstValuesLIVE = nodeLIVE.getResult();
 
                                                         lstLiveStreamDetails.Add(new LiveStreamDetails()
                                                         {
-                                                            activationCode = Convert.ToString(lstValuesLIVE["activationCode"].Trim()),
+                                                            activationCode = lstValuesLIVE["activationCode"].Trim(),
                                                             liveId = Convert.ToInt32(lstValuesLIVE["liveId"].Trim()),
-                                                            subject = Convert.ToString(lstValuesLIVE["subject"].Trim()),
-                                                            description = Convert.ToString(lstValuesLIVE["description"].Trim()),
+                                                            subject = lstValuesLIVE["subject"].Trim(),
+                                                            description = lstValuesLIVE["description"].Trim(),
                                                             date = (long)Convert.ToDouble(lstValuesLIVE["date"].Trim()),
-                                                            timeFrom = Convert.ToString(lstValuesLIVE["timeFrom"].Trim()),
-                                                            timeTo = Convert.ToString(lstValuesLIVE["timeTo"].Trim()),
+                                                            timeFrom = lstValuesLIVE["timeFrom"].Trim(),
+                                                            timeTo = lstValuesLIVE["timeTo"].Trim(),
                                                             sourceProvider = Convert.ToInt32(lstValuesLIVE["sourceProvider"].Trim()),
-                                                            liveUrl = Convert.ToString(lstValuesLIVE["liveUrl"].Trim()),
+                                                            liveUrl = lstValuesLIVE["liveUrl"].Trim(),
                                                             status = Convert.ToInt32(lstValuesLIVE["status"].Trim()),
-                                                            playerUrl = Convert.ToString(lstValuesLIVE["playerUrl"].Trim())
+                                                            playerUrl = lstValuesLIVE["playerUrl"].Trim()
                                                         });
                                                     }
 
@@ -753,7 +753,7 @@ namespace SHIELD.Helpers
 
                                                 foreach (XmlNode priceNode in scNodeLists)
                                                 {
-                                                    XElement xmlSC = XElement.Parse(priceNode.OuterXml.ToString());
+                                                    XElement xmlSC = XElement.Parse(priceNode.OuterXml);
 
                                                     Utils.GenericNode nodeSC = new Utils.GenericNode(xmlSC);
                                                     Dictionary<string, string> lstValuesSC = nodeSC.getResult();
@@ -761,7 +761,7 @@ namespace SHIELD.Helpers
                                                     lstScApps.Add(new ScreenCaptureAppsResponse()
                                                     {
                                                         Id = Convert.ToInt32(lstValuesSC["Id"].Trim()),
-                                                        AppName = Convert.ToString(lstValuesSC["AppName"].Trim())
+                                                        AppName = lstValuesSC["AppName"].Trim()
                                                     });
                                                 }
 

@@ -442,7 +442,7 @@ namespace PELRARA
                 if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
                 if (fnCheckRecodersAndMonitors()) return;
 
-                string url = Convert.ToString(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                string url = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                 OnlinePlayer onlinePlayer = new OnlinePlayer(url);
                 onlinePlayer.Closed += (a, b) =>
                 {

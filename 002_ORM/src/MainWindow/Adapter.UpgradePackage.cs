@@ -73,7 +73,7 @@ namespace PELRARA
                     var overwriteSettings = "";
                     if (File.Exists(Path.Combine(strUpgradePkgPath, strOverWriteFile)))
                     {
-                        overwriteSettings = Convert.ToString(convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile)));
+                        overwriteSettings = convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile));
                     }
                     if (overwriteSettings != "")
                     {

@@ -127,7 +127,7 @@ namespace PELRARA
 
                 AllowOnlyCDPackages = Convert.ToBoolean(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AllowOnlyCDPackages"));
 
-                IsTileRequiredAtHome = Convert.ToString(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "IsTileRequiredAtHome")).ToLower();
+                IsTileRequiredAtHome = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "IsTileRequiredAtHome").ToLower();
 
                 PopulatePackages();
 
