@@ -117,9 +117,9 @@ namespace SHIELD.Helpers
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
-                int dataDownoadMaxDays = Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays"));
+                int dataDownloadMaxDays = Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays"));
 
-                if (span.TotalDays >= dataDownoadMaxDays || IsForcedSync)
+                if (span.TotalDays >= dataDownloadMaxDays || IsForcedSync)
                 {
                     System.Threading.Tasks.Task.Run(new System.Action(
 
@@ -505,9 +505,9 @@ namespace SHIELD.Helpers
             try
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
-                double deviceSyncedInmSec = DB_Helper.getInstance().getLastPlayerParamsSyncedOn_mSec();
+                double paramsSyncedInmSec = DB_Helper.getInstance().getLastPlayerParamsSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - deviceSyncedInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - paramsSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -578,9 +578,9 @@ namespace SHIELD.Helpers
             try
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
-                double deviceSyncedInmSec = DB_Helper.getInstance().getLastLiveStreamSyncedOn_mSec();
+                double liveStreamSyncedInmSec = DB_Helper.getInstance().getLastLiveStreamSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - deviceSyncedInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - liveStreamSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -639,9 +639,9 @@ namespace SHIELD.Helpers
                                                     List<LiveStreamDetails> lstLiveStreamDetails = new List<LiveStreamDetails>();
                                                     XmlNodeList liveStreamNodeLists = xmlDoc.GetElementsByTagName("LSDP");
 
-                                                    foreach (XmlNode priceNode in liveStreamNodeLists)
+                                                    foreach (XmlNode liveStreamNode in liveStreamNodeLists)
                                                     {
-                                                        XElement xmlLIVE = XElement.Parse(priceNode.OuterXml);
+                                                        XElement xmlLIVE = XElement.Parse(liveStreamNode.OuterXml);
 
                                                         Utils.GenericNode nodeLIVE = new Utils.GenericNode(xmlLIVE);
                                                         Dictionary<string, string> lstValuesLIVE = nodeLIVE.getResult();
@@ -704,9 +704,9 @@ namespace SHIELD.Helpers
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
 
-                double lastDataDownLoadDateInmSec = DB_Helper.getInstance().getLastScreenCaptureAppsSyncedOn_mSec();
+                double appsSyncedInmSec = DB_Helper.getInstance().getLastScreenCaptureAppsSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - lastDataDownLoadDateInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - appsSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -751,9 +751,9 @@ namespace SHIELD.Helpers
                                                 List<ScreenCaptureAppsResponse> lstScApps = new List<ScreenCaptureAppsResponse>();
                                                 XmlNodeList scNodeLists = xmlDoc.GetElementsByTagName("SCA");
 
-                                                foreach (XmlNode priceNode in scNodeLists)
+                                                foreach (XmlNode appNode in scNodeLists)
                                                 {
-                                                    XElement xmlSC = XElement.Parse(priceNode.OuterXml);
+                                                    XElement xmlSC = XElement.Parse(appNode.OuterXml);
 
                                                     Utils.GenericNode nodeSC = new Utils.GenericNode(xmlSC);
                                                     Dictionary<string, string> lstValuesSC = nodeSC.getResult();
