@@ -55,18 +55,18 @@ namespace SHIELD.Helpers
 
         public static List<PointF> GetDesktopMonitorsPhysicalSize()
         {
-            var headPhonesInfo = new List<PointF>();
+            var monitorSizes = new List<PointF>();
             try
             {
                 // Query monitors
                 var oMOS = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM WmiMonitorID");
                 foreach (ManagementObject monitor in oMOS.Get())
                 {
-                    dynamic ob = monitor["ProductCodeID"];
+                    dynamic productCodeIdChars = monitor["ProductCodeID"];
                     string ProductCodeID = "";
-                    for (int i = 0; i < ob.Length; i++)
+                    for (int i = 0; i < productCodeIdChars.Length; i++)
                     {
-                        ProductCodeID += Char.ConvertFromUtf32(ob[i]);
+                        ProductCodeID += Char.ConvertFromUtf32(productCodeIdChars[i]);
                     }
 
                     // Get the screen size
@@ -99,7 +99,7 @@ namespace SHIELD.Helpers
                     PointF AdapterPf = new PointF();
                     AdapterPf.X = nWidthCentimeters;
                     AdapterPf.Y = nHeightCentimeters;
-                    headPhonesInfo.Add(AdapterPf);
+                    monitorSizes.Add(AdapterPf);
                 }
             }
             catch (ManagementException ex)
@@ -107,7 +107,7 @@ namespace SHIELD.Helpers
                 Console.WriteLine("An error occurred while querying for WMI data: " + ex.Message);
             }
 
-            return headPhonesInfo;
+            return monitorSizes;
         }
     }
 }
