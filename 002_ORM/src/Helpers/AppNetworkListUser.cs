@@ -39,7 +39,7 @@ namespace SHIELD.Helpers
                     Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                     { SyncData.fnCheckStudentDeviceLicenseStatus(false); }));
                     Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
-                    { SyncData d = new SyncData(); d.fnUploadData(false); d.fnDownloadData(false); }));
+                    { SyncData syncData = new SyncData(); syncData.fnUploadData(false); syncData.fnDownloadData(false); }));
 
                 }
                 else if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
@@ -50,7 +50,7 @@ namespace SHIELD.Helpers
                     Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                     { SyncData.fnCheckStudentDeviceLicenseStatus(false); }));
                     Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
-                    { SyncData d = new SyncData(); d.fnUploadData(false); d.fnDownloadData(false); }));
+                    { SyncData syncData = new SyncData(); syncData.fnUploadData(false); syncData.fnDownloadData(false); }));
                 }
                 if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) == 0 && (newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) == 0)
                 {

@@ -9,10 +9,10 @@ namespace SHIELD.Helpers
     {
         public ScheduleSetup()
         {
-            Schedule<MyJob>().ToRunEvery(1).Hours();
+            Schedule<SyncJob>().ToRunEvery(1).Hours();
         }
     }
-    public class MyJob : IJob
+    public class SyncJob : IJob
     {
         public void Execute()
         {
@@ -23,7 +23,7 @@ namespace SHIELD.Helpers
                 Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                 { SyncData.fnCheckStudentDeviceLicenseStatus(false); }));
                 Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
-                { SyncData d = new SyncData(); d.fnUploadData(false); d.fnDownloadData(false); }));
+                { SyncData syncData = new SyncData(); syncData.fnUploadData(false); syncData.fnDownloadData(false); }));
             }
             catch (Exception)
             {
