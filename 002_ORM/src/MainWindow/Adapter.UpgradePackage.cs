@@ -91,9 +91,9 @@ namespace PELRARA
                     {
                         /*****Get Assessments Extensions Files*****/
                         List<FileInfo_Class> files_Assessments = new List<FileInfo_Class>();
-                        bool srlFormat = Directory.GetDirectories(strUpgradePkgPath, "*.eub", SearchOption.AllDirectories).Length > 0;
-                        getFilesList(strUpgradePkgPath, files_Assessments, new List<string> { Path.GetFullPath(strUpgradePkgPath + @"\" + QuestionBank), Path.GetFullPath(strUpgradePkgPath + @"\" + Hierarchy) }, false, srlFormat);
-                        if (!srlFormat)
+                        bool isStreamingFormat = Directory.GetDirectories(strUpgradePkgPath, "*.eub", SearchOption.AllDirectories).Length > 0;
+                        getFilesList(strUpgradePkgPath, files_Assessments, new List<string> { Path.GetFullPath(strUpgradePkgPath + @"\" + QuestionBank), Path.GetFullPath(strUpgradePkgPath + @"\" + Hierarchy) }, false, isStreamingFormat);
+                        if (!isStreamingFormat)
                         {
                             foreach (FileInfo_Class file in files_Assessments)
                             {
