@@ -117,9 +117,9 @@ namespace SHIELD.Helpers
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
-                int dataDownoadMaxDays = Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays"));
+                int dataDownloadMaxDays = Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays"));
 
-                if (span.TotalDays >= dataDownoadMaxDays || IsForcedSync)
+                if (span.TotalDays >= dataDownloadMaxDays || IsForcedSync)
                 {
                     System.Threading.Tasks.Task.Run(new System.Action(
 
@@ -149,7 +149,7 @@ namespace SHIELD.Helpers
                 {
                         string studentLoginId = DB_Helper.getInstance().getStudentLoginID();
 
-                        if (Convert.ToString(studentLoginId) != "")
+                        if (studentLoginId != "")
                         {
 
                             ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
@@ -178,7 +178,7 @@ namespace SHIELD.Helpers
                                     COMPETITION_RANKS_TABLE crank = new COMPETITION_RANKS_TABLE()
                                     {
                                         ID = Convert.ToInt32(xmlRes.GetElementsByTagName("competitionId")[0].InnerText.Trim()),
-                                        Name = Convert.ToString(xmlRes.GetElementsByTagName("competitionName")[0].InnerText.Trim()),
+                                        Name = xmlRes.GetElementsByTagName("competitionName")[0].InnerText.Trim(),
                                         NumOfParticipants = Convert.ToInt32(xmlRes.GetElementsByTagName("noOfParticipants")[0].InnerText.Trim()),
                                         Rank = Convert.ToInt32(xmlRes.GetElementsByTagName("Rank")[0].InnerText.Trim()),
                                         UpdatedOn = timeMSecint
@@ -505,9 +505,9 @@ namespace SHIELD.Helpers
             try
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
-                double deviceSyncedInmSec = DB_Helper.getInstance().getLastPlayerParamsSyncedOn_mSec();
+                double paramsSyncedInmSec = DB_Helper.getInstance().getLastPlayerParamsSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - deviceSyncedInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - paramsSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -578,9 +578,9 @@ namespace SHIELD.Helpers
             try
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
-                double deviceSyncedInmSec = DB_Helper.getInstance().getLastLiveStreamSyncedOn_mSec();
+                double liveStreamSyncedInmSec = DB_Helper.getInstance().getLastLiveStreamSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - deviceSyncedInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - liveStreamSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -639,26 +639,26 @@ namespace SHIELD.Helpers
                                                     List<LiveStreamDetails> lstLiveStreamDetails = new List<LiveStreamDetails>();
                                                     XmlNodeList liveStreamNodeLists = xmlDoc.GetElementsByTagName("LSDP");
 
-                                                    foreach (XmlNode priceNode in liveStreamNodeLists)
+                                                    foreach (XmlNode liveStreamNode in liveStreamNodeLists)
                                                     {
-                                                        XElement xmlLIVE = XElement.Parse(priceNode.OuterXml.ToString());
+                                                        XElement xmlLIVE = XElement.Parse(liveStreamNode.OuterXml);
 
                                                         Utils.GenericNode nodeLIVE = new Utils.GenericNode(xmlLIVE);
                                                         Dictionary<string, string> lstValuesLIVE = nodeLIVE.getResult();
 
                                                         lstLiveStreamDetails.Add(new LiveStreamDetails()
                                                         {
-                                                            activationCode = Convert.ToString(lstValuesLIVE["activationCode"].Trim()),
+                                                            activationCode = lstValuesLIVE["activationCode"].Trim(),
                                                             liveId = Convert.ToInt32(lstValuesLIVE["liveId"].Trim()),
-                                                            subject = Convert.ToString(lstValuesLIVE["subject"].Trim()),
-                                                            description = Convert.ToString(lstValuesLIVE["description"].Trim()),
+                                                            subject = lstValuesLIVE["subject"].Trim(),
+                                                            description = lstValuesLIVE["description"].Trim(),
                                                             date = (long)Convert.ToDouble(lstValuesLIVE["date"].Trim()),
-                                                            timeFrom = Convert.ToString(lstValuesLIVE["timeFrom"].Trim()),
-                                                            timeTo = Convert.ToString(lstValuesLIVE["timeTo"].Trim()),
+                                                            timeFrom = lstValuesLIVE["timeFrom"].Trim(),
+                                                            timeTo = lstValuesLIVE["timeTo"].Trim(),
                                                             sourceProvider = Convert.ToInt32(lstValuesLIVE["sourceProvider"].Trim()),
-                                                            liveUrl = Convert.ToString(lstValuesLIVE["liveUrl"].Trim()),
+                                                            liveUrl = lstValuesLIVE["liveUrl"].Trim(),
                                                             status = Convert.ToInt32(lstValuesLIVE["status"].Trim()),
-                                                            playerUrl = Convert.ToString(lstValuesLIVE["playerUrl"].Trim())
+                                                            playerUrl = lstValuesLIVE["playerUrl"].Trim()
                                                         });
                                                     }
 
@@ -704,9 +704,9 @@ namespace SHIELD.Helpers
             {
                 long currentDateInmSec = Utils.getCurrentDateTimeInmSec();
 
-                double lastDataDownLoadDateInmSec = DB_Helper.getInstance().getLastScreenCaptureAppsSyncedOn_mSec();
+                double appsSyncedInmSec = DB_Helper.getInstance().getLastScreenCaptureAppsSyncedOn_mSec();
 
-                double diff = Convert.ToDouble(currentDateInmSec) - lastDataDownLoadDateInmSec;
+                double diff = Convert.ToDouble(currentDateInmSec) - appsSyncedInmSec;
 
                 TimeSpan span = TimeSpan.FromMilliseconds(diff);
 
@@ -751,9 +751,9 @@ namespace SHIELD.Helpers
                                                 List<ScreenCaptureAppsResponse> lstScApps = new List<ScreenCaptureAppsResponse>();
                                                 XmlNodeList scNodeLists = xmlDoc.GetElementsByTagName("SCA");
 
-                                                foreach (XmlNode priceNode in scNodeLists)
+                                                foreach (XmlNode appNode in scNodeLists)
                                                 {
-                                                    XElement xmlSC = XElement.Parse(priceNode.OuterXml.ToString());
+                                                    XElement xmlSC = XElement.Parse(appNode.OuterXml);
 
                                                     Utils.GenericNode nodeSC = new Utils.GenericNode(xmlSC);
                                                     Dictionary<string, string> lstValuesSC = nodeSC.getResult();
@@ -761,7 +761,7 @@ namespace SHIELD.Helpers
                                                     lstScApps.Add(new ScreenCaptureAppsResponse()
                                                     {
                                                         Id = Convert.ToInt32(lstValuesSC["Id"].Trim()),
-                                                        AppName = Convert.ToString(lstValuesSC["AppName"].Trim())
+                                                        AppName = lstValuesSC["AppName"].Trim()
                                                     });
                                                 }
 

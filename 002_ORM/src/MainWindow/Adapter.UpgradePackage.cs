@@ -60,24 +60,24 @@ namespace PELRARA
                     }
                     convertAndAdd = new ConvertAndAdd(strUpgradePkgPath, strUserID, strPassword, server.getIP(), server.getPort(), "Windows", "Windows-Build");
                     filepkgpath = strUpgradePkgPath;
-                    bool bTampered = false;
+                    bool isUpgradePackage = false;
                     if (File.Exists(Path.Combine(strUpgradePkgPath, strUpgradeFile)))
                     {
-                        bTampered = Convert.ToBoolean(convertAndAdd.getUpgrade(Path.Combine(strUpgradePkgPath, strUpgradeFile)));
+                        isUpgradePackage = Convert.ToBoolean(convertAndAdd.getUpgrade(Path.Combine(strUpgradePkgPath, strUpgradeFile)));
                     }
-                    if (!bTampered)
+                    if (!isUpgradePackage)
                     {
-                        e.Result = 102;
+                        e.Result = Constant.UPGRADE_FALSE;
                         return;
                     }
-                    var uritOverWites = "";
+                    var overwriteSettings = "";
                     if (File.Exists(Path.Combine(strUpgradePkgPath, strOverWriteFile)))
                     {
-                        uritOverWites = Convert.ToString(convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile)));
+                        overwriteSettings = convertAndAdd.getOverWrite(Path.Combine(strUpgradePkgPath, strOverWriteFile));
                     }
-                    if (uritOverWites != "")
+                    if (overwriteSettings != "")
                     {
-                        Dictionary<string, string> overWrite = uritOverWites
+                        Dictionary<string, string> overWrite = overwriteSettings
                            .Split(',')
                            .Select(s => s.Trim().Split('='))
                            .ToDictionary(a => a[0], a => a[1]);
@@ -91,9 +91,9 @@ namespace PELRARA
                     {
                         /*****Get Assessments Extensions Files*****/
                         List<FileInfo_Class> files_Assessments = new List<FileInfo_Class>();
-                        bool srlFormat = Directory.GetDirectories(strUpgradePkgPath, "*.eub", SearchOption.AllDirectories).Length > 0;
-                        getFilesList(strUpgradePkgPath, files_Assessments, new List<string> { Path.GetFullPath(strUpgradePkgPath + @"\" + QuestionBank), Path.GetFullPath(strUpgradePkgPath + @"\" + Hierarchy) }, false, srlFormat);
-                        if (!srlFormat)
+                        bool isStreamingFormat = Directory.GetDirectories(strUpgradePkgPath, "*.eub", SearchOption.AllDirectories).Length > 0;
+                        getFilesList(strUpgradePkgPath, files_Assessments, new List<string> { Path.GetFullPath(strUpgradePkgPath + @"\" + QuestionBank), Path.GetFullPath(strUpgradePkgPath + @"\" + Hierarchy) }, false, isStreamingFormat);
+                        if (!isStreamingFormat)
                         {
                             foreach (FileInfo_Class file in files_Assessments)
                             {
