@@ -222,7 +222,7 @@ namespace PELRARA
                 _source = HwndSource.FromHwnd(helper.Handle);
                 _source.AddHook(HwndHook);
                 kbh_HookProc = new KeyboardHook.HookProc(LowLevelKeyboardProc);
-                kbh_Handle = KeyboardHook.SetWindowsHookEx(13, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0); // WH_KEYBOARD_LL
+                kbh_Handle = KeyboardHook.SetWindowsHookEx(KeyboardHook.WH_KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0);
                 RegisterHotKey();
             }
             catch (Exception ex)
@@ -817,12 +817,12 @@ namespace PELRARA
             try
             {
                 WindowInteropHelper helper = new WindowInteropHelper(this);
-                RegisterHotKey(helper.Handle, 0, 0, (uint)44);
-                RegisterHotKey(helper.Handle, 1, 1, (uint)44);
-                RegisterHotKey(helper.Handle, 2, 2, (uint)44);
-                RegisterHotKey(helper.Handle, 3, 16384, (uint)44);
-                RegisterHotKey(helper.Handle, 4, 4, (uint)44);
-                RegisterHotKey(helper.Handle, 5, 8, (uint)44);
+                RegisterHotKey(helper.Handle, 0, 0, 44);
+                RegisterHotKey(helper.Handle, 1, 1, 44);
+                RegisterHotKey(helper.Handle, 2, 2, 44);
+                RegisterHotKey(helper.Handle, 3, 16384, 44);
+                RegisterHotKey(helper.Handle, 4, 4, 44);
+                RegisterHotKey(helper.Handle, 5, 8, 44);
             }
             catch (Exception ex)
             {
@@ -867,11 +867,10 @@ namespace PELRARA
                     return 0;
 
                 }
-                else if (wParam == 0x0100) // WM_KEYDOWN. Only break if key down is detected, key up will be handled normally
+                else if (wParam == KeyboardHook.KEY_DOWN) // Only break if key down is detected, key up will be handled normally
                 {
                     //Convert IntegerPtr to KBDLLHOOKSTRUCT
-                    IntPtr vKeyInfo = lParam;
-                    KeyboardHook.KBDLLHOOKSTRUCT keyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(vKeyInfo, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
+                    KeyboardHook.KBDLLHOOKSTRUCT keyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
                     if (keyInfo.vkCode == 44) return -1; // VK_SNAPSHOT
                 }
             }
@@ -887,7 +886,7 @@ namespace PELRARA
             try
             {
                 kbh_HookProc = new KeyboardHook.HookProc(LowLevelKeyboardProc);
-                kbh_Handle = KeyboardHook.SetWindowsHookEx(13, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0); // WH_KEYBOARD_LL
+                kbh_Handle = KeyboardHook.SetWindowsHookEx(KeyboardHook.WH_KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0);
             }
             catch (Exception ex)
             {
