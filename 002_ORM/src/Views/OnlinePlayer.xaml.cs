@@ -323,8 +323,8 @@ namespace PELRARA
 
                             Utils.Download dFiles = new Utils.Download();
                             dFiles.url = result["URL"];
-                            String strFilePathAndName = System.IO.Path.GetFileName(result["URL"]);
-                            dFiles.destination = sPath + "\\" + strFilePathAndName;
+                            String strFileName = System.IO.Path.GetFileName(result["URL"]);
+                            dFiles.destination = sPath + "\\" + strFileName;
                             popup = new PopUp();
                             popup.ProgressLable.Text = "Update is being downloaded, this may take few minutes.";
                             if (!popup.IsActive)
@@ -371,19 +371,19 @@ namespace PELRARA
                         isPopUpActive = false;
                     }
                 }
-                String ResultOK = e.Result.ToString();
-                if (ResultOK != null)
+                String downloadedFilePath = e.Result.ToString();
+                if (downloadedFilePath != null)
                 {
-                    if (ResultOK.Trim().Length > 0)
+                    if (downloadedFilePath.Trim().Length > 0)
                     {
                         MessageBoxResult result = MessageBox.Show("Download Completed, Please click OK to Update the Application..", "Update", MessageBoxButton.OK);
 
-                        String url = System.IO.Path.GetFileName(ResultOK);
-                        String str = ResultOK;
+                        String url = System.IO.Path.GetFileName(downloadedFilePath);
+                        String str = downloadedFilePath;
 
                         if (result == MessageBoxResult.OK)
                         {
-                            String path = System.IO.Path.Combine(new string[] { ResultOK });
+                            String path = System.IO.Path.Combine(new string[] { downloadedFilePath });
                             System.Diagnostics.Process.Start(path, "-s -v -qn");
                             System.Windows.Application.Current.Shutdown();
                         }
@@ -437,9 +437,9 @@ namespace PELRARA
                 String timings = AppSettings.GetValueForKey("App2.config", "Timings");
                 String poweredBy = AppSettings.GetValueForKey("App2.config", "PoweredBy");
 
-                ServerSettings obj = DB_Helper.getInstance().getServerSettings();
-                String ip = obj.getIP();
-                String port = obj.getPort().ToString() ?? "";
+                ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
+                String ip = serverSettings.getIP();
+                String port = serverSettings.getPort().ToString() ?? "";
 
                 About about = new About();
                 about.lblClientName.Text = client_name;
@@ -726,24 +726,24 @@ namespace PELRARA
                     return;
                 }
 
-                Dictionary<string, System.Diagnostics.Process> dictInstructionDetails = CheckvideoForCapturingApps.checkVideoRecorders();
-                if (dictInstructionDetails.Count > 0)
+                Dictionary<string, System.Diagnostics.Process> capturingApps = CheckvideoForCapturingApps.checkVideoRecorders();
+                if (capturingApps.Count > 0)
                 {
-                    string software_capturing_proc_names = string.Join(",\n", dictInstructionDetails.Select(x => x.Key));
+                    string software_capturing_proc_names = string.Join(",\n", capturingApps.Select(x => x.Key));
                     timerForScreenDetector.Stop();
                     timer.Stop();
                     webBrowser1.Visibility = Visibility.Collapsed;
-                    System.Windows.Forms.DialogResult resultScrsftCapturesAppNotCls;
+                    System.Windows.Forms.DialogResult closeCapturingAppsAnswer;
                     foreach (var handle in ((BrowserLifeSpanHandler)webBrowser1.LifeSpanHandler).listPopups)
                     {
                         ShowWindow(handle.ToInt32(), 0);
                     }
-                    resultScrsftCapturesAppNotCls = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + software_capturing_proc_names + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
+                    closeCapturingAppsAnswer = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + software_capturing_proc_names + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
                     "Active Video Recorder", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Warning);
-                    if (resultScrsftCapturesAppNotCls == System.Windows.Forms.DialogResult.Yes)
+                    if (closeCapturingAppsAnswer == System.Windows.Forms.DialogResult.Yes)
                     {
 
-                        List<string> unclosedApps = CheckvideoForCapturingApps.KillVideoRecordersProcess(dictInstructionDetails);
+                        List<string> unclosedApps = CheckvideoForCapturingApps.KillVideoRecordersProcess(capturingApps);
 
                         if (unclosedApps.Count > 0)
                         {
