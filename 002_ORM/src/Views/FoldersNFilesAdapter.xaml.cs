@@ -828,7 +828,7 @@ namespace PELRARA
                     //prepare for online / offline strea.
                     if (streamType == "online")
                     {
-                        playerUrl = Convert.ToString(AppSettings.GetValueForKey("App2.config", "hlsPlayerUrl"));
+                        playerUrl = AppSettings.GetValueForKey("App2.config", "hlsPlayerUrl");
                         TBL_ONLINE_PACKAGE objPkg = DB_Helper.getInstance().getOnlinePackageByName(this.currentPkgName);
                         if (objPkg != null)
                         {

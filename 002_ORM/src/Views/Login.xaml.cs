@@ -63,7 +63,7 @@ namespace PELRARA
             SyncData.fnCheckStudentDeviceLicenseStatus(false);
             if ((AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin") ?? "").ToLower() == "true")
             {
-                string url = Convert.ToString(AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                string url = AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                 OnlinePlayer onlinePlayer = new OnlinePlayer(url);
                 onlinePlayer.Show();
             }

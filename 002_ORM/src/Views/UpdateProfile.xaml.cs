@@ -166,7 +166,7 @@ namespace PELRARA
                         MessageBox.Show("Unable display your Profile. Launching home screen", "Profile-Error");
                         if (SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin").ToLower() == "true")
                         {
-                            string url = Convert.ToString(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                            string url = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                             OnlinePlayer ts = new OnlinePlayer(url);
                             ts.Show();
                         }
@@ -388,7 +388,7 @@ namespace PELRARA
                     
                 if (SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin").ToLower() == "true")
                     {
-                        string url = Convert.ToString(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                        string url = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                         OnlinePlayer ts = new OnlinePlayer(url);
                         ts.Show();
                     }
