@@ -555,9 +555,9 @@ namespace PELRARA
 
                     bool isTVMonitor = false;
                     int maxAllowedMonitorSize = DB_Helper.getInstance().getMetaData().Max_Screen_Size;
-                    foreach (PointF pI in SHIELD.Helpers.ScreenDetector.GetDesktopMonitorsPhysicalSize())
+                    foreach (PointF monitorSize in SHIELD.Helpers.ScreenDetector.GetDesktopMonitorsPhysicalSize())
                     {
-                        if (SHIELD.Helpers.ScreenDetector.GetMonitorSizeInMMToInches(pI) > maxAllowedMonitorSize)
+                        if (SHIELD.Helpers.ScreenDetector.GetMonitorSizeInMMToInches(monitorSize) > maxAllowedMonitorSize)
                         {
                             isTVMonitor = true;
                             break;
@@ -575,10 +575,10 @@ namespace PELRARA
                     }
 
                     SHIELD.Helpers.CheckvideoForCapturingApps.clearApps();
-                    Dictionary<string, Process> resultIs = SHIELD.Helpers.CheckvideoForCapturingApps.checkVideoRecorders();
-                    if (resultIs.Count > 0)
+                    Dictionary<string, Process> capturingApps = SHIELD.Helpers.CheckvideoForCapturingApps.checkVideoRecorders();
+                    if (capturingApps.Count > 0)
                     {
-                        string processesString = string.Join(",\n", resultIs.Select(x => x.Key));
+                        string processesString = string.Join(",\n", capturingApps.Select(x => x.Key));
                         MessageBoxResult submitResult = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name" +
                             "\n" + processesString + "\n" +
                             "This needs to be closed while running SHIELD.",
