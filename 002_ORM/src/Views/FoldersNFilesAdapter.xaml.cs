@@ -1052,11 +1052,11 @@ namespace PELRARA
                        "Large monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Stop); return true;
                 }
                 CheckvideoForCapturingApps.clearApps();
-                var pl = CheckvideoForCapturingApps.checkVideoRecorders();
-                if (pl.Count > 0)
+                var capturingApps = CheckvideoForCapturingApps.checkVideoRecorders();
+                if (capturingApps.Count > 0)
                 {
-                    string temp = string.Join(",\n", pl.Select(x => (string)x.Key));
-                    MessageBoxResult mr = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + temp + "\nThis needs to be closed while running SHIELD."
+                    string capturingAppNames = string.Join(",\n", capturingApps.Select(x => x.Key));
+                    MessageBoxResult mr = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + capturingAppNames + "\nThis needs to be closed while running SHIELD."
                         , "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Stop);
                     return true;
                 }
