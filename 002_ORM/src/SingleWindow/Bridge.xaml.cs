@@ -1141,8 +1141,7 @@ namespace SHIELD.SingleWindow
             string pid = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
             string rndName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
 
-            string dirName = date + pid + rndName;
-            return dirName;
+            return date + pid + rndName;
         }
 
         private string DecryptFile(string ActualfilePath)

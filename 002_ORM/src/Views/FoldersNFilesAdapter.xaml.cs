@@ -1106,8 +1106,7 @@ namespace PELRARA
                                  + DateTime.Now.Millisecond.ToString();
             string processId = Process.GetCurrentProcess().Id.ToString();
             string random = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
-            string tempDirName = date + processId + random;
-            return tempDirName;
+            return date + processId + random;
         }
 
         private string RandomString(int size)
