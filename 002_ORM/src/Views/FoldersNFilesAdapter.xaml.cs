@@ -1515,8 +1515,8 @@ namespace PELRARA
             else if (e.Result is java.io.File)
             {
                 //You'll have to take care of player initialization
-                java.io.File finalFilePath = (java.io.File)e.Result;
-                String filePath = finalFilePath.getAbsolutePath();
+                java.io.File finalFile = (java.io.File)e.Result;
+                String filePath = finalFile.getAbsolutePath();
                 decrptedFilePathsList.Add(filePath);
                 if (currentFileType == FileTypes.mp4 || currentFileType == FileTypes.mp3)
                 {
@@ -2031,7 +2031,7 @@ namespace PELRARA
 
                     zenmelor.decrypter.MediaRecord objM = convertAndAdd.getMediaRecord();
                     string filePath = objM.getFilePath().Replace(currentPkgPath, "");
-                    String hexThumbName = "";
+                    String thumbName = "";
                     try
                     {
                         string thumbsFolderName = ConfigurationManager.AppSettings.Get("thumbsFolder");
@@ -2039,10 +2039,10 @@ namespace PELRARA
                         if (objM.getThumbname() != null)
                         {
                             Regex rgx = new Regex(Regex.Escape(filePath.Contains(testsFolderName) ? testsFolderName : currentPkgName));
-                            String pdfFullPath = rgx.Replace(filePath, thumbsFolderName, 1);
-                            int index = pdfFullPath.LastIndexOf('.');
-                            if (index >= 0) pdfFullPath = pdfFullPath.Substring(0, index) + "_" + pdfFullPath.Substring(index + 1);
-                            hexThumbName = pdfFullPath + ".png";
+                            String thumbPath = rgx.Replace(filePath, thumbsFolderName, 1);
+                            int index = thumbPath.LastIndexOf('.');
+                            if (index >= 0) thumbPath = thumbPath.Substring(0, index) + "_" + thumbPath.Substring(index + 1);
+                            thumbName = thumbPath + ".png";
                         }
                     }
                     catch (Exception exx)
@@ -2051,9 +2051,9 @@ namespace PELRARA
                     }
                     MediaRecord m = new MediaRecord();
                     m.filePath = filePath;
-                    string[] temp = objM.getTitle().Split(new char[] { '\\' });
-                    m.title = temp.Last();
-                    m.thumbname = hexThumbName.Replace("/", "\\");
+                    string[] titleParts = objM.getTitle().Split(new char[] { '\\' });
+                    m.title = titleParts.Last();
+                    m.thumbname = thumbName.Replace("/", "\\");
                     m.key = objM.getKey();
                     m.token = objM.getToken();
                     m.enabled = true;
