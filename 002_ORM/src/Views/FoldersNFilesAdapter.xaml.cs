@@ -59,7 +59,6 @@ namespace PELRARA
         #endregion
 
         #region Private variables
-        //@AdminViewer
         private bool isStreamingAllowed = true, isDownloadingAllowed = true;
         private List<string> decrptedFilePathsList = new List<string>();
         private String filePath = "";
@@ -508,7 +507,6 @@ namespace PELRARA
                 ffi.imageSource?.Trim() == "/Images/video.png"
                 && ffi.IsFileDownloadRequired != Visibility.Collapsed)
             {
-                //@AdminViewer
                 string msg = "Please Download the file from the download Button.";
                 MessageBoxResult response = MessageBox.Show("This file needs to be downladed before playing.\nDo you want to continue download & play?", "Download & Play", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
                 if (response == MessageBoxResult.OK)
@@ -568,7 +566,6 @@ namespace PELRARA
                         {
                             if (((Button)sender).ToolTip.ToString() == "Test History" && fileType.EndsWith(FileTypesExtension.xml)) currentFilePlayerMode = "testhistory";
                         }
-                        //@offlinestream
                         if (fileType.EndsWith(FileTypesExtension.mp4) && File.GetAttributes(filePath).HasFlag(FileAttributes.Directory))
                         {
                             if (File.Exists(filePath + @"\master.m3u8"))
@@ -639,7 +636,6 @@ namespace PELRARA
             }
         }
 
-        //@AdminViewer
         private void btnFolderPathClick(object sender, RoutedEventArgs e)
         {
             int index = spDirectoriesPath.Children.IndexOf(sender as Button);
@@ -729,7 +725,6 @@ namespace PELRARA
                 Utils.LogFile(ex.Message, ex.ToString());
             }
         }
-        //@AdminViewer
         #region Start Live streaming hyperlink one click
         /// <summary>
         /// This is event hadler for live stream details events subject headlines
@@ -770,7 +765,7 @@ namespace PELRARA
         {
             try
             {
-                //@mod kill previous webservices
+                //kill previous webservices
                 if (tokenSource_fileServeSite != null) tokenSource_fileServeSite.Cancel();
                 if (task_fileServeSite != null) task_fileServeSite.Wait();
                 if (serverWorkerForFileServe != null)
@@ -790,7 +785,6 @@ namespace PELRARA
                     serverWorkerForHlsPlayer.Dispose();
                     serverWorkerForHlsPlayer = null;
                 }
-                //@mod kill previous webservices
             }
             catch (Exception exx)
             {
@@ -1131,7 +1125,6 @@ namespace PELRARA
             {
                 if (Path.GetFullPath(path) == Path.GetFullPath(rootPath))
                 {
-                    //@mod microsoft reader discovery bug issue
                     if (Directory.Exists(Path.Combine(currentPkgPath, ".tests")))
                     {
                         bntTestPaper.Tag = Path.Combine(currentPkgPath, ".tests");
@@ -1809,7 +1802,7 @@ namespace PELRARA
         private void GetFolderOrFileInfoNDisplay(string path)
         {
             CheckTestsFolderInMedia(path);
-            parentPath = path;//@mod
+            parentPath = path;
 
             string parentDirPath = path;
             DirectoryInfo parentDirInfo = new DirectoryInfo(parentDirPath);
@@ -2110,7 +2103,6 @@ namespace PELRARA
         #endregion Helper methods
         void GetLiveStreamDetails()
         {
-            //@AdminViewer
             //fill live stream details for the current package
             try
             {
