@@ -253,7 +253,7 @@ namespace SHIELD.SingleWindow
                     DirectoryInfo[] pkgDirs = dirInfo.GetDirectories();
                     for (int i = 0; i < pkgDirs.Length; i++)
                     {
-                        string folderName = pkgDirs[i].Name.ToString();
+                        string folderName = pkgDirs[i].Name;
                         if (folderName.StartsWith(".") || !filePath.Contains(Path.Combine(currentPackagePath, folderName)))
                             continue;
                         else
@@ -2216,8 +2216,8 @@ namespace SHIELD.SingleWindow
             if (e.Result == null) { }
             else if (e.Result is zenmelor.decrypter.DecryptAndPlay)
             {
-                zenmelor.decrypter.DecryptAndPlay temp = (zenmelor.decrypter.DecryptAndPlay)e.Result;
-                int res = temp.getError();
+                zenmelor.decrypter.DecryptAndPlay failedDecryption = (zenmelor.decrypter.DecryptAndPlay)e.Result;
+                int res = failedDecryption.getError();
                 switch (res)
                 {
                     case -12: MessageBox.Show("This file is not supported. \nFor more information, please contact concerned representative.", "Incomapatible File"); prOpenFile = 2; break;
@@ -2729,11 +2729,11 @@ namespace SHIELD.SingleWindow
                     List<TBL_PACKAGE_PATHS> packagePathCol = DB_Helper.getInstance().getPackagePaths();
                     foreach (TBL_PACKAGE_PATHS path in packagePathCol)
                     {
-                        String str = path.Path + "\\";
-                        if (Directory.Exists(str.ToString() + mediaPathParentNew))
-                            pkgMainPath.AddRange(Directory.GetDirectories(str.ToString() + mediaPathParentNew, mediaPathNew));
-                        if (Directory.Exists(str.ToString() + mediaPathParent))
-                            pkgMainPath.AddRange(Directory.GetDirectories(str.ToString() + mediaPathParent, "media*"));
+                        String packageFolder = path.Path + "\\";
+                        if (Directory.Exists(packageFolder + mediaPathParentNew))
+                            pkgMainPath.AddRange(Directory.GetDirectories(packageFolder + mediaPathParentNew, mediaPathNew));
+                        if (Directory.Exists(packageFolder + mediaPathParent))
+                            pkgMainPath.AddRange(Directory.GetDirectories(packageFolder + mediaPathParent, "media*"));
                     }
 
                     for (int i = 0; i < pkgMainPath.Count; i++)
