@@ -970,8 +970,8 @@ namespace PELRARA
                     string licenseKey = DB_Helper.getInstance().GetPackageLicenseByPackageID(currentPkgName, currentPkgPath);
                     string peerIpApiIFC = ConfigurationManager.AppSettings.Get("PublicIpProviderUrl");
                     string clientCode = AppSettings.GetValueForKey("App2.config", "ClientCode");
-                    MediaRecord objP = DB_Helper.getInstance().getFileReadingStatus(filePath.Replace(currentPkgPath, ""));
-                    int seekTime = Convert.ToInt32(objP.completedDuration);
+                    MediaRecord readingStatus = DB_Helper.getInstance().getFileReadingStatus(filePath.Replace(currentPkgPath, ""));
+                    int seekTime = Convert.ToInt32(readingStatus.completedDuration);
                     string qString = "fileUrl=" + fileUrl + "/master.m3u8&ac=" + licenseKey + "&si=" + loginId + "&sn=" + studentName + "&ppip=" + peerIpApiIFC + "&sp=" + password + "&sl=" + isStudentLite + "&cc=" + clientCode + "&did=" + Utils.GetMACAddress(null) + "&seektime=" + seekTime.ToString();
                     hlsPlayer objhlsPlayer = new hlsPlayer(playerUrl, qString, filePath, currentPkgPath);
                     objhlsPlayer.Closed += (a, b) =>
@@ -1451,8 +1451,8 @@ namespace PELRARA
             if (e.Result is DecryptAndPlay)
             {
                 //You can directly show it..
-                DecryptAndPlay outObj = (DecryptAndPlay)e.Result;
-                int errorCode = outObj.getError();
+                DecryptAndPlay failedDecryption = (DecryptAndPlay)e.Result;
+                int errorCode = failedDecryption.getError();
                 switch (errorCode)
                 {
                     case (int)ExceptionCodes.ERR_INVALID_ARG:
