@@ -59,7 +59,6 @@ namespace PELRARA
         #endregion
 
         #region Private variables
-        //@AdminViewer
         private bool isStreamingAllowed = true, isDownloadingAllowed = true;
         private List<string> decrptedFilePathsList = new List<string>();
         private String filePath = "";
@@ -508,7 +507,6 @@ namespace PELRARA
                 ffi.imageSource?.Trim() == "/Images/video.png"
                 && ffi.IsFileDownloadRequired != Visibility.Collapsed)
             {
-                //@AdminViewer
                 string msg = "Please Download the file from the download Button.";
                 MessageBoxResult response = MessageBox.Show("This file needs to be downladed before playing.\nDo you want to continue download & play?", "Download & Play", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
                 if (response == MessageBoxResult.OK)
@@ -568,7 +566,6 @@ namespace PELRARA
                         {
                             if (((Button)sender).ToolTip.ToString() == "Test History" && fileType.EndsWith(FileTypesExtension.xml)) currentFilePlayerMode = "testhistory";
                         }
-                        //@offlinestream
                         if (fileType.EndsWith(FileTypesExtension.mp4) && File.GetAttributes(filePath).HasFlag(FileAttributes.Directory))
                         {
                             if (File.Exists(filePath + @"\master.m3u8"))
@@ -639,7 +636,6 @@ namespace PELRARA
             }
         }
 
-        //@AdminViewer
         private void btnFolderPathClick(object sender, RoutedEventArgs e)
         {
             int index = spDirectoriesPath.Children.IndexOf(sender as Button);
@@ -729,7 +725,6 @@ namespace PELRARA
                 Utils.LogFile(ex.Message, ex.ToString());
             }
         }
-        //@AdminViewer
         #region Start Live streaming hyperlink one click
         /// <summary>
         /// This is event hadler for live stream details events subject headlines
@@ -770,7 +765,7 @@ namespace PELRARA
         {
             try
             {
-                //@mod kill previous webservices
+                //kill previous webservices
                 if (tokenSource_fileServeSite != null) tokenSource_fileServeSite.Cancel();
                 if (task_fileServeSite != null) task_fileServeSite.Wait();
                 if (serverWorkerForFileServe != null)
@@ -790,7 +785,6 @@ namespace PELRARA
                     serverWorkerForHlsPlayer.Dispose();
                     serverWorkerForHlsPlayer = null;
                 }
-                //@mod kill previous webservices
             }
             catch (Exception exx)
             {
@@ -828,7 +822,7 @@ namespace PELRARA
                     //prepare for online / offline strea.
                     if (streamType == "online")
                     {
-                        playerUrl = Convert.ToString(AppSettings.GetValueForKey("App2.config", "hlsPlayerUrl"));
+                        playerUrl = AppSettings.GetValueForKey("App2.config", "hlsPlayerUrl");
                         TBL_ONLINE_PACKAGE objPkg = DB_Helper.getInstance().getOnlinePackageByName(this.currentPkgName);
                         if (objPkg != null)
                         {
@@ -976,8 +970,8 @@ namespace PELRARA
                     string licenseKey = DB_Helper.getInstance().GetPackageLicenseByPackageID(currentPkgName, currentPkgPath);
                     string peerIpApiIFC = ConfigurationManager.AppSettings.Get("PublicIpProviderUrl");
                     string clientCode = AppSettings.GetValueForKey("App2.config", "ClientCode");
-                    MediaRecord objP = DB_Helper.getInstance().getFileReadingStatus(filePath.Replace(currentPkgPath, ""));
-                    int seekTime = Convert.ToInt32(objP.completedDuration);
+                    MediaRecord readingStatus = DB_Helper.getInstance().getFileReadingStatus(filePath.Replace(currentPkgPath, ""));
+                    int seekTime = Convert.ToInt32(readingStatus.completedDuration);
                     string qString = "fileUrl=" + fileUrl + "/master.m3u8&ac=" + licenseKey + "&si=" + loginId + "&sn=" + studentName + "&ppip=" + peerIpApiIFC + "&sp=" + password + "&sl=" + isStudentLite + "&cc=" + clientCode + "&did=" + Utils.GetMACAddress(null) + "&seektime=" + seekTime.ToString();
                     hlsPlayer objhlsPlayer = new hlsPlayer(playerUrl, qString, filePath, currentPkgPath);
                     objhlsPlayer.Closed += (a, b) =>
@@ -1052,11 +1046,11 @@ namespace PELRARA
                        "Large monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Stop); return true;
                 }
                 CheckvideoForCapturingApps.clearApps();
-                var pl = CheckvideoForCapturingApps.checkVideoRecorders();
-                if (pl.Count > 0)
+                var capturingApps = CheckvideoForCapturingApps.checkVideoRecorders();
+                if (capturingApps.Count > 0)
                 {
-                    string temp = string.Join(",\n", pl.Select(x => (string)x.Key));
-                    MessageBoxResult mr = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + temp + "\nThis needs to be closed while running SHIELD."
+                    string capturingAppNames = string.Join(",\n", capturingApps.Select(x => x.Key));
+                    MessageBoxResult mr = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + capturingAppNames + "\nThis needs to be closed while running SHIELD."
                         , "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Stop);
                     return true;
                 }
@@ -1106,8 +1100,7 @@ namespace PELRARA
                                  + DateTime.Now.Millisecond.ToString();
             string processId = Process.GetCurrentProcess().Id.ToString();
             string random = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
-            string tempDirName = date + processId + random;
-            return tempDirName;
+            return date + processId + random;
         }
 
         private string RandomString(int size)
@@ -1132,7 +1125,6 @@ namespace PELRARA
             {
                 if (Path.GetFullPath(path) == Path.GetFullPath(rootPath))
                 {
-                    //@mod microsoft reader discovery bug issue
                     if (Directory.Exists(Path.Combine(currentPkgPath, ".tests")))
                     {
                         bntTestPaper.Tag = Path.Combine(currentPkgPath, ".tests");
@@ -1459,8 +1451,8 @@ namespace PELRARA
             if (e.Result is DecryptAndPlay)
             {
                 //You can directly show it..
-                DecryptAndPlay outObj = (DecryptAndPlay)e.Result;
-                int errorCode = outObj.getError();
+                DecryptAndPlay failedDecryption = (DecryptAndPlay)e.Result;
+                int errorCode = failedDecryption.getError();
                 switch (errorCode)
                 {
                     case (int)ExceptionCodes.ERR_INVALID_ARG:
@@ -1516,8 +1508,8 @@ namespace PELRARA
             else if (e.Result is java.io.File)
             {
                 //You'll have to take care of player initialization
-                java.io.File finalFilePath = (java.io.File)e.Result;
-                String filePath = finalFilePath.getAbsolutePath();
+                java.io.File finalFile = (java.io.File)e.Result;
+                String filePath = finalFile.getAbsolutePath();
                 decrptedFilePathsList.Add(filePath);
                 if (currentFileType == FileTypes.mp4 || currentFileType == FileTypes.mp3)
                 {
@@ -1810,7 +1802,7 @@ namespace PELRARA
         private void GetFolderOrFileInfoNDisplay(string path)
         {
             CheckTestsFolderInMedia(path);
-            parentPath = path;//@mod
+            parentPath = path;
 
             string parentDirPath = path;
             DirectoryInfo parentDirInfo = new DirectoryInfo(parentDirPath);
@@ -2032,7 +2024,7 @@ namespace PELRARA
 
                     zenmelor.decrypter.MediaRecord objM = convertAndAdd.getMediaRecord();
                     string filePath = objM.getFilePath().Replace(currentPkgPath, "");
-                    String hexThumbName = "";
+                    String thumbName = "";
                     try
                     {
                         string thumbsFolderName = ConfigurationManager.AppSettings.Get("thumbsFolder");
@@ -2040,10 +2032,10 @@ namespace PELRARA
                         if (objM.getThumbname() != null)
                         {
                             Regex rgx = new Regex(Regex.Escape(filePath.Contains(testsFolderName) ? testsFolderName : currentPkgName));
-                            String pdfFullPath = rgx.Replace(filePath, thumbsFolderName, 1);
-                            int index = pdfFullPath.LastIndexOf('.');
-                            if (index >= 0) pdfFullPath = pdfFullPath.Substring(0, index) + "_" + pdfFullPath.Substring(index + 1);
-                            hexThumbName = pdfFullPath + ".png";
+                            String thumbPath = rgx.Replace(filePath, thumbsFolderName, 1);
+                            int index = thumbPath.LastIndexOf('.');
+                            if (index >= 0) thumbPath = thumbPath.Substring(0, index) + "_" + thumbPath.Substring(index + 1);
+                            thumbName = thumbPath + ".png";
                         }
                     }
                     catch (Exception exx)
@@ -2052,9 +2044,9 @@ namespace PELRARA
                     }
                     MediaRecord m = new MediaRecord();
                     m.filePath = filePath;
-                    string[] temp = objM.getTitle().Split(new char[] { '\\' });
-                    m.title = temp.Last();
-                    m.thumbname = hexThumbName.Replace("/", "\\");
+                    string[] titleParts = objM.getTitle().Split(new char[] { '\\' });
+                    m.title = titleParts.Last();
+                    m.thumbname = thumbName.Replace("/", "\\");
                     m.key = objM.getKey();
                     m.token = objM.getToken();
                     m.enabled = true;
@@ -2111,7 +2103,6 @@ namespace PELRARA
         #endregion Helper methods
         void GetLiveStreamDetails()
         {
-            //@AdminViewer
             //fill live stream details for the current package
             try
             {

@@ -222,7 +222,7 @@ namespace PELRARA
                 _source = HwndSource.FromHwnd(helper.Handle);
                 _source.AddHook(HwndHook);
                 kbh_HookProc = new KeyboardHook.HookProc(LowLevelKeyboardProc);
-                kbh_Handle = KeyboardHook.SetWindowsHookEx(13, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0); // WH_KEYBOARD_LL
+                kbh_Handle = KeyboardHook.SetWindowsHookEx(KeyboardHook.WH_KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0);
                 RegisterHotKey();
             }
             catch (Exception ex)
@@ -323,8 +323,8 @@ namespace PELRARA
 
                             Utils.Download dFiles = new Utils.Download();
                             dFiles.url = result["URL"];
-                            String strFilePathAndName = System.IO.Path.GetFileName(result["URL"]);
-                            dFiles.destination = sPath + "\\" + strFilePathAndName;
+                            String strFileName = System.IO.Path.GetFileName(result["URL"]);
+                            dFiles.destination = sPath + "\\" + strFileName;
                             popup = new PopUp();
                             popup.ProgressLable.Text = "Update is being downloaded, this may take few minutes.";
                             if (!popup.IsActive)
@@ -371,19 +371,19 @@ namespace PELRARA
                         isPopUpActive = false;
                     }
                 }
-                String ResultOK = e.Result.ToString();
-                if (ResultOK != null)
+                String downloadedFilePath = e.Result.ToString();
+                if (downloadedFilePath != null)
                 {
-                    if (ResultOK.Trim().Length > 0)
+                    if (downloadedFilePath.Trim().Length > 0)
                     {
                         MessageBoxResult result = MessageBox.Show("Download Completed, Please click OK to Update the Application..", "Update", MessageBoxButton.OK);
 
-                        String url = System.IO.Path.GetFileName(ResultOK);
-                        String str = ResultOK;
+                        String url = System.IO.Path.GetFileName(downloadedFilePath);
+                        String str = downloadedFilePath;
 
                         if (result == MessageBoxResult.OK)
                         {
-                            String path = System.IO.Path.Combine(new string[] { ResultOK });
+                            String path = System.IO.Path.Combine(new string[] { downloadedFilePath });
                             System.Diagnostics.Process.Start(path, "-s -v -qn");
                             System.Windows.Application.Current.Shutdown();
                         }
@@ -437,9 +437,9 @@ namespace PELRARA
                 String timings = AppSettings.GetValueForKey("App2.config", "Timings");
                 String poweredBy = AppSettings.GetValueForKey("App2.config", "PoweredBy");
 
-                ServerSettings obj = DB_Helper.getInstance().getServerSettings();
-                String ip = obj.getIP();
-                String port = obj.getPort().ToString() ?? "";
+                ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
+                String ip = serverSettings.getIP();
+                String port = serverSettings.getPort().ToString() ?? "";
 
                 About about = new About();
                 about.lblClientName.Text = client_name;
@@ -726,24 +726,24 @@ namespace PELRARA
                     return;
                 }
 
-                Dictionary<string, System.Diagnostics.Process> dictInstructionDetails = CheckvideoForCapturingApps.checkVideoRecorders();
-                if (dictInstructionDetails.Count > 0)
+                Dictionary<string, System.Diagnostics.Process> capturingApps = CheckvideoForCapturingApps.checkVideoRecorders();
+                if (capturingApps.Count > 0)
                 {
-                    string software_capturing_proc_names = string.Join(",\n", dictInstructionDetails.Select(x => x.Key));
+                    string software_capturing_proc_names = string.Join(",\n", capturingApps.Select(x => x.Key));
                     timerForScreenDetector.Stop();
                     timer.Stop();
                     webBrowser1.Visibility = Visibility.Collapsed;
-                    System.Windows.Forms.DialogResult resultScrsftCapturesAppNotCls;
+                    System.Windows.Forms.DialogResult closeCapturingAppsAnswer;
                     foreach (var handle in ((BrowserLifeSpanHandler)webBrowser1.LifeSpanHandler).listPopups)
                     {
                         ShowWindow(handle.ToInt32(), 0);
                     }
-                    resultScrsftCapturesAppNotCls = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + software_capturing_proc_names + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
+                    closeCapturingAppsAnswer = System.Windows.Forms.MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + software_capturing_proc_names + "\nThis needs to be closed while running SHIELD. Do you want to close it ?",
                     "Active Video Recorder", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Warning);
-                    if (resultScrsftCapturesAppNotCls == System.Windows.Forms.DialogResult.Yes)
+                    if (closeCapturingAppsAnswer == System.Windows.Forms.DialogResult.Yes)
                     {
 
-                        List<string> unclosedApps = CheckvideoForCapturingApps.KillVideoRecordersProcess(dictInstructionDetails);
+                        List<string> unclosedApps = CheckvideoForCapturingApps.KillVideoRecordersProcess(capturingApps);
 
                         if (unclosedApps.Count > 0)
                         {
@@ -817,12 +817,12 @@ namespace PELRARA
             try
             {
                 WindowInteropHelper helper = new WindowInteropHelper(this);
-                RegisterHotKey(helper.Handle, 0, 0, (uint)44);
-                RegisterHotKey(helper.Handle, 1, 1, (uint)44);
-                RegisterHotKey(helper.Handle, 2, 2, (uint)44);
-                RegisterHotKey(helper.Handle, 3, 16384, (uint)44);
-                RegisterHotKey(helper.Handle, 4, 4, (uint)44);
-                RegisterHotKey(helper.Handle, 5, 8, (uint)44);
+                RegisterHotKey(helper.Handle, 0, 0, 44);
+                RegisterHotKey(helper.Handle, 1, 1, 44);
+                RegisterHotKey(helper.Handle, 2, 2, 44);
+                RegisterHotKey(helper.Handle, 3, 16384, 44);
+                RegisterHotKey(helper.Handle, 4, 4, 44);
+                RegisterHotKey(helper.Handle, 5, 8, 44);
             }
             catch (Exception ex)
             {
@@ -867,11 +867,10 @@ namespace PELRARA
                     return 0;
 
                 }
-                else if (wParam == 0x0100) // WM_KEYDOWN. Only break if key down is detected, key up will be handled normally
+                else if (wParam == KeyboardHook.KEY_DOWN) // Only break if key down is detected, key up will be handled normally
                 {
                     //Convert IntegerPtr to KBDLLHOOKSTRUCT
-                    IntPtr vKeyInfo = lParam;
-                    KeyboardHook.KBDLLHOOKSTRUCT keyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(vKeyInfo, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
+                    KeyboardHook.KBDLLHOOKSTRUCT keyInfo = (KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(KeyboardHook.KBDLLHOOKSTRUCT));
                     if (keyInfo.vkCode == 44) return -1; // VK_SNAPSHOT
                 }
             }
@@ -887,7 +886,7 @@ namespace PELRARA
             try
             {
                 kbh_HookProc = new KeyboardHook.HookProc(LowLevelKeyboardProc);
-                kbh_Handle = KeyboardHook.SetWindowsHookEx(13, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0); // WH_KEYBOARD_LL
+                kbh_Handle = KeyboardHook.SetWindowsHookEx(KeyboardHook.WH_KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]), 0);
             }
             catch (Exception ex)
             {
