@@ -440,7 +440,7 @@ namespace PELRARA
             {
                 if ((popup != null && popup.IsActive) || isPopUpActive) return;
                 if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
-                if (fnCheckRecodersAndMonitors()) return;
+                if (fnCheckRecordersAndMonitors()) return;
 
                 string url = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                 OnlinePlayer onlinePlayer = new OnlinePlayer(url);

@@ -194,7 +194,7 @@ namespace PELRARA
             }
         }
 
-        private bool fnCheckRecodersAndMonitors()
+        private bool fnCheckRecordersAndMonitors()
         {
             try
             {

@@ -318,7 +318,7 @@ namespace SHIELD
         {
             try
             {
-                if (fnCheckRecodersAndMonitors())
+                if (fnCheckRecordersAndMonitors())
                     return;
 
                 if (!Utils.IsDeviceEnabled_gbl)
@@ -769,7 +769,7 @@ namespace SHIELD
         #endregion
 
         #region Check Video Recorders And Laptop Monitors
-        private bool fnCheckRecodersAndMonitors()
+        private bool fnCheckRecordersAndMonitors()
         {
             try
             {

@@ -1114,7 +1114,7 @@ namespace SHIELD.SingleWindow
             { }
         }
 
-        private void SaveHierarchyFiles(bool overrite = true)
+        private void SaveHierarchyFiles(bool overwrite = true)
         {
             try
             {
@@ -1126,7 +1126,7 @@ namespace SHIELD.SingleWindow
                     dirInfo = new DirectoryInfo(hierarchyPath);
                     fileList = dirInfo.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
                     if (fileList.Count() > 0)
-                        startSavingHierarchyFiles(dirInfo, overrite);
+                        startSavingHierarchyFiles(dirInfo, overwrite);
                 }
             }
             catch (Exception)
@@ -1206,7 +1206,7 @@ namespace SHIELD.SingleWindow
             return "";
         }
 
-        private void startSavingHierarchyFiles(DirectoryInfo dirInfo, bool overrite = true)
+        private void startSavingHierarchyFiles(DirectoryInfo dirInfo, bool overwrite = true)
         {
             try
             {
@@ -1235,7 +1235,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveCompany(companyInfo.Company, overrite);
+                            DB_Helper.getInstance().SaveCompany(companyInfo.Company, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1277,7 +1277,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveCompetition(competitionInfo.Competition, overrite);
+                            DB_Helper.getInstance().SaveCompetition(competitionInfo.Competition, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1319,7 +1319,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveSubject(subjects.Subject, overrite);
+                            DB_Helper.getInstance().SaveSubject(subjects.Subject, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1361,7 +1361,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveTopic(topics.Topic, overrite);
+                            DB_Helper.getInstance().SaveTopic(topics.Topic, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1403,7 +1403,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveSubtopic(subtopics.Subtopic, overrite);
+                            DB_Helper.getInstance().SaveSubtopic(subtopics.Subtopic, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1445,7 +1445,7 @@ namespace SHIELD.SingleWindow
 
                         try
                         {
-                            DB_Helper.getInstance().SaveHierarchy(hierarchies.Hierarchy, overrite);
+                            DB_Helper.getInstance().SaveHierarchy(hierarchies.Hierarchy, overwrite);
                         }
                         catch (Exception)
                         { }
@@ -1479,7 +1479,7 @@ namespace SHIELD.SingleWindow
             { }
         }
 
-        private void SaveQuestionBankFiles(bool overrite = true)
+        private void SaveQuestionBankFiles(bool overwrite = true)
         {
             try
             {
@@ -1491,7 +1491,7 @@ namespace SHIELD.SingleWindow
                     dirInfo = new DirectoryInfo(questBankPath);
                     fileList = dirInfo.GetFiles().Where(f => f.Extension == FileTypesExtension.xml).ToArray();
                     if (fileList.Count() > 0)
-                        startSavingQuestionBankFiles(dirInfo, overrite);
+                        startSavingQuestionBankFiles(dirInfo, overwrite);
 
                 }
             }
@@ -1499,7 +1499,7 @@ namespace SHIELD.SingleWindow
             { }
         }
 
-        private void startSavingQuestionBankFiles(DirectoryInfo dirInfo, bool overrite = true)
+        private void startSavingQuestionBankFiles(DirectoryInfo dirInfo, bool overwrite = true)
         {
             try
             {
@@ -1528,7 +1528,7 @@ namespace SHIELD.SingleWindow
                             pkgId = Convert.ToInt32(package.getId());
                         try
                         {
-                            DB_Helper.getInstance().SaveQuestionAndOption(questionbank.Question, questionBankPath, pkgId, overrite);
+                            DB_Helper.getInstance().SaveQuestionAndOption(questionbank.Question, questionBankPath, pkgId, overwrite);
                         }
                         catch (Exception)
                         { }

@@ -545,7 +545,7 @@ namespace PELRARA
                 }
                 else
                 {
-                    if (fnCheckRecodersAndMonitors()) return;
+                    if (fnCheckRecordersAndMonitors()) return;
                     if (fileType.EndsWith(FileTypesExtension.pdf)) currentFileType = FileTypes.pdf;
                     else if (fileType.EndsWith(FileTypesExtension.mp4)) currentFileType = FileTypes.mp4;
                     else if (fileType.EndsWith(FileTypesExtension.swf)) currentFileType = FileTypes.swf;
@@ -738,7 +738,7 @@ namespace PELRARA
             try
             {
                 //check for recoders
-                if (fnCheckRecodersAndMonitors()) return;
+                if (fnCheckRecordersAndMonitors()) return;
                 LiveStreamDetailsViewModel streamItem = listLiveStreamDetailsViewModel.Where(x => x.liveId.ToString() == ((Hyperlink)sender).Tag.ToString()).FirstOrDefault();
                 if (streamItem != null)
                 {
@@ -1002,7 +1002,7 @@ namespace PELRARA
         /// DONT't allow to play content if any recorders and monitors connected.
         /// </summary>
         /// <returns></returns>
-        private bool fnCheckRecodersAndMonitors()
+        private bool fnCheckRecordersAndMonitors()
         {
             MessageBoxResult mbr;
 

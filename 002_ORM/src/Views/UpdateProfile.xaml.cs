@@ -518,7 +518,7 @@ namespace PELRARA
             btnCancel_Click(null, null);
         }
 
-        private bool fnCheckRecodersAndMonitors()
+        private bool fnCheckRecordersAndMonitors()
         {
             bool result = true;
             try
