@@ -49,12 +49,14 @@ namespace zenmelor.decrypter
 			{
 				return -2;
 			}
+			java.io.BufferedInputStream bufferedInputStream = null;
+			java.io.FileOutputStream tempOutputStream = null, thumbFileOutputStream = null;
 			try
 			{
 				java.io.File file = new java.io.File(filePath);
 				lock (file)
 				{
-					java.io.BufferedInputStream bufferedInputStream = new java.io.BufferedInputStream(new java.io.FileInputStream(file));
+					bufferedInputStream = new java.io.BufferedInputStream(new java.io.FileInputStream(file));
 					int first = bufferedInputStream.read();
 					int second = bufferedInputStream.read();
 					int third = bufferedInputStream.read();
@@ -115,7 +117,8 @@ namespace zenmelor.decrypter
 							tempFile.delete();
 						}
 						tempFile.createNewFile();
-						java.io.BufferedOutputStream bufferedOutputStream = new java.io.BufferedOutputStream(new java.io.FileOutputStream(tempFile), 8192);
+						tempOutputStream = new java.io.FileOutputStream(tempFile);
+						java.io.BufferedOutputStream bufferedOutputStream = new java.io.BufferedOutputStream(tempOutputStream, 8192);
 						int headerLength = bufferedInputStream.read();
 						record = new MediaRecord();
 						byte[] header = new byte[headerLength];
@@ -160,7 +163,8 @@ namespace zenmelor.decrypter
 							{
 								thumbFile.createNewFile();
 							}
-							java.io.BufferedOutputStream thumbOutputStream = new java.io.BufferedOutputStream(new java.io.FileOutputStream(thumbFile));
+							thumbFileOutputStream = new java.io.FileOutputStream(thumbFile);
+							java.io.BufferedOutputStream thumbOutputStream = new java.io.BufferedOutputStream(thumbFileOutputStream);
 							byte[] buffer = new byte[1024];
 							while (!conversionStopped && thumbSize > 0)
 							{
@@ -258,6 +262,13 @@ namespace zenmelor.decrypter
 			{
 				ex.printStackTrace();
 				return -4;
+			}
+			finally
+			{
+				// Closes what an error left open; closing a closed stream again does nothing.
+				bufferedInputStream?.close();
+				tempOutputStream?.close();
+				thumbFileOutputStream?.close();
 			}
 		}
 		

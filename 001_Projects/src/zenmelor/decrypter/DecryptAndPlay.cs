@@ -66,6 +66,7 @@ namespace zenmelor.decrypter
                 }
 				else
 				{
+					@in.close();
 					this.setError(-2);
 					return null;
 				}
@@ -120,6 +121,7 @@ namespace zenmelor.decrypter
 				return null;
 			}
 
+			FileOutputStream fout = null;
 			try
 			{
 				// not an empty
@@ -150,7 +152,7 @@ namespace zenmelor.decrypter
                     }
                     outputFile.createNewFile();
 
-                    FileOutputStream fout = new FileOutputStream(outputFile);
+                    fout = new FileOutputStream(outputFile);
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
@@ -242,7 +244,7 @@ namespace zenmelor.decrypter
                     }
                     outputFile.createNewFile();
 
-                    FileOutputStream fout = new FileOutputStream(outputFile);
+                    fout = new FileOutputStream(outputFile);
                     BufferedOutputStream bout = new BufferedOutputStream(fout, 8192);
 
                     // Setup crypto
@@ -332,6 +334,12 @@ namespace zenmelor.decrypter
 			{
 				Constants.lastError =  e.getMessage();
 				e.printStackTrace();
+			}
+			finally
+			{
+				// Closes what an error left open; closing a closed stream again does nothing.
+				fout?.close();
+				@in.close();
 			}
 			setError(-11);
 			return null;
