@@ -705,7 +705,7 @@ namespace PELRARA
                     CurrFolder += (i == 0 ? "" : "\\") + arrayFolders[i];
                     if (isFile && i == arrayFolders.Count() - 1)
                     {
-                        if (!File.Exists(CurrFolder) & isCreateFile) File.Create(CurrFolder);
+                        if (!File.Exists(CurrFolder) & isCreateFile) File.Create(CurrFolder).Dispose();
                     }
                     else
                     {

@@ -252,6 +252,7 @@ namespace PELRARA
                                 mr.PackageID = -1;
 
                                 DB_Helper.getInstance().addMediaItemToDB(mr);
+                                filesImportedCount++;
                             }
                         }
                         else
@@ -399,9 +400,9 @@ namespace PELRARA
                             {
                                DB_Helper.getInstance().addPackagetoDB(pck);
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                Utils.LogFile(ex.Message, ex.ToString(), "");
                             }
                             Package tp = null;
                             try
@@ -410,9 +411,10 @@ namespace PELRARA
                                 int last_token_ID = DB_Helper.getInstance().getLastTokenID();
                                 DB_Helper.getInstance().update_TOKENS_TABLE_PackageID_ByID(last_token_ID, tp.getId());
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                Utils.LogFile(ex.Message, ex.ToString(), "");
+                                filesImportedCount = 0; //package not in the library: report the import as failed
                             }
                             
                             try{

@@ -602,7 +602,7 @@ namespace PELRARA
                     Application.Current.Shutdown();
                     DeleteDatabase();
                 }
-                catch (Exception excep) { }
+                catch (Exception excep) { Utils.LogFile(excep.Message, excep.ToString(), ""); }
             }
         }
 
@@ -623,7 +623,7 @@ namespace PELRARA
                         Directory.Delete(url, true);
                     }
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { Utils.LogFile(ex.Message, ex.ToString(), ""); }
             }
         }
 

@@ -243,8 +243,9 @@ namespace PELRARA
                     obj_decryptplay = new DecryptAndPlay(common);
                     file = obj_decryptplay.decryptFile(outputFilePath, securitykey, licenceKey, licenceKey);
                 }
-                catch
+                catch (Exception e)
                 {
+                    Utils.LogFile(e.Message, e.ToString());
                 }
                 if (file == null) return "";
                 String filepath = file.getAbsolutePath();
@@ -353,11 +354,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -398,11 +401,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -442,11 +447,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -486,11 +493,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -530,11 +539,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -574,11 +585,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -673,11 +686,13 @@ namespace PELRARA
                         }
                         catch (Exception e)
                         {
+                            Utils.LogFile(e.Message, e.ToString());
                         }
                     }
                 }
                 catch (Exception exc)
                 {
+                    Utils.LogFile(exc.Message, exc.ToString());
                 }
                 finally
                 {
@@ -737,7 +752,7 @@ namespace PELRARA
                     {
                         FileInfo_Class fileInfo = new FileInfo_Class();
                         fileInfo.Name = f.Name;
-                        fileInfo.length = Convert.ToUInt32(f.Length);
+                        fileInfo.length = (uint)Math.Min(f.Length, uint.MaxValue);
                         fileInfo.DirectoryName = f.DirectoryName;
                         fileInfo.FullName = f.FullName;
                         fileInfo.Extension = fileExtension;
@@ -783,7 +798,7 @@ namespace PELRARA
                         {
                             fileInfo = new FileInfo_Class();
                             fileInfo.Name = f.Name;
-                            fileInfo.length = Convert.ToUInt32(f.Length);
+                            fileInfo.length = (uint)Math.Min(f.Length, uint.MaxValue);
                             fileInfo.DirectoryName = f.DirectoryName;
                             fileInfo.FullName = f.FullName;
                             fileInfo.Extension = fileExtension;
@@ -802,7 +817,7 @@ namespace PELRARA
                         {
                             fileInfo = new FileInfo_Class();
                             fileInfo.Name = f.Name;
-                            fileInfo.length = Convert.ToUInt32(f.Length);
+                            fileInfo.length = (uint)Math.Min(f.Length, uint.MaxValue);
                             fileInfo.DirectoryName = f.DirectoryName;
                             fileInfo.FullName = f.FullName;
                             fileInfo.Extension = f.Extension;
@@ -859,7 +874,7 @@ namespace PELRARA
 
                     fileInfo = new FileInfo_Class();
                     fileInfo.Name = f.Name;
-                    fileInfo.length = Convert.ToUInt32(f.Length);
+                    fileInfo.length = (uint)Math.Min(f.Length, uint.MaxValue);
                     fileInfo.DirectoryName = f.DirectoryName;
                     fileInfo.FullName = f.FullName;
                     fileInfo.Extension = fileExtension;

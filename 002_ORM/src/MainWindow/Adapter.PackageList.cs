@@ -325,7 +325,7 @@ namespace PELRARA
             {
                 FileInfo_Class fileInfo = new FileInfo_Class();
                 fileInfo.Name = f.Name;
-                fileInfo.length = Convert.ToUInt32(f.Length);
+                fileInfo.length = (uint)Math.Min(f.Length, uint.MaxValue);
                 fileInfo.DirectoryName = f.DirectoryName;
                 fileInfo.FullName = f.FullName;
                 fileInfo.Extension = f.Extension;

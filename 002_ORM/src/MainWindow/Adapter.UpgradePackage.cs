@@ -208,7 +208,8 @@ namespace PELRARA
                                             }
                                             catch (Exception e1)
                                             {
-
+                                                Utils.LogFile(e1.Message, e1.ToString(), "");
+                                                throw;
                                             }
                                             upgradeFiles.Add(new UpgradeFile { FullName = file.FullName, Category = category, UpgradeStatus = true });
                                         }
@@ -341,7 +342,8 @@ namespace PELRARA
                                             }
                                             catch (Exception e1)
                                             {
-
+                                                Utils.LogFile(e1.Message, e1.ToString(), "");
+                                                throw;
                                             }
                                             upgradeFiles.Add(new UpgradeFile { FullName = file.FullName, Category = category, UpgradeStatus = true });
                                         }
@@ -360,9 +362,9 @@ namespace PELRARA
 
                         List<FileInfo_Class> files = new List<FileInfo_Class>();
                         getFilesList(strUpgradePkgPath, files, new List<string> { Path.GetFullPath(strUpgradePkgPath + @"\" + QuestionBank), Path.GetFullPath(strUpgradePkgPath + @"\" + Hierarchy), Path.GetFullPath(strUpgradePkgPath + @"\" + assessments) }, false);
-                        FileInfo_Class fi = files[0];
-                        String folder_Name = fi.DirectoryName.Replace(strUpgradePkgPath, "").Split('\\')[1];
-                        if (Directory.Exists(strUpgradePkgPath + "\\" + folder_Name + "\\" + thumbsFolder))
+                        FileInfo_Class fi = files.FirstOrDefault();
+                        String folder_Name = fi?.DirectoryName.Replace(strUpgradePkgPath, "").Split('\\')[1];
+                        if (fi != null && Directory.Exists(strUpgradePkgPath + "\\" + folder_Name + "\\" + thumbsFolder))
                         {
                             Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(strUpgradePkgPath + "\\" + folder_Name + "\\" + thumbsFolder, strPackagePath + "\\" + strPackageName + "\\" + thumbsFolder, true);
                         }
@@ -375,7 +377,7 @@ namespace PELRARA
                     }
                     catch (Exception ex)
                     {
-
+                        Utils.LogFile(ex.Message, ex.ToString(), "");
                     }
                     /*****Get Hierarchy Extensions Files*****/
                     try
@@ -535,7 +537,8 @@ namespace PELRARA
                                         }
                                         catch (Exception e1)
                                         {
-
+                                            Utils.LogFile(e1.Message, e1.ToString(), "");
+                                            throw;
                                         }
                                         upgradeFiles.Add(new UpgradeFile { FullName = file.FullName, Category = category, UpgradeStatus = true });
                                     }
