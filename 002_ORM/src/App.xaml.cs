@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using FluentScheduler;
 using PELRARA;
@@ -60,6 +61,9 @@ namespace SHIELD
             catch (Exception ex)
             {
                 Utils.LogFile(ex.Message, ex.ToString(), "");
+                // no window is shown: nothing would close the application
+                if (!Windows.Cast<Window>().Any(w => w.IsVisible))
+                    Shutdown();
             }
         }
 

@@ -652,7 +652,9 @@ namespace SHIELD
                     isPopUpActive = false;
                     Activate();
 
-                    if (xmlPath != "")
+                    if (_b.Error != null)
+                        Utils.LogFile(_b.Error.Message, _b.Error.ToString(), "");
+                    else if (xmlPath != "")
                     {
                         TestPlayerInstructions objTestPlayerInstructions = new TestPlayerInstructions(xmlPath);
                         ///Resume button is hidden for Dynamic paper
@@ -693,6 +695,7 @@ namespace SHIELD
             }
             catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
         }
         #endregion

@@ -1022,8 +1022,12 @@ namespace SHIELD.SingleWindow
 
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                // the package was not added: the completion reports it as not imported
+                Utils.LogFile(ex.Message, ex.ToString(), "");
+                filesImportedCount = 0;
+            }
 
         }
         private void doneImportingPackage(object sender, RunWorkerCompletedEventArgs e)
@@ -1541,18 +1545,21 @@ namespace SHIELD.SingleWindow
                 {
                     questionFile = null;
                     newSER = null;
-                    reader.Close();
+                    if (reader != null) reader.Close();
                     reader = null;
                     questionbank = null;
-                    questionsFileDecryptdFile = new FileInfo(decPath);
-                    fInfoDirectory = questionsFileDecryptdFile.Directory;
-                    folderToRemove = fInfoDirectory.Parent;
-                    if (questionsFileDecryptdFile.Exists)
-                        questionsFileDecryptdFile.Delete();
-                    if (fInfoDirectory.Exists)
-                        fInfoDirectory.Delete(true);
-                    if (folderToRemove.Exists)
-                        folderToRemove.Delete(true);
+                    if (!String.IsNullOrEmpty(decPath))
+                    {
+                        questionsFileDecryptdFile = new FileInfo(decPath);
+                        fInfoDirectory = questionsFileDecryptdFile.Directory;
+                        folderToRemove = fInfoDirectory.Parent;
+                        if (questionsFileDecryptdFile.Exists)
+                            questionsFileDecryptdFile.Delete();
+                        if (fInfoDirectory.Exists)
+                            fInfoDirectory.Delete(true);
+                        if (folderToRemove.Exists)
+                            folderToRemove.Delete(true);
+                    }
                 }
             }
             catch (Exception)

@@ -95,9 +95,13 @@ namespace PELRARA
                     MessageBox.Show("Package(s) not available to copy, please mount the media and try again.", "Package Not Available");
                     return;
                 }
-                if (drive.FreeSpace <= requiredSpace)
+                // the packages already in place on the drive are kept, not copied again
+                long neededSpace = requiredSpace - new DirectoryInfo(sourceMediaPath).GetDirectories()
+                    .Where(d => !d.Name.StartsWith(".") && Directory.Exists(Path.Combine(drive.Root, mediaPath, d.Name)))
+                    .Sum(d => d.EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length));
+                if (drive.FreeSpace <= neededSpace)
                 {
-                    MessageBox.Show("There is not enough space on drive " + drive.Root + ".\nRequired space on drive is " + SizeText(requiredSpace) + ".", "Not Enough Space");
+                    MessageBox.Show("There is not enough space on drive " + drive.Root + ".\nRequired space on drive is " + SizeText(neededSpace) + ".", "Not Enough Space");
                     return;
                 }
 
@@ -111,7 +115,7 @@ namespace PELRARA
 
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.WorkerReportsProgress = true;
-                worker.DoWork += (a, b) => CopyPackages(worker, sourceMediaPath, destinationMediaPath, requiredSpace);
+                worker.DoWork += (a, b) => CopyPackages(worker, sourceMediaPath, destinationMediaPath, neededSpace);
                 worker.ProgressChanged += (a, b) => pbCopy.Value = b.ProgressPercentage;
                 worker.RunWorkerCompleted += (a, b) =>
                 {

@@ -99,7 +99,7 @@ namespace PELRARA
 
                 // a login ID the server doesn't know: the server's message, and this window stays open
                 Dictionary<string, string> profile = Utils.callWebService("http://" + serverSettings.getIP() + ":" + serverSettings.getPort()
-                    + "/Service.asmx/" + Utils.WebServiceMethods.GET_PROFILE + "?StudentLoginId=" + loginID);
+                    + "/Service.asmx/" + Utils.WebServiceMethods.GET_PROFILE + "?StudentLoginId=" + Uri.EscapeDataString(loginID));
                 if (profile == null || !profile.ContainsKey("Status") || !profile["Status"].Equals("success"))
                 {
                     MessageBox.Show(profile != null && profile.ContainsKey("Message") ? profile["Message"] : "Service unavailable\nPlease try again later.", "Login");

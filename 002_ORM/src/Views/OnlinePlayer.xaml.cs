@@ -364,7 +364,7 @@ namespace PELRARA
                 enableCloseWindow = true;
                 if (popup != null)
                 {
-                    if (popup.IsActive)
+                    if (popup.IsVisible)
                     {
                         popup.Close();
                         popup = null;
