@@ -592,7 +592,7 @@ namespace SHIELD.SingleWindow
                     {
                         info = new FileInfo_Class();
                         info.Name = fileInfo.Name;
-                        info.length = Convert.ToUInt32(fileInfo.Length);
+                        info.length = (uint)Math.Min(fileInfo.Length, uint.MaxValue);
                         info.DirectoryName = fileInfo.DirectoryName;
                         info.FullName = fileInfo.FullName;
                         info.Extension = ext;
