@@ -267,7 +267,7 @@ namespace PELRARA
                 SQLiteDataReader rd = cmdDB.ExecuteReader();
                 while (rd.Read())
                 {
-                    ReadingScore = Convert.ToInt32(rd["ReadingScore"]);
+                    ReadingScore = Convert.ToSingle(rd["ReadingScore"]);
                 }
                 rd.Close();
                 return ReadingScore;
@@ -300,7 +300,7 @@ namespace PELRARA
                 SQLiteDataReader rd = cmdDB.ExecuteReader();
                 while (rd.Read())
                 {
-                    ReadingScore = Convert.ToInt32(rd["ReadingScore"]);
+                    ReadingScore = Convert.ToSingle(rd["ReadingScore"]);
                 }
                 rd.Close();
                 return ReadingScore;
@@ -727,8 +727,9 @@ namespace PELRARA
                 cmdDB.CommandTimeout = 0;
                 cmdDB.ExecuteNonQuery();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
             finally
             {
@@ -752,8 +753,9 @@ namespace PELRARA
                 cmdDB.CommandTimeout = 0;
                 cmdDB.ExecuteNonQuery();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
             finally
             {
@@ -1048,8 +1050,9 @@ namespace PELRARA
                 cmdDB.ExecuteNonQuery();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
             finally
             {

@@ -132,9 +132,10 @@ namespace PELRARA
                 cmd.Transaction.Commit();
                 return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 cmd?.Transaction?.Rollback();
+                Utils.LogFile(e.Message, e.ToString(), "");
             }
             finally
             {

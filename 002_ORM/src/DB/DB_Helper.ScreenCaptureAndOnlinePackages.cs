@@ -578,6 +578,7 @@ namespace PELRARA
                     }
                     retVal = true;
                 }
+                reader.Close();
             }
             catch (Exception e)
             {

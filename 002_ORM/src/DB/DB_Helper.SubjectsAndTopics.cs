@@ -91,9 +91,10 @@ namespace PELRARA
                 command.Transaction.Commit();
                 return true;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
                 command?.Transaction?.Rollback();
+                Utils.LogFile(exception.Message, exception.ToString(), "");
             }
             finally
             {
@@ -361,9 +362,10 @@ namespace PELRARA
                 command.Transaction.Commit();
                 return true;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
                 command?.Transaction?.Rollback();
+                Utils.LogFile(exception.Message, exception.ToString(), "");
             }
             finally
             {
@@ -630,9 +632,10 @@ namespace PELRARA
                 command.Transaction.Commit();
                 return true;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
                 command?.Transaction?.Rollback();
+                Utils.LogFile(exception.Message, exception.ToString(), "");
             }
             finally
             {
