@@ -63,13 +63,23 @@ namespace PELRARA
 
                 string ip = txtIp.Text;
                 int port = Convert.ToInt32(txtPort.Text);
+                if (port < 1 || port > 65535)
+                {
+                    Utils.ErrorDialog("Invalid", "Please input valid port number.");
+                    return;
+                }
 
-                DB_Helper.getInstance().createServerSettings(ip, port);
+                if (!DB_Helper.getInstance().createServerSettings(ip, port))
+                {
+                    Utils.ErrorDialog("Error", "Unable to save the server details, please try again.");
+                    return;
+                }
                 this.Close();
             }
             catch (Exception x)
             {
                 Utils.LogFile(x.Message, x.ToString(), "");
+                Utils.ErrorDialog("Error", "Unable to save the server details, please try again.");
             }
         }
 
@@ -90,7 +100,7 @@ namespace PELRARA
             try
             {
                 int n;
-                if (!int.TryParse(e.Text, out n) && e.Text != ".")
+                if (!int.TryParse(e.Text, out n))
                 {
                     e.Handled = true;
                 }

@@ -1578,7 +1578,10 @@ namespace PELRARA
                         bw.WorkerReportsProgress = true;
                         bw.DoWork += (a, b) =>
                         {
-                            SaveUserDataForQuestion();
+                            this.Dispatcher.Invoke((Action)delegate
+                            {
+                                SaveUserDataForQuestion();
+                            });
                             SaveTest("pause");
                         };
                         bw.RunWorkerCompleted += (a, b) =>
@@ -1647,7 +1650,10 @@ namespace PELRARA
                                     bw.WorkerReportsProgress = true;
                                     bw.DoWork += (a, b) =>
                                     {
-                                        SaveUserDataForQuestion();
+                                        this.Dispatcher.Invoke((Action)delegate
+                                        {
+                                            SaveUserDataForQuestion();
+                                        });
                                         SaveTest("pause");
                                     };
                                     bw.RunWorkerCompleted += (a, b) =>
@@ -1704,7 +1710,10 @@ namespace PELRARA
                                 bw.WorkerReportsProgress = true;
                                 bw.DoWork += (a, b) =>
                                 {
-                                    SaveUserDataForQuestion();
+                                    this.Dispatcher.Invoke((Action)delegate
+                                    {
+                                        SaveUserDataForQuestion();
+                                    });
                                     SaveTest("pause");
                                 };
                                 bw.RunWorkerCompleted += (a, b) =>

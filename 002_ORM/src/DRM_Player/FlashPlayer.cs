@@ -162,7 +162,7 @@ namespace PELRARA
         {
             try
             {
-                if (axShockwaveFlash1.Movie != null || axShockwaveFlash1.Movie != "")
+                if (axShockwaveFlash1.Movie != null && axShockwaveFlash1.Movie != "")
                 {
                     if ((!Utils.checkAeroEnabled() || IsMultiMonitorsFound) || IsLargeMonitorFound)
                     {
@@ -322,6 +322,7 @@ namespace PELRARA
             }
             catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
             try
             {

@@ -78,10 +78,10 @@ namespace SHIELD.Helpers
                     {
                         String RegistryKeyHead = "SYSTEM\\CurrentControlSet\\Enum\\";
                         String RegistryKeyLinkToMonitorDetails = RegistryKeyHead + InstanceName + "\\Device Parameters\\";
-                        Microsoft.Win32.RegistryKey openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryKeyLinkToMonitorDetails, false);
+                        using Microsoft.Win32.RegistryKey openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryKeyLinkToMonitorDetails, false);
                         if (openSubKey != null)
                         {
-                            if (openSubKey.GetValueKind("edid") == Microsoft.Win32.RegistryValueKind.Binary)
+                            if (openSubKey.GetValue("edid") != null && openSubKey.GetValueKind("edid") == Microsoft.Win32.RegistryValueKind.Binary)
                             {
                                 byte[] edidValue = (byte[])openSubKey.GetValue("edid");
 

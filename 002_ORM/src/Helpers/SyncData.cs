@@ -63,6 +63,7 @@ namespace SHIELD.Helpers
                             string URI = "http://" + serverSettings.getIP() + ":" + serverSettings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.SubmitTestResults + "?";
 
                             TESTS_SCORES_TABLE tst = null;
+                            Boolean allSubmitted = true;
                             for (int index = 0; index < lstUnSyncedData.Count; index++)
                             {
                                 string strParams = "";
@@ -88,6 +89,10 @@ namespace SHIELD.Helpers
                                         lstUnSyncedData[index].IsSubmittedToServer = 1;
                                         DB_Helper.getInstance().UpdateTESTSCORES(lstUnSyncedData[index]);
                                     }
+                                    else
+                                    {
+                                        allSubmitted = false;
+                                    }
                                 }
                                 catch (Exception ex)
                                 {
@@ -95,7 +100,7 @@ namespace SHIELD.Helpers
                                 }
                                 
                             }
-                            return true;
+                            return allSubmitted;
                         }
                 }
             }
@@ -185,8 +190,8 @@ namespace SHIELD.Helpers
                                     };
 
                                     DB_Helper.getInstance().SaveCompetitionRanks(crank);
+                                    return true;
                                 }
-                                return true;
                             }
                             catch (Exception ex)
                             {
@@ -629,7 +634,8 @@ namespace SHIELD.Helpers
                                         if (statusCode == 1 || statusCode == 2)
                                         {
                                             //delete existing live stream for the player
-                                            DB_Helper.getInstance().deleteLiveStream();
+                                            if (statusCode == 2)
+                                                DB_Helper.getInstance().deleteLiveStream();
 
                                             if (statusCode == 1)
                                             {
@@ -662,6 +668,8 @@ namespace SHIELD.Helpers
                                                         });
                                                     }
 
+                                                    //delete existing live stream for the player, once the new ones are read
+                                                    DB_Helper.getInstance().deleteLiveStream();
                                                     if (lstLiveStreamDetails.Count() > 0)
                                                     {
                                                         //save new live stream

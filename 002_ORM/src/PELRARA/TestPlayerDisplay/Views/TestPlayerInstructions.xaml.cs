@@ -33,7 +33,8 @@ namespace SHIELD
             {
                 XmlSerializer ser = new XmlSerializer(typeof(Test),
                         new XmlRootAttribute("Test"));
-                objTest = (Test)ser.Deserialize(new XmlTextReader(path) { XmlResolver = null });
+                using (XmlTextReader reader = new XmlTextReader(path) { XmlResolver = null })
+                    objTest = (Test)ser.Deserialize(reader);
                 if (objTest.Tests.TestPaper.Questions.Question.Count > 0)
                 {
                     txtQuestions.Text = objTest.Tests.TestPaper.Questions.Question.Count.ToString();
