@@ -128,6 +128,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {
@@ -157,6 +158,7 @@ namespace PELRARA
             }
             catch (Exception exC)
             {
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {

@@ -292,7 +292,7 @@ namespace PELRARA
             }
             catch (Exception err)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
             }
             finally
             {
@@ -651,6 +651,7 @@ namespace PELRARA
                 string sql = "";
                 string deviceId = Utils.GetMACAddress();
                 cmd = conn.CreateCommand();
+                cmd.Transaction = conn.BeginTransaction();
               
                 foreach (LiveStreamDetails data in objResponse)
                 {
@@ -688,11 +689,14 @@ namespace PELRARA
 
 
                 }
+                cmd.Transaction.Commit();
 
             }
             catch (Exception err)
             {
-
+                cmd?.Transaction?.Rollback();
+                Utils.LogFile(err.Message, err.ToString());
+                throw;
             }
             finally
             {
@@ -735,6 +739,7 @@ namespace PELRARA
             }
             catch (Exception err)
             {
+                Utils.LogFile(err.Message, err.ToString());
             }
             finally
             {
@@ -856,7 +861,7 @@ namespace PELRARA
             }
             catch (Exception err)
             {
-
+                Utils.LogFile(err.Message, err.ToString());
             }
             finally
             {

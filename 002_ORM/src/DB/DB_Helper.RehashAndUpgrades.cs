@@ -554,7 +554,7 @@ namespace PELRARA
 				}
 				catch (Exception xe)
 				{
-					sQLiteCommand.Transaction.Rollback();
+					sQLiteCommand?.Transaction?.Rollback();
 					Utils.LogFile(xe.Message, xe.ToString(), "");
 				}
 				finally
@@ -585,7 +585,7 @@ namespace PELRARA
 				}
 				catch (Exception xe)
 				{
-					sQLiteCommand.Transaction.Rollback();
+					sQLiteCommand?.Transaction?.Rollback();
 					Utils.LogFile(xe.Message, xe.ToString(), "");
 				}
 				finally
@@ -616,7 +616,7 @@ namespace PELRARA
 				}
 				catch (Exception xe)
 				{
-					sQLiteCommand.Transaction.Rollback();
+					sQLiteCommand?.Transaction?.Rollback();
 					Utils.LogFile(xe.Message, xe.ToString(), "");
 				}
 				finally
@@ -661,7 +661,7 @@ namespace PELRARA
 			}
 			catch (Exception xe)
 			{
-				sQLiteCommand.Transaction.Rollback();
+				sQLiteCommand?.Transaction?.Rollback();
 				Utils.LogFile(xe.Message, xe.ToString(), "");
 			}
 			finally
@@ -732,6 +732,7 @@ namespace PELRARA
 			}
 			catch (Exception ex)
 			{
+				Utils.LogFile(ex.Message, ex.ToString(), "");
 			}
 			finally
 			{

@@ -88,7 +88,7 @@ namespace PELRARA
 
             bool isDBExists = System.IO.File.Exists(DB_NAME);
 
-            appVersion = (float)Convert.ToDouble(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion"));
+            appVersion = (float)Convert.ToDouble(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "AppVersion"), CultureInfo.InvariantCulture);
 
             if (!isDBExists)
             {

@@ -314,9 +314,9 @@ namespace PELRARA
 
                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -345,8 +345,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -457,8 +458,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -489,8 +491,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -522,8 +525,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -553,8 +557,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -588,8 +593,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -618,8 +624,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -647,8 +654,9 @@ namespace PELRARA
                     command.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogFile(ex.Message, ex.ToString());
             }
             finally
             {
@@ -684,6 +692,12 @@ namespace PELRARA
                 {
                     command?.Transaction?.Rollback();
                     Utils.LogFile(ex.Message, ex.ToString());
+                }
+                finally
+                {
+                    m_dbConnection.Close();
+                    m_dbConnection = null;
+                    command = null;
                 }
             }
 
