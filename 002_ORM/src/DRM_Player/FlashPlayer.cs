@@ -162,7 +162,7 @@ namespace PELRARA
         {
             try
             {
-                if (axShockwaveFlash1.Movie != null && axShockwaveFlash1.Movie != "")
+                if (axShockwaveFlash1.Movie != null || axShockwaveFlash1.Movie != "")
                 {
                     if ((!Utils.checkAeroEnabled() || IsMultiMonitorsFound) || IsLargeMonitorFound)
                     {
