@@ -556,6 +556,7 @@ namespace PELRARA
             catch (Exception exC)
             {
                 mycommand?.Transaction?.Rollback();
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {
@@ -763,6 +764,7 @@ namespace PELRARA
             catch (Exception exC)
             {
                 mycommand?.Transaction?.Rollback();
+                Utils.LogFile(exC.Message, exC.ToString(), "");
             }
             finally
             {

@@ -178,9 +178,10 @@ namespace PELRARA
                 Sqlite_Command.Transaction.Commit();
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Sqlite_Command?.Transaction?.Rollback();
+                Utils.LogFile(ex.Message, ex.ToString(), "");
             }
             finally
             {

@@ -907,7 +907,7 @@ namespace PELRARA
             }
             catch (Exception)
             {
-                cmdDB.Transaction.Rollback();
+                cmdDB?.Transaction?.Rollback();
             }
             finally
             {

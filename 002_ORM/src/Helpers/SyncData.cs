@@ -70,7 +70,7 @@ namespace SHIELD.Helpers
                                 tst = lstUnSyncedData[index];
                                 try
                                 {
-                                    strParams = "TestPaperId=" + tst.TestID + "&StudentLoginId=" + tst.StudentLoginID + "&Score=" + tst.Score + "&TestMode=" + tst.TEST_MODE + "&dateTime=" + tst.TestTakenDateTime;
+                                    strParams = "TestPaperId=" + tst.TestID + "&StudentLoginId=" + java.net.URLEncoder.encode(tst.StudentLoginID, "UTF-8") + "&Score=" + tst.Score + "&TestMode=" + tst.TEST_MODE + "&dateTime=" + tst.TestTakenDateTime;
                                     WebClient client = new WebClient();
                                     Stream strm = client.OpenRead(URI + strParams);
 
@@ -159,7 +159,7 @@ namespace SHIELD.Helpers
 
                             ServerSettings serverSettings = DB_Helper.getInstance().getServerSettings();
                             String URI = "http://" + serverSettings.getIP() + ":" + serverSettings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.GetStudentDashboardTestDetails + "?";
-                            string strParams = "StudentLoginId=" + studentLoginId + "&RankBy=1";
+                            string strParams = "StudentLoginId=" + java.net.URLEncoder.encode(studentLoginId, "UTF-8") + "&RankBy=1";
 
                             try
                             {

@@ -58,7 +58,7 @@ namespace PELRARA
                     Close();
                     return;
                 }
-                string param = "StudentLoginId=" + objProfile.getLoginID() + "&oldpassword=" + java.net.URLEncoder.encode(txtCurrentPassword.Password, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(txtNewPassword.Password, "UTF-8");
+                string param = "StudentLoginId=" + java.net.URLEncoder.encode(objProfile.getLoginID(), "UTF-8") + "&oldpassword=" + java.net.URLEncoder.encode(txtCurrentPassword.Password, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(txtNewPassword.Password, "UTF-8");
                 string commandString = "http://" + setting.getIP() + ":" + setting.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword + "?" + param;
                 if (Utils.CheckNetworkConnectivity(true))
                 {

@@ -64,7 +64,7 @@ namespace PELRARA
                     StudentProfile savedProfile = DB_Helper.getInstance().getStudentProfile();
                     if (savedProfile == null)
                     {
-                        string strUrlParameters = "StudentLoginId=" + loginID;
+                        string strUrlParameters = "StudentLoginId=" + java.net.URLEncoder.encode(loginID, "UTF-8");
                         string URL = "http://"
                                    + serverSettings.getIP().ToString()
                                    + ":"
@@ -260,7 +260,7 @@ namespace PELRARA
                     encodedImage = Utils.ImageToBase64(finalProfilPicPath);
                 }
 
-                string strUrlParameters = "StudentLoginId=" + profile.getLoginID()
+                string strUrlParameters = "StudentLoginId=" + java.net.URLEncoder.encode(profile.getLoginID(), "UTF-8")
                                         + "&StudentName=" + java.net.URLEncoder.encode(stuName, "UTF-8")
                                         + "&StudentEmail=" + java.net.URLEncoder.encode(stuEmail, "UTF-8")
                                         + "&StudentMobileNo=" + java.net.URLEncoder.encode(stuMobNo, "UTF-8")
